@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using model;
+using Rewards;
+using UnityEngine;
+
+namespace Managers
+{
+    public abstract class BaseRewardManager : MonoBehaviour
+    {
+        private readonly List<GameObject> _rewardSlots = new List<GameObject>();
+
+        protected readonly Dictionary<RewardDef, RewardChest> RewardObjs =
+            new Dictionary<RewardDef, RewardChest>();
+
+        [SerializeField]
+        private Transform rewardContainer;
+
+        [SerializeField]
+        private RewardChest[] chestPrefabs;
+
+        public GameObject rewardSlotPrefab;
+
+        protected void DrawSlots()
+        {
+            var instantiate = Instantiate(rewardSlotPrefab, rewardContainer);
+            _rewardSlots.Add(instantiate);
+        }
+
+        /// <summary>
+        /// Needs at least four prefabs, from smallest to largest. For example, health 7 picks index
+        /// 1 and health 20 picks index 3.
+        /// </summary>
+        protected RewardChest PrefabFor(int health)
+        {
+            if (health < 5)
+            {
+                return chestPrefabs[0];
+            }
+
+            if (health < 10)
+            {
+                return chestPrefabs[1];
+            }
+
+            if (health < 20)
+            {
+                return chestPrefabs[2];
+            }
+
+            return chestPrefabs[3];
+        }
+
+        public GameObject rewardSlotAt(int slotIx) { return _rewardSlots[slotIx]; }
+
+        protected RewardChest PlaceReward(RewardDef reward, Quaternion rotation, Transform parent)
+        {
+            var unitObj = Instantiate(PrefabFor(reward.Health), parent.position, rotation, parent);
+            return unitObj;
+        }
+
+        protected void ClearRewards()
+        {
+            // Only the chests' children are destroyed. The chests and their dictionary entries
+            // remain.
+            foreach (var pair in RewardObjs)
+            {
+                ClearRewardsOn(pair.Value.transform);
+            }
+        }
+
+        protected static void ClearRewardsOn(Transform slot)
+        {
+            // Destroy is deferred to the end of the frame, so removing children while looping over
+            // them skips none.
+            foreach (var child in slot)
+            {
+                Destroy(((Transform)child).gameObject);
+            }
+        }
+    }
+}
