@@ -70,7 +70,7 @@ public class DefenderLaneManager : LaneManager
     /// </summary>
     private void CheckRefresh(model.BattlefieldState.Type type, NetworkedBattlefield arg2)
     {
-        if (type == model.BattlefieldState.Type.Defender)
+        if (type == model.BattlefieldState.Type.Block)
         {
             StartCoroutine(Refresh());
         }
@@ -136,11 +136,11 @@ public class DefenderLaneManager : LaneManager
 
     /// <summary>
     /// Maps a lane and row into the opponent's view; for example lane 0 at row 2 becomes lane 3 at
-    /// row 8.
+    /// row 7.
     /// </summary>
     private protected override GridPosition translateLanePosition(GridPosition objTo)
     {
         // Flip X and Y on view because it makes more sense from the opponent's perspective. 
-        return new GridPosition(3 - objTo.x, 10 - objTo.y);
+        return new GridPosition(3 - objTo.x, 9 - objTo.y);
     }
 }

@@ -97,8 +97,22 @@ public class DefenseRewardManager : BaseRewardManager
         }
     }
 
+    /// <summary>
+    /// Red marks the rewards the opponent's attack would take, green the ones this defence keeps.
+    /// </summary>
     public void setRewardedPreview(List<RewardDef> rewardsGained)
     {
-
+        foreach (var chest in RewardObjs)
+        {
+            var tooltip = chest.Value.GetComponent<TooltippableReward>();
+            if (rewardsGained.Contains(chest.Key))
+            {
+                tooltip.SetRewardHealthRed();
+            }
+            else
+            {
+                tooltip.SetRewardHealthGreen();
+            }
+        }
     }
 }

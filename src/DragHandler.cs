@@ -126,7 +126,7 @@ public class DragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         if (_unitController)
         {
             _unitController.StopFall();
-            _unitController.GetComponent<BoxCollider>().enabled = false;
+            _unitController.GetComponent<BoxCollider>().enabled = true;
         }
         
         // Sent on every drag end, including ones on inactive items that never began.

@@ -98,6 +98,6 @@ public class InvadersManager : LaneManager
     private protected override model.GridPosition translateLanePosition(GridPosition objTo)
     {
         // Opponent flips at y & x because it's the opponents POV
-        return new GridPosition(3 - objTo.x, 10 - objTo.y);
+        return new GridPosition(3 - objTo.x, 9 - objTo.y);
     }
 }

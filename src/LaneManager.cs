@@ -409,13 +409,14 @@ public abstract class LaneManager : MonoBehaviour
                     unitController.Attack();
                 }
 
-                // The hit lands after the attack animation only when the turn had moves; otherwise
-                // the death plays at once.
-                Timer.Register(t.unitMoves.Any() ? GameConfig.ReplayAttackTime : 0, () =>
+                // The hit lands after the attack animation: the damage shows, then a killed target
+                // dies.
+                Timer.Register(GameConfig.ReplayAttackTime, () =>
                 {
                     if (unitObjects.ContainsKey(a.target))
                     {
                         var unitObject = unitObjects[a.target];
+                        markDamage(unitObject, a.Damage);
 
                         if (a.TargetKilled)
                         {
@@ -451,7 +452,7 @@ public abstract class LaneManager : MonoBehaviour
             return;
         }
 
-        if (sc.statType == StatType.Health)
+        if (sc.statType == UnitStatUpdate.StatType.Life)
         {
             unitController.healthBar.UpdateHealth(sc.newValue);
             return;

@@ -75,11 +75,11 @@ public class LocalGameManager
     public void autoplaceUnitOnActiveBattlefield(UnitDef unit) {
         if (PlayerState.lastKnownPhase == GamePhaseManager.Phase.Attack)
         {
-            PlayerState.TryAutoPlacingUnitOnBattlefield(unit, BattlefieldState.Type.Offensive);
+            PlayerState.TryAutoPlacingUnitOnBattlefield(unit, BattlefieldState.Type.Attack);
         }
         else if (PlayerState.lastKnownPhase == GamePhaseManager.Phase.Block)
         {
-            PlayerState.TryAutoPlacingUnitOnBattlefield(unit, BattlefieldState.Type.Defensive);
+            PlayerState.TryAutoPlacingUnitOnBattlefield(unit, BattlefieldState.Type.Block);
         }
         
     }

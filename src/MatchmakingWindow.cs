@@ -65,7 +65,7 @@ public class MatchmakingWindow : MonoBehaviour
 
         try
         {
-            // Only lobbies with more than one free slot are joined.
+            // Only lobbies with a free slot are joined.
             var quickJoinLobbyOptions = new QuickJoinLobbyOptions
             {
                 Filter = new List<QueryFilter>
@@ -73,7 +73,7 @@ public class MatchmakingWindow : MonoBehaviour
                     new(
                         field: QueryFilter.FieldOptions.AvailableSlots,
                         op: QueryFilter.OpOptions.GT,
-                        value: "1")
+                        value: "0")
                 }
             };
             assignedLobby = await Lobbies.Instance.QuickJoinLobbyAsync(quickJoinLobbyOptions);
@@ -405,14 +405,13 @@ public class MatchmakingWindow : MonoBehaviour
         try
         {
             var name = "standard lobby";
-            // Lobby capacity; lobbies are quick-joined only while they have more than one free
-            // slot.
+            // Lobby capacity; lobbies are quick-joined only while they have a free slot.
             var maxPlayers = 8;
             var options = new CreateLobbyOptions
             {
                 IsPrivate = false,
                 Data = new Dictionary<string, DataObject>(),
-                Player = new Player(
+                Player = new Unity.Services.Lobbies.Models.Player(
                     id: AuthenticationService.Instance.PlayerId,
                     data: new Dictionary<string, PlayerDataObject>())
             };

@@ -38,6 +38,6 @@ public class MatchupPanel : MonoBehaviour
 
     void SetPlayerStats(MatchupFrame frame, PlayerState player)
     {
-        SetPlayerStats(frame, player.name, player.AvatarIx);
+        SetPlayerStats(frame, player.Name, player.AvatarIx);
     }
 }

@@ -11,10 +11,10 @@ public class MovableUnit : MonoBehaviour
         if (!_endPosition.HasValue) return;
 
         _time += Time.deltaTime;
-        // The final frame snaps nothing, so the unit can stop just short of the target by one
-        // frame's progress.
+        // The final frame puts the unit on the target.
         if (_time >= timeToReachTarget)
         {
+            transform.position = _endPosition.Value;
             _endPosition = null;
             
             return;

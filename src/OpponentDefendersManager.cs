@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using combat;
 using model;
 using Shared;
 using UnityEngine;

@@ -68,9 +68,23 @@ public class RewardManager : BaseRewardManager
         });
     }
 
+    /// <summary>
+    /// Green marks the rewards this player's attack would take, red the ones it would miss.
+    /// </summary>
     public void setRewardedPreview(List<RewardDef> rewardsGained)
     {
-
+        foreach (var chest in RewardObjs)
+        {
+            var tooltip = chest.Value.GetComponent<TooltippableReward>();
+            if (rewardsGained.Contains(chest.Key))
+            {
+                tooltip.SetRewardHealthGreen();
+            }
+            else
+            {
+                tooltip.SetRewardHealthRed();
+            }
+        }
     }
     
     /// <summary>

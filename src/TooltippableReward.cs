@@ -98,11 +98,11 @@ public class TooltippableReward : MonoBehaviour
             case RewardType.Gold:
                 icon = goldIcon;
                 break;
-            case RewardType.Experience:
+            case RewardType.Exp:
                 icon = experienceIcon;
                 break;
-            case RewardType.Income:
-                // Income rewards share the units icon.
+            case RewardType.Reroll:
+                // A reroll brings new units, so it shares the units icon.
                 icon = unitsIcon;
                 break;
             default:

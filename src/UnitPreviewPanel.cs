@@ -109,8 +109,8 @@ public class UnitPreviewPanel : MonoBehaviour
     private void ShowTierIcon(int tier) {
         for (var i = 0; i < tierIcons.Length; i++) {
             var tierIcon = tierIcons[i];
-            // The icon at index i shows for tier i - 1; for example, tier 2 enables tierIcons[3].
-            tierIcon.enabled = tier == i - 1;
+            // The icon at index i shows for tier i + 1; for example, tier 2 enables tierIcons[1].
+            tierIcon.enabled = tier == i + 1;
         }
     }
 

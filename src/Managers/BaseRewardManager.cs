@@ -55,6 +55,7 @@ namespace Managers
         protected RewardChest PlaceReward(RewardDef reward, Quaternion rotation, Transform parent)
         {
             var unitObj = Instantiate(PrefabFor(reward.Health), parent.position, rotation, parent);
+            unitObj.GetComponent<TooltippableReward>().SetReward(reward);
             return unitObj;
         }
 

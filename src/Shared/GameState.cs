@@ -258,9 +258,9 @@ namespace Shared
         {
             if (ps.Life <= 0)
             {
-                // Placement ranks all players, dead included, by Life from highest to lowest. The
-                // sort is stable, so ties keep registration order.
-                int placement = _playerStates.OrderByDescending(s => s.Life).ToList().IndexOf(ps) + 1;
+                // Placement ranks the players not yet out by Life from highest to lowest. The sort
+                // is stable, so ties keep registration order.
+                int placement = _playerStates.Where(s => !s.Dead).OrderByDescending(s => s.Life).ToList().IndexOf(ps) + 1;
                 Debug.Log("Player Lost " + ps.Name);
                 ps.markDead();
                 if (!ps.isAI())
@@ -295,7 +295,7 @@ namespace Shared
 
         private void StartPlaybackPhase()
         {
-            ReturnExtraUnits(BattlefieldState.Type.blocker);
+            ReturnExtraUnits(BattlefieldState.Type.Block);
             combatAndRewards();
             gamePhaseManager.ChangePhase(GamePhaseManager.Phase.Playback);
             // Prepend(0) keeps Max from throwing when there are no results. Playback lasts as long
@@ -375,7 +375,7 @@ namespace Shared
         public void startBlockPhase()
         {
             // Covers every player, dead ones included.
-            ReturnExtraUnits(BattlefieldState.Type.attackers);
+            ReturnExtraUnits(BattlefieldState.Type.Attack);
             gamePhaseManager.ChangePhase(GamePhaseManager.Phase.Block);
             setNextRoundTimer(5 + _roundCount);
             OnAllAliveRealPlayers(ps => ps.InvokeBlockPhaseClientRpc(new SerializableBattlefield(ps.OpponentState.RealState.AttackerLaneState())));

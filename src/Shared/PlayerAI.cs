@@ -98,7 +98,7 @@ namespace Shared
                 // Each card in hand has a 50% chance to be played.
                 if (rand.Next(2) == 1)
                 {
-                    _playerState.autoplaceUnitOnBattlefieldServerRpc(ud.Value, BattlefieldState.Type.attackers);
+                    _playerState.autoplaceUnitOnBattlefieldServerRpc(ud.Value, BattlefieldState.Type.Attack);
 
                     // Stops once the attacker count reaches the slot limit for the level.
                     if (_playerState.AttackerLaneState().AllUnits().Count() >=
@@ -128,10 +128,10 @@ namespace Shared
                     if ((lane.Any(u => u.HasValue)) && (rand.Next(2) == 1))
                     {
                         Tuple<int, int> firstOpenSlot =
-                            blockerLane.FirstOpenSlotInLane(4 - numBlocked, slotsPerLane-1);
+                            blockerLane.FirstOpenSlotInLane(3 - numBlocked, slotsPerLane-1);
                         if (firstOpenSlot != null)
                         {
-                            _playerState.TrySendUnitToLane(ud.Value, BattlefieldState.Type.blocker,
+                            _playerState.TrySendUnitToLane(ud.Value, BattlefieldState.Type.Block,
                                 firstOpenSlot);
                             if (_playerState.BlockerLaneState().AllUnits().Count() >=
                                 GameConfig.SlotsPerLevel(_playerState.Level))

@@ -171,12 +171,15 @@ namespace Shared
 
         public int ExpForNextLevel()
         {
+            var levelStart = 0;
             foreach (var levelExpBreakpoint in experiencePerLevel)
             {
                 if (levelExpBreakpoint > Experience)
                 {
-                    return levelExpBreakpoint;
+                    return levelExpBreakpoint - levelStart;
                 }
+
+                levelStart = levelExpBreakpoint;
             }
 
             return 0;
@@ -240,9 +243,9 @@ namespace Shared
             {
                 statement += $"{LastAttackCombatResult.bonusGoldForInvader.ToString()} bonus gold gained\n";
             }
-            if (LastAttackCombatResult.expForDefender > 0)
+            if (LastBlockCombatResult.expForDefender > 0)
             {
-                statement += $"{LastAttackCombatResult.expForDefender.ToString()} Exp gained from defending\n";
+                statement += $"{LastBlockCombatResult.expForDefender.ToString()} Exp gained from defending\n";
             }
             if (LastBlockCombatResult.damageToDefender > 0)
             {
@@ -307,7 +310,7 @@ namespace Shared
             foreach (var faction in allFactions)
             {
                 var breakpoints = UnitDatabase.FactionBreakpoints[(int) faction.Key];
-                var activeBreakpoint = breakpoints.FirstOrDefault(bp => bp <= faction.Value);
+                var activeBreakpoint = breakpoints.LastOrDefault(bp => bp <= faction.Value);
                 if (activeBreakpoint > 0)
                 {
                     active[faction.Key] = Array.IndexOf(breakpoints, activeBreakpoint) + 1;
@@ -506,7 +509,7 @@ namespace Shared
             }
 
             OpponentState.setOppPlayerState(op);
-            InformNewOpponentClientRpc(op.name, op.AvatarIx, OwnerClientParams);
+            InformNewOpponentClientRpc(op.Name, op.AvatarIx, OwnerClientParams);
         }
 
         private ClientRpcParams OwnerClientParams =>
@@ -654,10 +657,10 @@ namespace Shared
 
         public bool MoveUnitFromLaneToHand(model.BattlefieldState battlefieldState, model.UnitDef unit)
         {
-            battlefieldState.RemoveUnit(unit);
             var handIx = _handState.FirstFreeIndex();
             if (handIx >= 0)
             {
+                battlefieldState.RemoveUnit(unit);
                 _handState[handIx] = unit;
                 return true;
             }
@@ -871,6 +874,10 @@ namespace Shared
             if (handUnit != null)
             {
                 battlefieldState.SwapUnits(unit, handUnit.Value);
+            }
+            else
+            {
+                battlefieldState.RemoveUnit(unit);
             }
         }
 

@@ -28,9 +28,9 @@ namespace UI
             string completeString = "";
             foreach (var faction in allFactions) {
                 var breakpoints = UnitDatabase.FactionBreakpoints[(int)faction.Key];
-                // Takes the first breakpoint in list order that is at or below the count. When
-                // none qualifies, FirstOrDefault returns 0.
-                var active = breakpoints.FirstOrDefault(bp => bp <= faction.Value);
+                // Takes the highest breakpoint at or below the count. When none qualifies,
+                // LastOrDefault returns 0.
+                var active = breakpoints.LastOrDefault(bp => bp <= faction.Value);
                 var formattedString = $"<color=#FFFFFF>{faction.Key.ToString()}</color>: " + string.Join(" / ", breakpoints.Select(bp => bp == active ? $"<color=#FFFFFF><b>{bp.ToString()}</b></color>" : bp.ToString())) + "\n";
                 completeString += formattedString;
             }

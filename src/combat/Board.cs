@@ -373,17 +373,17 @@ namespace combat
         }
 
         /// <summary>
-        /// Depth-first flood through empty slots. The result is the path length from the unit to a
+        /// Breadth-first flood through empty slots. The result is the path length from the unit to a
         /// slot next to an enemy, counting the first step as 1. Returns -1 if no enemy is
         /// reachable.
         /// </summary>
         private int DistanceToClosestEnemy(GridPosition pos, List<GridPosition> toIgnore, bool isInvader)
         {
             List<PathNode> fullChecked = new List<PathNode>();
-            // Because a stack is used, nodes are not visited in distance order. The first distance
-            // recorded for a slot can be longer than the true shortest path.
-            Stack<PathNode> toCheck = new Stack<PathNode>();
-            toCheck.Push(new PathNode()
+            // A queue visits nodes in distance order, so the first distance recorded for a slot is
+            // the shortest.
+            Queue<PathNode> toCheck = new Queue<PathNode>();
+            toCheck.Enqueue(new PathNode()
             {
                 pos = pos,
                 distance = 1
@@ -391,7 +391,7 @@ namespace combat
             List<PathNode> enemyPositions = new List<PathNode>();
             while (toCheck.Any())
             {
-                PathNode checking = toCheck.Pop();
+                PathNode checking = toCheck.Dequeue();
                 foreach (GridPosition surPos in SurroundingPositions(checking.pos))
                 {
                     if (toIgnore.Contains(surPos))
@@ -414,7 +414,7 @@ namespace combat
                     if (targetUnit == null)
                     {
                         //Slot is free, add it as path option
-                        toCheck.Push(new PathNode()
+                        toCheck.Enqueue(new PathNode()
                         {
                             pos = surPos,
                             distance = possibleNewLowestDistance

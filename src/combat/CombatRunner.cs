@@ -440,7 +440,7 @@ namespace combat
                         var secondHitDamage = hitDamage / 2;
                         if (secondHitDamage > 0)
                         {
-                            var unitBehind = _board.UnitDirectlyBehind(enemy.Item1, enemy.Item1.Direction);
+                            var unitBehind = _board.UnitDirectlyBehind(enemy.Item1, unit.Direction);
                             if (unitBehind != null)
                             {
                                 cast.AddTarget(unitBehind);
@@ -529,9 +529,9 @@ namespace combat
         {
             var units = unit.IsInvader ? _board.InvaderUnits() : _board.DefenderUnits();
 
-            // A unit counts here if either its position or its lane is within one step of the
-            // caster.
-            return units.Where(u => (Math.Abs(u.Position - unit.Position) < 2 || Math.Abs(u.Lane - unit.Lane) < 2));
+            // An ally counts here if both its position and its lane are within one step of the
+            // caster; the caster itself does not.
+            return units.Where(u => u != unit && Math.Abs(u.Position - unit.Position) < 2 && Math.Abs(u.Lane - unit.Lane) < 2);
         }
 
         private void CurseUnit(CombatResult.Turn turn, CombatUnit enemy, CombatUnit unit)
@@ -747,8 +747,7 @@ namespace combat
 
 
         /// <summary>
-        /// Level has no setter and always stays 1 here, so the level scaling multipliers are 1 and
-        /// the per-level effects use their base amounts.
+        /// Taken from the UnitDef; it scales the stats and the per-level effects.
         /// </summary>
         public int Level {
             get { return _level; }
@@ -771,6 +770,7 @@ namespace combat
             this.Position = position;
             this.Direction = direction;
             this.IsInvader = isInvader;
+            this._level = unit.Level;
         }
 
         public GridPosition GridPosition => new GridPosition(Lane, Position);
@@ -840,9 +840,8 @@ namespace combat
 
         public int Reach()
         {
-            // Reach is read from the base stats, so range buffs added through Buff are not counted
-            // here.
-            return _baseStats.range;
+            // Range buffs added through Buff, such as Silvershot's, extend the base range.
+            return _baseStats.range + _permanentStatBuff.range;
         }
 
         public bool hasKeyword(CreatureKeywords keyword)

@@ -1,0 +1,9 @@
+namespace model
+{
+    public enum RewardType
+    {
+        Gold,
+        Exp,
+        Reroll
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for TextMesh Pro's TMP_Text and TextMeshProUGUI (text kept, nothing drawn).
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        [SerializeField] protected string m_text = "";
+
+        public virtual string text
+        {
+            get => m_text;
+            set => m_text = value ?? "";
+        }
+
+        public void SetText(string sourceText) => text = sourceText;
+    }
+
+    public class TextMeshProUGUI : TMP_Text
+    {
+    }
+}

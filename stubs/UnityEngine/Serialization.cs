@@ -1,0 +1,310 @@
+// Stand-in for Unity's serialization (Object.Instantiate's field copy and JsonUtility), by reflection over serialized fields.
+#pragma warning disable SYSLIB0050
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
+using System.Text.Json.Serialization.Metadata;
+using UnityEngine.Events;
+
+namespace UnityEngine
+{
+    internal static class SerializedFields
+    {
+        private static readonly Dictionary<Type, FieldInfo[]> Cache = new Dictionary<Type, FieldInfo[]>();
+        private static readonly Type[] EngineBases =
+            { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject), typeof(object), typeof(ValueType) };
+
+        // Public or [SerializeField] instance fields, not [NonSerialized] or readonly, base classes first.
+        public static FieldInfo[] Of(Type type)
+        {
+            if (!Cache.TryGetValue(type, out var fields))
+            {
+                var levels = new List<FieldInfo[]>();
+                for (var t = type; t != null && !EngineBases.Contains(t); t = t.BaseType)
+                {
+                    levels.Insert(0, t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && !f.IsInitOnly &&
+                                    Serializable(f.FieldType))
+                        .ToArray());
+                }
+
+                fields = levels.SelectMany(l => l).ToArray();
+                Cache[type] = fields;
+            }
+
+            return fields;
+        }
+
+        private static bool Serializable(Type type) =>
+            !typeof(Delegate).IsAssignableFrom(type) && Nullable.GetUnderlyingType(type) == null && type != typeof(object) && !type.IsPointer;
+
+        public static bool IsList(Type type) => type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
+
+        // [Serializable] plain classes and structs of the game and the stand-ins (not BCL collections).
+        public static bool IsSerializableComposite(Type type) =>
+            (type.Attributes & TypeAttributes.Serializable) != 0 && !type.IsPrimitive && !type.IsEnum && type != typeof(string) &&
+            !typeof(Object).IsAssignableFrom(type) && !typeof(Delegate).IsAssignableFrom(type) &&
+            (type.IsValueType || type.Assembly != typeof(object).Assembly) && !type.IsArray;
+
+        public static object New(Type type)
+        {
+            try
+            {
+                return Activator.CreateInstance(type, true);
+            }
+            catch (MissingMethodException)
+            {
+                return RuntimeHelpers.GetUninitializedObject(type);
+            }
+        }
+    }
+
+    internal static class Cloner
+    {
+        private static readonly object Skip = new object();
+
+        public static Object Instantiate(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        {
+            if (original == null)
+            {
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            }
+
+            if (parent == null)
+            {
+                parent = null;
+            }
+
+            if (original is ScriptableObject asset)
+            {
+                var copy = ScriptableObject.CreateInstance(asset.GetType());
+                CopyFields(asset, copy, o => o, 0);
+                copy.name = asset.name + "(Clone)";
+                return copy;
+            }
+
+            var sourceRoot = original as GameObject ?? ((Component)original).gameObject;
+            Engine.EnsureContext();
+            Engine.DeferDepth++;
+            GameObject clone;
+            var map = new Dictionary<Object, Object>();
+            try
+            {
+                clone = CloneTree(sourceRoot, null, map);
+                clone.name = sourceRoot.name + "(Clone)";
+                foreach (var pair in map.ToArray())
+                {
+                    if (pair.Key is Component source && !(source is Transform))
+                    {
+                        CopyFields(source, pair.Value, o => o != null && map.TryGetValue(o, out var mapped) ? mapped : o, 0);
+                    }
+                }
+
+                var t = clone.transform;
+                if (parent != null)
+                {
+                    t.SetParent(parent, worldPositionStays && !position.HasValue);
+                }
+
+                if (position.HasValue)
+                {
+                    t.SetPositionAndRotation(position.Value, rotation ?? Quaternion.identity);
+                }
+            }
+            finally
+            {
+                Engine.DeferDepth--;
+            }
+
+            Engine.FlushAwake();
+            return original is GameObject ? clone : map[original];
+        }
+
+        // New objects and components (parameterless constructors, so field initializers run); Awake is deferred.
+        private static GameObject CloneTree(GameObject source, Transform parent, Dictionary<Object, Object> map)
+        {
+            var go = new GameObject(source.name) { layer = source.layer, tag = source.tag };
+            go._activeSelf = source._activeSelf;
+            map[source] = go;
+            map[source.transform] = go.transform;
+            if (parent != null)
+            {
+                go.transform._parent = parent;
+                parent._children.Add(go.transform);
+            }
+
+            go.transform._localPosition = source.transform._localPosition;
+            go.transform._localRotation = source.transform._localRotation;
+            go.transform._localScale = source.transform._localScale;
+            foreach (var component in source._components.ToArray())
+            {
+                if (component is Transform)
+                {
+                    continue;
+                }
+
+                var copy = (Component)Activator.CreateInstance(component.GetType(), true);
+                if (component is Behaviour behaviour)
+                {
+                    ((Behaviour)copy).enabled = behaviour.enabled;
+                }
+
+                go.Attach(copy);
+                map[component] = copy;
+                if (copy is MonoBehaviour mb)
+                {
+                    Engine.RequestAwake(mb);
+                }
+            }
+
+            foreach (var child in source.transform._children.ToArray())
+            {
+                CloneTree(child.gameObject, go.transform, map);
+            }
+
+            return go;
+        }
+
+        internal static void CopyFields(object source, object target, Func<Object, Object> remap, int depth)
+        {
+            foreach (var field in SerializedFields.Of(source.GetType()))
+            {
+                var value = CopyValue(field.GetValue(source), field.FieldType, remap, depth);
+                if (!ReferenceEquals(value, Skip))
+                {
+                    field.SetValue(target, value);
+                }
+            }
+        }
+
+        private static object CopyValue(object value, Type declared, Func<Object, Object> remap, int depth)
+        {
+            if (value == null)
+            {
+                return declared.IsValueType ? Skip : null;
+            }
+
+            var type = value.GetType();
+            switch (value)
+            {
+                case Object o:
+                    return remap(o);
+                case string _:
+                    return value;
+                case UnityEventBase unityEvent:
+                    return unityEvent.CloneFor(remap);
+            }
+
+            if (type.IsPrimitive || type.IsEnum || depth > 10)
+            {
+                return depth > 10 ? Skip : value;
+            }
+
+            if (type.IsArray && type.GetArrayRank() == 1)
+            {
+                var array = (Array)value;
+                var element = type.GetElementType();
+                var copy = Array.CreateInstance(element, array.Length);
+                for (var i = 0; i < array.Length; i++)
+                {
+                    var item = CopyValue(array.GetValue(i), element, remap, depth + 1);
+                    copy.SetValue(ReferenceEquals(item, Skip) ? (element.IsValueType ? Activator.CreateInstance(element) : null) : item, i);
+                }
+
+                return copy;
+            }
+
+            if (SerializedFields.IsList(type))
+            {
+                var element = type.GetGenericArguments()[0];
+                var copy = (IList)Activator.CreateInstance(type);
+                foreach (var entry in (IList)value)
+                {
+                    var item = CopyValue(entry, element, remap, depth + 1);
+                    copy.Add(ReferenceEquals(item, Skip) ? (element.IsValueType ? Activator.CreateInstance(element) : null) : item);
+                }
+
+                return copy;
+            }
+
+            if (SerializedFields.IsSerializableComposite(type))
+            {
+                // Structs: a boxed copy, then serialized members remapped; classes: a fresh instance.
+                var copy = type.IsValueType ? RuntimeHelpers.GetObjectValue(value) : SerializedFields.New(type);
+                CopyFields(value, copy, remap, depth + 1);
+                return copy;
+            }
+
+            return type.IsValueType ? value : Skip;
+        }
+    }
+
+    // Public and [SerializeField] fields (not object references), enums read as names or numbers, through System.Text.Json.
+    public static class JsonUtility
+    {
+        private static readonly JsonSerializerOptions Options = new JsonSerializerOptions
+        {
+            NumberHandling = JsonNumberHandling.AllowReadingFromString | JsonNumberHandling.AllowNamedFloatingPointLiterals,
+            Converters = { new JsonStringEnumConverter() },
+            TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { UseSerializedFields } },
+        };
+
+        private static void UseSerializedFields(JsonTypeInfo info)
+        {
+            if (info.Kind != JsonTypeInfoKind.Object)
+            {
+                return;
+            }
+
+            info.Properties.Clear();
+            info.CreateObject = () => SerializedFields.New(info.Type);
+            foreach (var field in SerializedFields.Of(info.Type).Where(f => !typeof(Object).IsAssignableFrom(f.FieldType)))
+            {
+                var property = info.CreateJsonPropertyInfo(field.FieldType, field.Name);
+                property.Get = field.GetValue;
+                property.Set = field.SetValue;
+                info.Properties.Add(property);
+            }
+        }
+
+        public static string ToJson(object obj) => ToJson(obj, false);
+
+        public static string ToJson(object obj, bool prettyPrint) =>
+            obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), new JsonSerializerOptions(Options) { WriteIndented = prettyPrint });
+
+        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
+
+        public static object FromJson(string json, Type type)
+        {
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                throw new ArgumentException($"Cannot deserialize JSON to new instances of type '{type.Name}.'");
+            }
+
+            return string.IsNullOrWhiteSpace(json) ? SerializedFields.New(type) : JsonSerializer.Deserialize(json, type, Options);
+        }
+
+        // Fields present in the JSON are replaced; the others keep their values.
+        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        {
+            if (string.IsNullOrWhiteSpace(json) || objectToOverwrite == null || !(JsonNode.Parse(json) is JsonObject node))
+            {
+                return;
+            }
+
+            foreach (var field in SerializedFields.Of(objectToOverwrite.GetType()))
+            {
+                if (node.TryGetPropertyValue(field.Name, out var value) && !typeof(Object).IsAssignableFrom(field.FieldType))
+                {
+                    field.SetValue(objectToOverwrite, value.Deserialize(field.FieldType, Options));
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,152 @@
+// Stand-in for Unity's UnityEngine.UI (uGUI): Graphic, Image, Text, Selectable, Button, InputField, Slider; they keep state and raise their events, nothing is drawn.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : UIBehaviour
+    {
+        [field: SerializeField] public virtual Color color { get; set; } = Color.white;
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+    }
+
+    public class Image : MaskableGraphic
+    {
+        [SerializeField] private float m_FillAmount = 1f;
+
+        [field: SerializeField] public Sprite sprite { get; set; }
+        public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
+        [field: SerializeField] public float alphaHitTestMinimumThreshold { get; set; }
+    }
+
+    public class Text : MaskableGraphic
+    {
+        [SerializeField] private string m_Text = "";
+
+        public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        [field: SerializeField] public bool interactable { get; set; } = true;
+
+        // Also false under a CanvasGroup that is not interactable, as in uGUI.
+        public virtual bool IsInteractable()
+        {
+            if (!interactable)
+            {
+                return false;
+            }
+
+            for (var t = transform; t != null; t = t.parent)
+            {
+                foreach (var group in t.GetComponents<CanvasGroup>())
+                {
+                    if (group.enabled && !group.interactable)
+                    {
+                        return false;
+                    }
+
+                    if (group.ignoreParentGroups)
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            return true;
+        }
+    }
+
+    public class Button : Selectable, IPointerClickHandler
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        [field: SerializeField] public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (IsActive() && IsInteractable())
+            {
+                onClick.Invoke();
+            }
+        }
+    }
+
+    public class InputField : Selectable
+    {
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string>
+        {
+        }
+
+        [Serializable]
+        public class OnChangeEvent : UnityEvent<string>
+        {
+        }
+
+        [SerializeField] private string m_Text = "";
+
+        [field: SerializeField] public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+        [field: SerializeField] public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+
+        public string text
+        {
+            get => m_Text;
+            set
+            {
+                value ??= "";
+                if (value != m_Text)
+                {
+                    m_Text = value;
+                    onValueChanged.Invoke(value);
+                }
+            }
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        [SerializeField] private float m_Value;
+
+        [field: SerializeField] public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        [field: SerializeField] public float minValue { get; set; }
+        [field: SerializeField] public float maxValue { get; set; } = 1f;
+        [field: SerializeField] public bool wholeNumbers { get; set; }
+        public virtual float value { get => m_Value; set => Set(value, true); }
+
+        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+        private void Set(float input, bool notify)
+        {
+            var v = Mathf.Clamp(input, minValue, maxValue);
+            if (wholeNumbers)
+            {
+                v = Mathf.Round(v);
+            }
+
+            if (v == m_Value)
+            {
+                return;
+            }
+
+            m_Value = v;
+            if (notify)
+            {
+                onValueChanged.Invoke(v);
+            }
+        }
+    }
+}
