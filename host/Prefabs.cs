@@ -56,25 +56,19 @@ namespace Host
             throw new ArgumentException($"{target.GetType().Name} has no field {field}");
         }
 
-        public static Text Text(GameObject parent, string name, string text = "")
-        {
-            var t = Obj<Text>(name, parent);
-            t.text = text;
-            return t;
-        }
+        public static Text Text(GameObject parent, string name, string text = "") => With(Obj<Text>(name, parent), t => t.text = text);
 
-        public static TextMeshProUGUI Tmp(GameObject parent, string name, string text = "")
-        {
-            var t = Obj<TextMeshProUGUI>(name, parent);
-            t.text = text;
-            return t;
-        }
+        public static TextMeshProUGUI Tmp(GameObject parent, string name, string text = "") =>
+            With(Obj<TextMeshProUGUI>(name, parent), t => t.text = text);
 
-        public static Image Image(GameObject parent, string name, Sprite sprite = null)
+        public static Image Image(GameObject parent, string name, Sprite sprite = null) => With(Obj<Image>(name, parent), i => i.sprite = sprite);
+
+        public static Sprite Sprite(string name) => With(UnityEngine.Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero), s => s.name = name);
+
+        public static T With<T>(T item, Action<T> set)
         {
-            var image = Obj<Image>(name, parent);
-            image.sprite = sprite;
-            return image;
+            set(item);
+            return item;
         }
 
         /// <summary>
@@ -91,13 +85,6 @@ namespace Host
 
             return button;
         }
-
-        public static Sprite Sprite(string name)
-        {
-            var sprite = UnityEngine.Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
-            sprite.name = name;
-            return sprite;
-        }
     }
 
     /// <summary>
@@ -105,28 +92,13 @@ namespace Host
     /// </summary>
     public static class Prefabs
     {
-        public static GameObject Player;
-        public static GameObject Bot;
-        public static UnitModelDatabase UnitModels;
-        public static Sprite[] Avatars;
-        public static Sprite[] RewardIcons;
-        public static Sprite[] TierIcons;
-        public static GameObject AvatarOption;
-        public static GameObject MarketSlot;
-        public static GameObject HandSlot;
-        public static GameObject HandCard;
-        public static GameObject LaneSlot;
-        public static GameObject OpponentSlot;
-        public static GameObject UnitContainer;
-        public static GameObject UnitStats;
-        public static GameObject FloatingText;
-        public static GameObject Blank;
+        public static GameObject Player, Bot, AvatarOption, MarketSlot, HandSlot, HandCard, LaneSlot, OpponentSlot, UnitContainer;
+        public static GameObject UnitStats, FloatingText, Blank, RewardFx, RewardSlot, PlayerStat;
         public static GameObject[] Fx;
-        public static GameObject RewardFx;
-        public static GameObject RewardSlot;
+        public static Sprite[] Avatars, RewardIcons, TierIcons;
         public static RewardChest[] Chests;
         public static UnitHealthBar HealthBar;
-        public static GameObject PlayerStat;
+        public static UnitModelDatabase UnitModels;
 
         public static void Create()
         {

@@ -12,6 +12,9 @@ namespace Host
     {
         private const double FrameSeconds = 1.0 / 60;
 
+        // Unity's Time.maximumDeltaTime: a long frame advances game time by at most a third of a second.
+        private const double MaximumDeltaTime = 1.0 / 3;
+
         private static readonly Stopwatch _clock = Stopwatch.StartNew();
         private static double _lastFrame;
         private static bool _quitting;
@@ -47,6 +50,7 @@ namespace Host
             SceneManager.LoadScene("MainMenu");
             _lastFrame = _clock.Elapsed.TotalSeconds;
             Frame();
+            Frame();
             while (!_quitting && !Gestures.QuitRequested)
             {
                 if (lines.TryTake(out var line))
@@ -70,12 +74,12 @@ namespace Host
         }
 
         /// <summary>
-        /// One frame with the real time since the last one, then a sleep to keep about 60 frames a second.
+        /// One frame with the real time since the last one (capped as Unity caps it), then a sleep to keep about 60 frames a second.
         /// </summary>
         private static void Frame()
         {
             var start = _clock.Elapsed.TotalSeconds;
-            Engine.Step((float)(start - _lastFrame));
+            Engine.Step((float)Math.Min(start - _lastFrame, MaximumDeltaTime));
             _lastFrame = start;
             var rest = FrameSeconds - (_clock.Elapsed.TotalSeconds - start);
             if (rest > 0)

@@ -72,7 +72,7 @@ namespace Host
             Build.Text(canvas, "ConnectionState").gameObject.AddComponent<ConnectionStateDisplay>();
 
             var avatarOptions = AvatarOptions(canvas);
-            var avatarWindow = Build.Obj<UIWindow>("AvatarSelectWindow", canvas);
+            var avatarWindow = Build.Obj<CanvasGroup>("AvatarSelectWindow", canvas).gameObject.AddComponent<UIWindow>();
             var avatarSelect = Build.Obj<AvatarSelect>("AvatarSelect", avatarWindow.gameObject);
             Build.Set(avatarSelect, "avatarImageOptions", avatarOptions);
             Build.Set(avatarSelect, "AvatarSelectionOptionPrefab", Prefabs.AvatarOption);
@@ -81,7 +81,7 @@ namespace Host
             icon.avatarImage = icon.gameObject.AddComponent<Image>();
             icon.AvatarSelectWindow = avatarWindow;
 
-            var matchmakingWindow = Build.Obj<UIWindow>("MatchmakingWindow", canvas);
+            var matchmakingWindow = Build.Obj<CanvasGroup>("MatchmakingWindow", canvas).gameObject.AddComponent<UIWindow>();
             var matchmaking = matchmakingWindow.gameObject.AddComponent<MatchmakingWindow>();
             Build.Set(matchmaking, "window", matchmakingWindow);
             Build.Set(matchmaking, "stateText", Build.Tmp(matchmakingWindow.gameObject, "State"));
@@ -120,7 +120,8 @@ namespace Host
             }
             else
             {
-                Build.Obj<LossText>("LossText", canvas).text = Build.Tmp(canvas, "LossMessage");
+                var text = Build.Tmp(canvas, "LossText");
+                text.gameObject.AddComponent<LossText>().text = text;
             }
 
             var playAgain = Build.Button(canvas, "PlayAgain", "Play again", null);
@@ -129,7 +130,6 @@ namespace Host
 
         private static void BuildBattlefield()
         {
-            Build.Obj<GameManager>("GameManager").aiPlayerPrefab = Prefabs.Bot;
             var hud = Build.Obj<Canvas>("HUD").gameObject;
 
             var cameraObj = Build.Obj("MainCamera");
@@ -137,6 +137,9 @@ namespace Host
             cameraObj.AddComponent<Camera>();
             var mainCamera = cameraObj.AddComponent<MainCamera>();
             cameraObj.AddComponent<DragStateManager>();
+            cameraObj.transform.SetPositionAndRotation(new Vector3(20, 250, -120), Quaternion.Euler(50, 0, 0));
+            Build.Set(mainCamera, "startingPosition", cameraObj.transform.position);
+            Build.Set(mainCamera, "startingRotation", new Vector3(50, 0, 0));
             mainCamera.pauseMenu = Build.Obj("PauseMenu", hud, false);
             var pause = mainCamera.pauseMenu.AddComponent<PauseMenu>();
             Build.Button(mainCamera.pauseMenu, "Quit", "Quit", pause.QuitGame);
@@ -208,6 +211,9 @@ namespace Host
             var lights = Build.Obj<DynamicLightManager>("Lights").gameObject;
             Build.Obj("AttackLight", lights);
             Build.Obj("BlockLight", lights, false);
+
+            // Last, so every listener has subscribed (Start runs in creation order) before the game starts.
+            Build.Obj<GameManager>("GameManager").aiPlayerPrefab = Prefabs.Bot;
         }
 
         private static void BuildHud(GameObject hud, MainCamera mainCamera)

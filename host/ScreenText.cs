@@ -15,83 +15,79 @@ namespace Host
     {
         public static string Render()
         {
-            var all = Paths.All().ToList();
+            var all = Paths.All();
             var nameCounts = all.GroupBy(go => go.name).ToDictionary(g => g.Key, g => g.Count());
             var laneSlots = Paths.LaneSlotPaths();
-            string PathOf(GameObject go) => Paths.Of(go, nameCounts, laneSlots);
-
             var sb = new StringBuilder();
             var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name);
             sb.AppendLine("== screen: " + string.Join(" + ", scenes));
+            var panels = Scenes.Panels.Select(p => (Path: p, Object: Paths.Find(p))).Where(p => p.Object != null).ToList();
+            sb.AppendLine("shown: " + string.Join(", ", panels.Where(p => Visible(p.Object)).Select(p => p.Path)));
+            sb.AppendLine("hidden: " + string.Join(", ", panels.Where(p => !Visible(p.Object)).Select(p => p.Path)));
 
-            var shown = new List<string>();
-            var hidden = new List<string>();
-            foreach (var path in Scenes.Panels)
-            {
-                var go = Paths.Find(path);
-                if (go != null)
-                {
-                    (Visible(go) ? shown : hidden).Add(path);
-                }
-            }
-
-            sb.AppendLine("shown: " + string.Join(", ", shown));
-            sb.AppendLine("hidden: " + string.Join(", ", hidden));
-
-            var images = all.Where(go => Visible(go) && !Summarized(go)).SelectMany(go => go.GetComponents<Image>())
-                .Where(i => i.enabled && i.sprite != null)
-                .Select(i => $"{PathOf(i.gameObject)}={i.sprite.name}").ToList();
-            if (images.Count > 0)
-            {
-                sb.AppendLine("images: " + string.Join(", ", images));
-            }
-
+            var images = new List<string>();
+            var disabled = new List<string>();
             sb.AppendLine("texts:");
             foreach (var go in all.Where(go => Visible(go) && !Summarized(go)))
             {
+                var path = Paths.Of(go, nameCounts, laneSlots);
                 var text = go.GetComponent<Text>()?.text ?? go.GetComponent<TMP_Text>()?.text;
+                var select = go.GetComponent<UISelectField>();
+                var slider = go.GetComponent<Slider>();
+                var image = go.GetComponent<Image>();
                 if (!string.IsNullOrEmpty(text))
                 {
-                    sb.AppendLine($"  {PathOf(go)}: {text.Replace("\n", " \\n ").TrimEnd()}");
+                    sb.AppendLine($"  {path}: {text.TrimEnd().Replace("\n", " \\n ")}");
+                }
+                else if (select != null)
+                {
+                    sb.AppendLine($"  {path}: [{select.value}] of {string.Join(" | ", select.options)}");
+                }
+                else if (slider != null)
+                {
+                    sb.AppendLine($"  {path}: slider {slider.value:0.##}");
+                }
+
+                if (image != null && image.enabled && image.sprite != null)
+                {
+                    images.Add($"{path}={image.sprite.name}");
+                }
+
+                if (go.GetComponent<Selectable>() is { interactable: false })
+                {
+                    disabled.Add(path);
                 }
             }
 
-            foreach (var field in all.Where(Visible).Select(go => go.GetComponent<UISelectField>()).Where(f => f != null))
+            sb.AppendLine("images: " + string.Join(", ", images));
+            sb.AppendLine("disabled: " + string.Join(", ", disabled));
+            if (Camera.main != null)
             {
-                sb.AppendLine($"  {PathOf(field.gameObject)}: [{field.value}] of {string.Join(" | ", field.options)}");
-            }
-
-            foreach (var slider in all.Where(Visible).Select(go => go.GetComponent<Slider>()).Where(s => s != null))
-            {
-                sb.AppendLine($"  {PathOf(slider.gameObject)}: slider {slider.value:0.##}");
+                var view = Camera.main.transform;
+                sb.AppendLine($"camera: at {view.position} looking {view.eulerAngles}");
             }
 
             Players(sb, all);
-            Market(sb);
-            Hand(sb);
-            foreach (var board in new[] { "AttackLanes", "BlockLanes", "Invaders", "OpponentBlockers" })
+            Cards(sb, "market", "Market", "\n  ");
+            Cards(sb, "hand", "Hand", "  ");
+            foreach (var (key, _) in Paths.Boards)
             {
-                Lanes(sb, board);
+                Lanes(sb, key);
             }
 
             return sb.ToString();
         }
 
         /// <summary>
-        /// Active in the hierarchy, not under a closed window or a transparent canvas group.
+        /// Active in the hierarchy, and not in a closed window or a transparent canvas group.
         /// </summary>
-        private static bool Visible(GameObject go)
+        public static bool Visible(GameObject go)
         {
-            if (!go.activeInHierarchy)
-            {
-                return false;
-            }
-
             for (var t = go.transform; t != null; t = t.parent)
             {
                 var group = t.GetComponent<CanvasGroup>();
                 var window = t.GetComponent<UIWindow>();
-                if ((group != null && group.alpha <= 0) || (window != null && !window.IsOpen))
+                if (!t.gameObject.activeSelf || (group != null && group.alpha <= 0) || (window != null && !window.IsOpen))
                 {
                     return false;
                 }
@@ -108,45 +104,31 @@ namespace Host
             return go.GetComponentInParent<UIUnitStats>() != null || go.GetComponentInParent<PlayerStatDisplay>() != null;
         }
 
+        /// <summary>
+        /// The unit an object holds (UnitData), with what its model shows: tier, highlights, health bar, death.
+        /// </summary>
         private static string UnitText(GameObject holder)
         {
             var data = holder?.GetComponent<UnitData>();
-            if (data == null)
+            var model = holder?.GetComponentInChildren<UnitController>();
+            if (data == null || model == null)
             {
-                return "-";
+                return data == null ? "-" : $"{data.unit.Type} L{data.unit.Level} (loading)";
             }
 
             var text = $"{data.unit.Type} L{data.unit.Level}";
-            var model = holder.GetComponentInChildren<UnitController>();
-            if (model == null)
-            {
-                return text + " (loading)";
-            }
-
             var tier = model.GetComponentInChildren<UIUnitStats>()?.transform.Find("CostText")?.GetComponent<TMP_Text>()?.text;
-            if (!string.IsNullOrEmpty(tier))
-            {
-                text += " tier " + tier;
-            }
-
-            if (model.transform.Find("CombinableHighlight")?.gameObject.activeSelf == true)
-            {
-                text += " combinable";
-            }
-
-            if (model.transform.Find("LevelUpEffect")?.gameObject.activeSelf == true)
-            {
-                text += " levelled-up";
-            }
-
+            text += string.IsNullOrEmpty(tier) ? "" : " tier " + tier;
+            text += model.transform.Find("CombinableHighlight").gameObject.activeSelf ? " combinable" : "";
+            text += model.transform.Find("LevelUpEffect").gameObject.activeSelf ? " levelled-up" : "";
+            var bar = model.healthBar == null ? null : model.healthBar.transform.Find("Container");
             if (model.Dead)
             {
                 text += " dead";
             }
-            else if (model.healthBar != null && model.healthBar.transform.Find("Container").gameObject.activeSelf)
+            else if (bar != null && bar.gameObject.activeSelf)
             {
-                var fill = model.healthBar.transform.Find("Container/Bar").GetComponent<Image>().fillAmount;
-                text += $" hp {fill * 100:0}%";
+                text += $" hp {bar.Find("Bar").GetComponent<Image>().fillAmount * 100:0}%";
             }
 
             return text;
@@ -155,47 +137,23 @@ namespace Host
         private static void Players(StringBuilder sb, List<GameObject> all)
         {
             var rows = all.Where(Visible).Select(go => go.GetComponent<PlayerStatDisplay>()).Where(r => r != null).ToList();
-            if (rows.Count == 0)
+            for (var i = 0; i < rows.Count; i++)
             {
-                return;
-            }
-
-            sb.AppendLine("players (Players/<row>):");
-            var i = 0;
-            foreach (var row in rows)
-            {
+                var row = rows[i];
                 var marks = (row.playerMarkerFrame.activeSelf ? " (you)" : "") + (row.opponentMarkerFrame.activeSelf ? " (opponent)" : "");
-                sb.AppendLine($"  {i++}: {row.nameText.text}  life {row.healthText.text}  level {row.levelText.text}  " +
-                              $"avatar {row.avatarImage.sprite?.name}{marks}");
+                sb.AppendLine((i == 0 ? "players (Players/<row>):\n" : "") + $"  {i}: {row.nameText.text}  life {row.healthText.text}" +
+                              $"  level {row.levelText.text}  avatar {row.avatarImage.sprite?.name}{marks}");
             }
         }
 
-        private static void Market(StringBuilder sb)
+        private static void Cards(StringBuilder sb, string title, string path, string separator)
         {
-            var market = Paths.Find("Market");
-            if (market == null)
+            var parent = Paths.Find(path);
+            if (parent != null)
             {
-                return;
+                var cards = Paths.Children(parent).Select((card, i) => $"{i}: {UnitText(card)}").DefaultIfEmpty("(none)");
+                sb.AppendLine($"{title} ({path}/<i>):{separator}" + string.Join(separator, cards));
             }
-
-            sb.AppendLine("market (Market/<i>):");
-            var i = 0;
-            foreach (var offer in Paths.Children(market))
-            {
-                sb.AppendLine($"  {i++}: {UnitText(offer)}");
-            }
-        }
-
-        private static void Hand(StringBuilder sb)
-        {
-            var hand = Paths.Find("Hand");
-            if (hand == null)
-            {
-                return;
-            }
-
-            var cards = Paths.Children(hand).Select((card, i) => $"{i}: {UnitText(card)}");
-            sb.AppendLine("hand (Hand/<i>): " + string.Join("  ", cards));
         }
 
         private static void Lanes(StringBuilder sb, string key)
@@ -206,15 +164,14 @@ namespace Host
                 return;
             }
 
-            sb.AppendLine($"{key} ({key}/<lane>/<slot>):");
+            sb.AppendLine($"{key} ({key}/<lane>/<slot>, * = drop target):");
             for (var lane = 0; lane < 4; lane++)
             {
                 var slots = Enumerable.Range(0, 5).Select(slot =>
                 {
                     var go = Paths.LaneSlot(board, lane, slot);
-                    var holder = go == null ? null : Paths.Children(go).FirstOrDefault(c => c.GetComponent<UnitData>() != null);
-                    var mark = go != null && go.transform.Find("Highlight")?.gameObject.activeSelf == true ? "*" : "";
-                    return mark + UnitText(holder);
+                    var holder = Paths.Children(go).FirstOrDefault(c => c.GetComponent<UnitData>() != null);
+                    return (go.transform.Find("Highlight")?.gameObject.activeSelf == true ? "*" : "") + UnitText(holder);
                 });
                 sb.AppendLine($"  {lane}: {string.Join(" | ", slots)}");
             }

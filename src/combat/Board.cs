@@ -380,8 +380,8 @@ namespace combat
         private int DistanceToClosestEnemy(GridPosition pos, List<GridPosition> toIgnore, bool isInvader)
         {
             List<PathNode> fullChecked = new List<PathNode>();
-            // A queue visits nodes in distance order, so the first distance recorded for a slot is
-            // the shortest.
+            // A queue visits nodes in distance order and a slot is marked when it is queued, so the
+            // first distance recorded for a slot is the shortest.
             Queue<PathNode> toCheck = new Queue<PathNode>();
             toCheck.Enqueue(new PathNode()
             {
@@ -414,11 +414,13 @@ namespace combat
                     if (targetUnit == null)
                     {
                         //Slot is free, add it as path option
-                        toCheck.Enqueue(new PathNode()
+                        PathNode next = new PathNode()
                         {
                             pos = surPos,
                             distance = possibleNewLowestDistance
-                        });
+                        };
+                        toCheck.Enqueue(next);
+                        fullChecked.Add(next);
                         continue;
                     }
                     // The node next to the enemy is recorded, not the enemy slot, so the distance

@@ -10,16 +10,16 @@ namespace DuloGames.UI
     // Open or closed; a CanvasGroup on the window follows (alpha, interactable, raycasts).
     public class UIWindow : MonoBehaviour
     {
-        [SerializeField] private bool m_IsOpen;
+        [SerializeField] private bool _isOpen;
 
-        public bool IsOpen => m_IsOpen;
+        public bool IsOpen => _isOpen;
 
         public virtual void Show() => Apply(true);
         public virtual void Hide() => Apply(false);
 
         public virtual void Toggle()
         {
-            if (m_IsOpen)
+            if (_isOpen)
             {
                 Hide();
             }
@@ -29,11 +29,11 @@ namespace DuloGames.UI
             }
         }
 
-        protected virtual void Awake() => Apply(m_IsOpen);
+        protected virtual void Awake() => Apply(_isOpen);
 
         private void Apply(bool open)
         {
-            m_IsOpen = open;
+            _isOpen = open;
             var group = GetComponent<CanvasGroup>();
             if (group != null)
             {
@@ -46,18 +46,18 @@ namespace DuloGames.UI
 
     public class UIProgressBar : MonoBehaviour
     {
-        [SerializeField] private float m_FillAmount = 1f;
+        [SerializeField] private float _fillAmount = 1f;
         public Image targetImage;
 
         public float fillAmount
         {
-            get => m_FillAmount;
+            get => _fillAmount;
             set
             {
-                m_FillAmount = Mathf.Clamp01(value);
+                _fillAmount = Mathf.Clamp01(value);
                 if (targetImage != null)
                 {
-                    targetImage.fillAmount = m_FillAmount;
+                    targetImage.fillAmount = _fillAmount;
                 }
             }
         }
@@ -72,15 +72,15 @@ namespace DuloGames.UI
 
         public List<string> options = new List<string>();
         public ChangeEvent onChange = new ChangeEvent();
-        [SerializeField] private int m_SelectedIndex = -1;
+        [SerializeField] private int _selectedIndex = -1;
 
-        public int selectedOptionIndex => m_SelectedIndex;
+        public int selectedOptionIndex => _selectedIndex;
 
         // Setting the value selects that option quietly; SelectOptionByIndex is the user's choice and raises onChange.
         public string value
         {
-            get => m_SelectedIndex >= 0 && m_SelectedIndex < options.Count ? options[m_SelectedIndex] : "";
-            set => m_SelectedIndex = options.IndexOf(value);
+            get => _selectedIndex >= 0 && _selectedIndex < options.Count ? options[_selectedIndex] : "";
+            set => _selectedIndex = options.IndexOf(value);
         }
 
         public void AddOption(string optionText) => options.Add(optionText);
@@ -88,17 +88,17 @@ namespace DuloGames.UI
         public void ClearOptions()
         {
             options.Clear();
-            m_SelectedIndex = -1;
+            _selectedIndex = -1;
         }
 
         public void SelectOptionByIndex(int index)
         {
-            if (index < 0 || index >= options.Count || index == m_SelectedIndex)
+            if (index < 0 || index >= options.Count || index == _selectedIndex)
             {
                 return;
             }
 
-            m_SelectedIndex = index;
+            _selectedIndex = index;
             onChange.Invoke(index, options[index]);
         }
     }

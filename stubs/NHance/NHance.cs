@@ -6,20 +6,14 @@ namespace NHance.Assets.Scripts.Enums
         None,
         Head,
         Spine,
-        Hips,
         LeftHand,
         RightHand,
-        LeftFoot,
-        RightFoot,
     }
 
     public enum ItemTypeEnum
     {
         Helmet,
-        Chest,
-        Gloves,
-        Pants,
-        Boots,
+        Armor,
         Weapon,
         Shield,
     }
@@ -29,9 +23,7 @@ namespace NHance.Assets.Scripts.Enums
         Head,
         Torso,
         Arms,
-        Hands,
         Legs,
-        Feet,
     }
 }
 
@@ -40,6 +32,5 @@ namespace NHance.Assets.Scripts.Items
     public class NHItem
     {
         public string Name;
-        public NHance.Assets.Scripts.Enums.ItemTypeEnum Type;
     }
 }

@@ -6,12 +6,12 @@ namespace TMPro
 {
     public abstract class TMP_Text : MaskableGraphic
     {
-        [SerializeField] protected string m_text = "";
+        [SerializeField] private string _text = "";
 
         public virtual string text
         {
-            get => m_text;
-            set => m_text = value ?? "";
+            get => _text;
+            set => _text = value ?? "";
         }
 
         public void SetText(string sourceText) => text = sourceText;

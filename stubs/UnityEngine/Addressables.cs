@@ -88,6 +88,7 @@ namespace UnityEngine.AddressableAssets
     [Serializable]
     public class AssetReference
     {
+        // Unity's serialized name, so JSON data can give the key.
         [SerializeField] private string m_AssetGUID = "";
 
         public AssetReference()

@@ -46,9 +46,9 @@ namespace UnityEngine
 
     public sealed class CanvasGroup : Behaviour
     {
-        [SerializeField] private float m_Alpha = 1f;
+        [SerializeField] private float _alpha = 1f;
 
-        public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
+        public float alpha { get => _alpha; set => _alpha = Mathf.Clamp01(value); }
         [field: SerializeField] public bool interactable { get; set; } = true;
         [field: SerializeField] public bool blocksRaycasts { get; set; } = true;
         [field: SerializeField] public bool ignoreParentGroups { get; set; }
@@ -246,9 +246,6 @@ namespace UnityEngine
     {
         // Settable in the stand-in (there is no audio data to measure).
         public float length { get; set; }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
     }
 
     public class Motion : Object

@@ -443,14 +443,9 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds(float seconds) : YieldInstruction
     {
-        internal readonly float Seconds;
-
-        public WaitForSeconds(float seconds)
-        {
-            Seconds = seconds;
-        }
+        internal readonly float Seconds = seconds;
     }
 
     public abstract class CustomYieldInstruction : IEnumerator
@@ -464,15 +459,9 @@ namespace UnityEngine
         }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
+    public class WaitForSecondsRealtime(float time) : CustomYieldInstruction
     {
-        private readonly float _seconds;
         private float _waitUntil = -1;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            _seconds = time;
-        }
 
         // The wait starts when first checked and resets when it ends, so one instance can be yielded again.
         public override bool keepWaiting
@@ -481,7 +470,7 @@ namespace UnityEngine
             {
                 if (_waitUntil < 0)
                 {
-                    _waitUntil = Time.realtimeSinceStartup + _seconds;
+                    _waitUntil = Time.realtimeSinceStartup + time;
                 }
 
                 var waiting = Time.realtimeSinceStartup < _waitUntil;
@@ -491,16 +480,9 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
+    public sealed class WaitUntil(Func<bool> predicate) : CustomYieldInstruction
     {
-        private readonly Func<bool> _predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => !_predicate();
+        public override bool keepWaiting => !predicate();
     }
 
     // Done once its scene load has happened (end of frame).

@@ -48,14 +48,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => AddCall(call);
         public void RemoveListener(UnityAction call) => RemoveCall(call);
-
-        public void Invoke()
-        {
-            foreach (var call in Calls<UnityAction>())
-            {
-                call();
-            }
-        }
+        public void Invoke() => Array.ForEach(Calls<UnityAction>(), call => call());
     }
 
     [Serializable]
@@ -63,14 +56,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => AddCall(call);
         public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
-
-        public void Invoke(T0 arg0)
-        {
-            foreach (var call in Calls<UnityAction<T0>>())
-            {
-                call(arg0);
-            }
-        }
+        public void Invoke(T0 arg0) => Array.ForEach(Calls<UnityAction<T0>>(), call => call(arg0));
     }
 
     [Serializable]
@@ -78,14 +64,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
         public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (var call in Calls<UnityAction<T0, T1>>())
-            {
-                call(arg0, arg1);
-            }
-        }
+        public void Invoke(T0 arg0, T1 arg1) => Array.ForEach(Calls<UnityAction<T0, T1>>(), call => call(arg0, arg1));
     }
 }
 

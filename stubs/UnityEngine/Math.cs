@@ -5,16 +5,10 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Vector2
+    public struct Vector2(float x, float y)
     {
-        public float x;
-        public float y;
-
-        public Vector2(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-        }
+        public float x = x;
+        public float y = y;
 
         public static Vector2 zero => new Vector2(0, 0);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
@@ -23,16 +17,10 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Vector2Int : IEquatable<Vector2Int>
+    public struct Vector2Int(int x, int y) : IEquatable<Vector2Int>
     {
-        public Vector2Int(int x, int y)
-        {
-            this.x = x;
-            this.y = y;
-        }
-
-        [field: SerializeField] public int x { get; set; }
-        [field: SerializeField] public int y { get; set; }
+        [field: SerializeField] public int x { get; set; } = x;
+        [field: SerializeField] public int y { get; set; } = y;
         public float magnitude => MathF.Sqrt(x * x + y * y);
 
         public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
@@ -46,18 +34,11 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Vector3 : IEquatable<Vector3>
+    public struct Vector3(float x, float y, float z) : IEquatable<Vector3>
     {
-        public float x;
-        public float y;
-        public float z;
-
-        public Vector3(float x, float y, float z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-        }
+        public float x = x;
+        public float y = y;
+        public float z = z;
 
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
@@ -98,20 +79,12 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion(float x, float y, float z, float w) : IEquatable<Quaternion>
     {
-        public float x;
-        public float y;
-        public float z;
-        public float w;
-
-        public Quaternion(float x, float y, float z, float w)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = w;
-        }
+        public float x = x;
+        public float y = y;
+        public float z = z;
+        public float w = w;
 
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
@@ -261,20 +234,12 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Color : IEquatable<Color>
+    public struct Color(float r, float g, float b, float a = 1f) : IEquatable<Color>
     {
-        public float r;
-        public float g;
-        public float b;
-        public float a;
-
-        public Color(float r, float g, float b, float a = 1f)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
-        }
+        public float r = r;
+        public float g = g;
+        public float b = b;
+        public float a = a;
 
         public static Color red => new Color(1, 0, 0);
         public static Color green => new Color(0, 1, 0);
@@ -306,20 +271,12 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Rect
+    public struct Rect(float x, float y, float width, float height)
     {
-        public float x;
-        public float y;
-        public float width;
-        public float height;
-
-        public Rect(float x, float y, float width, float height)
-        {
-            this.x = x;
-            this.y = y;
-            this.width = width;
-            this.height = height;
-        }
+        public float x = x;
+        public float y = y;
+        public float width = width;
+        public float height = height;
     }
 
     [Serializable]

@@ -42,39 +42,24 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go == null)
-            {
-                return;
-            }
-
-            if (go.transform.parent != null)
+            if (go != null && go.transform.parent != null)
             {
                 Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
-                return;
             }
-
-            if (!go._asset)
+            else if (go != null && !go._asset)
             {
                 go._scene = SceneManager.DontDestroyScene;
             }
         }
 
-        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) =>
-            Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-            Cloner.Instantiate(original, null, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            Cloner.Instantiate(original, parent, true, position, rotation);
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Instantiate((Object)original, parent, worldPositionStays);
+            (T)Cloner.Instantiate(original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Instantiate((Object)original, position, rotation);
+            (T)Cloner.Instantiate(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Instantiate((Object)original, position, rotation, parent);
+            (T)Cloner.Instantiate(original, parent, true, position, rotation);
 
         // Components on active scene objects (not prefabs).
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
@@ -169,74 +154,34 @@ namespace UnityEngine
         public Component GetComponent(Type type) => _components.FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponents<T>() => _components.OfType<T>().ToArray();
 
-        internal IEnumerable<GameObject> Subtree(bool includeInactive)
-        {
-            if (!includeInactive && !activeInHierarchy)
-            {
-                yield break;
-            }
-
-            var stack = new Stack<GameObject>();
-            stack.Push(this);
-            while (stack.Count > 0)
-            {
-                var go = stack.Pop();
-                yield return go;
-                var children = go.transform._children;
-                for (var i = children.Count - 1; i >= 0; i--)
-                {
-                    if (includeInactive || children[i].gameObject._activeSelf)
-                    {
-                        stack.Push(children[i].gameObject);
-                    }
-                }
-            }
-        }
-
-        private IEnumerable<GameObject> Ancestors(bool includeInactive)
-        {
-            for (var t = transform; t != null; t = t._parent)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                {
-                    yield return t.gameObject;
-                }
-            }
-        }
+        // Depth first, this object first; without includeInactive only objects active in the hierarchy.
+        internal IEnumerable<GameObject> Subtree(bool includeInactive) =>
+            includeInactive || activeInHierarchy
+                ? transform._children.ToArray().SelectMany(c => c.gameObject.Subtree(includeInactive)).Prepend(this)
+                : Enumerable.Empty<GameObject>();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             Subtree(includeInactive).SelectMany(go => go._components.OfType<T>()).ToArray();
-        public T GetComponentInParent<T>(bool includeInactive = false) =>
-            Ancestors(includeInactive).SelectMany(go => go._components.OfType<T>()).FirstOrDefault();
 
-        public static GameObject Find(string name)
+        public T GetComponentInParent<T>(bool includeInactive = false)
         {
-            var rooted = name.StartsWith("/");
-            var parts = name.Split('/', StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length == 0)
+            for (var t = transform; t != null; t = t._parent)
             {
-                return null;
-            }
-
-            foreach (var go in Engine.SceneObjects().Where(g => g.activeInHierarchy && g.name == parts[^1]))
-            {
-                var t = go.transform;
-                var match = true;
-                for (var i = parts.Length - 2; i >= 0 && match; i--)
+                if ((includeInactive || t.gameObject.activeInHierarchy) && t.gameObject.GetComponent<T>() is T found)
                 {
-                    t = t._parent;
-                    match = t != null && t.gameObject.name == parts[i];
-                }
-
-                if (match && (!rooted || t._parent == null))
-                {
-                    return go;
+                    return found;
                 }
             }
 
-            return null;
+            return default;
         }
+
+        // An active scene object by name, or by a path "a/b" of names ending at it ("/a/b": from a root).
+        public static GameObject Find(string name) => Engine.SceneObjects().FirstOrDefault(g =>
+            g.activeInHierarchy && (name.StartsWith("/") ? PathOf(g) == name : PathOf(g).EndsWith("/" + name)));
+
+        private static string PathOf(GameObject go) => (go.transform._parent == null ? "" : PathOf(go.transform._parent.gameObject)) + "/" + go.name;
     }
 
     public class Component : Object
@@ -271,14 +216,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
 
         public void StopCoroutine(Coroutine routine) => routine?.Stop();
-
-        public void StopAllCoroutines()
-        {
-            foreach (var co in Engine.Coroutines.Where(c => c.Owner == this))
-            {
-                co.Stop();
-            }
-        }
     }
 
     public class ScriptableObject : Object

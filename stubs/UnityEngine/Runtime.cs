@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text.Json;
 
 namespace UnityEngine
@@ -24,32 +23,27 @@ namespace UnityEngine
         }
     }
 
+    // To standard error and Application.logMessageReceived.
     public static class Debug
     {
-        private static readonly object Lock = new object();
-
-        public static void Log(object message) => Write(LogType.Log, message, "");
-        public static void LogWarning(object message) => Write(LogType.Warning, message, "");
-        public static void LogError(object message) => Write(LogType.Error, message, "");
+        public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null", "");
+        public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null", "");
+        public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null", "");
         public static void LogException(Exception exception) =>
             Write(LogType.Exception, $"{exception.GetType().Name}: {exception.Message}", exception.StackTrace ?? "");
 
-        private static void Write(LogType type, object message, string stackTrace)
+        private static void Write(LogType type, string text, string stackTrace)
         {
-            var text = message?.ToString() ?? "Null";
-            lock (Lock)
+            var prefix = type == LogType.Log ? "" : type + ": ";
+            Console.Error.WriteLine(prefix + text + (stackTrace.Length > 0 ? "\n" + stackTrace : ""));
+            try
             {
-                var prefix = type switch
-                {
-                    LogType.Warning => "Warning: ",
-                    LogType.Error => "Error: ",
-                    LogType.Exception => "Exception: ",
-                    _ => "",
-                };
-                Console.Error.WriteLine(prefix + text + (type == LogType.Exception ? "\n" + stackTrace : ""));
+                Application.RaiseLog(text, stackTrace, type);
             }
-
-            Application.RaiseLog(text, stackTrace, type);
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("Exception in logMessageReceived handler: " + e);
+            }
         }
     }
 
@@ -61,140 +55,75 @@ namespace UnityEngine
         public static event Action quitting;
 
         public static void Quit() => quitting?.Invoke();
-
-        internal static void RaiseLog(string condition, string stackTrace, LogType type)
-        {
-            try
-            {
-                logMessageReceived?.Invoke(condition, stackTrace, type);
-            }
-            catch (Exception e)
-            {
-                Console.Error.WriteLine("Exception in logMessageReceived handler: " + e);
-            }
-        }
+        internal static void RaiseLog(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
     }
 
-    // Persisted as JSON to $PLAYERPREFS_FILE, else PlayerPrefs.FilePath; written on every Set and on Save.
+    // A JSON file: $PLAYERPREFS_FILE, else PlayerPrefs.FilePath; written on every Set and on Save.
     public class PlayerPrefs
     {
         private sealed class Store
         {
             public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
             public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
-            public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
-
-            public void Remove(string key)
-            {
-                ints.Remove(key);
-                floats.Remove(key);
-                strings.Remove(key);
-            }
         }
 
-        private static readonly object Lock = new object();
         private static Store _store;
         private static string _loadedFrom;
 
-        public static string FilePath { get; set; } = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "Program", "playerprefs.json");
+        public static string FilePath { get; set; } =
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "Program", "playerprefs.json");
 
-        private static string CurrentPath
-        {
-            get
-            {
-                var env = Environment.GetEnvironmentVariable("PLAYERPREFS_FILE");
-                return string.IsNullOrEmpty(env) ? FilePath : env;
-            }
-        }
+        private static string CurrentPath => Environment.GetEnvironmentVariable("PLAYERPREFS_FILE") is { Length: > 0 } env ? env : FilePath;
 
         private static Store Values
         {
             get
             {
-                var path = CurrentPath;
-                if (_store == null || _loadedFrom != path)
+                if (_store == null || _loadedFrom != CurrentPath)
                 {
-                    _loadedFrom = path;
-                    _store = new Store();
+                    _loadedFrom = CurrentPath;
                     try
                     {
-                        if (File.Exists(path))
-                        {
-                            _store = JsonSerializer.Deserialize<Store>(File.ReadAllText(path)) ?? _store;
-                        }
+                        _store = File.Exists(_loadedFrom) ? JsonSerializer.Deserialize<Store>(File.ReadAllText(_loadedFrom)) : null;
                     }
                     catch (Exception e) when (e is IOException || e is JsonException)
                     {
-                        Debug.LogWarning($"PlayerPrefs: could not read {path}: {e.Message}");
+                        Debug.LogWarning($"PlayerPrefs: could not read {_loadedFrom}: {e.Message}");
                     }
+
+                    _store ??= new Store();
                 }
 
                 return _store;
             }
         }
 
-        public static int GetInt(string key, int defaultValue = 0)
+        public static int GetInt(string key, int defaultValue = 0) => Values.ints.TryGetValue(key, out var v) ? v : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0f) => Values.floats.TryGetValue(key, out var v) ? v : defaultValue;
+
+        public static void SetInt(string key, int value)
         {
-            lock (Lock)
-            {
-                return Values.ints.TryGetValue(key, out var v) ? v : defaultValue;
-            }
+            Values.floats.Remove(key);
+            Values.ints[key] = value;
+            Save();
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
+        public static void SetFloat(string key, float value)
         {
-            lock (Lock)
-            {
-                return Values.floats.TryGetValue(key, out var v) ? v : defaultValue;
-            }
-        }
-
-        public static string GetString(string key, string defaultValue = "")
-        {
-            lock (Lock)
-            {
-                return Values.strings.TryGetValue(key, out var v) ? v : defaultValue;
-            }
-        }
-
-        public static void SetInt(string key, int value) => Set(key, s => s.ints[key] = value);
-        public static void SetFloat(string key, float value) => Set(key, s => s.floats[key] = value);
-        public static void SetString(string key, string value) => Set(key, s => s.strings[key] = value ?? "");
-
-        private static void Set(string key, Action<Store> set)
-        {
-            lock (Lock)
-            {
-                Values.Remove(key);
-                set(Values);
-                Save();
-            }
+            Values.ints.Remove(key);
+            Values.floats[key] = value;
+            Save();
         }
 
         public static void Save()
         {
-            lock (Lock)
-            {
-                var path = CurrentPath;
-                var dir = Path.GetDirectoryName(path);
-                if (!string.IsNullOrEmpty(dir))
-                {
-                    Directory.CreateDirectory(dir);
-                }
-
-                File.WriteAllText(path, JsonSerializer.Serialize(Values, new JsonSerializerOptions { WriteIndented = true }));
-            }
+            var path = CurrentPath;
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+            File.WriteAllText(path, JsonSerializer.Serialize(Values, new JsonSerializerOptions { WriteIndented = true }));
         }
 
-        // Forgets the cache so the file is read again (Engine.Reset).
-        internal static void Reset()
-        {
-            lock (Lock)
-            {
-                _store = null;
-            }
-        }
+        // Forgets what was read, so the file is read again (Engine.Reset).
+        internal static void Reset() => _store = null;
     }
 
     public enum FullScreenMode
@@ -214,6 +143,7 @@ namespace UnityEngine
         public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
     }
 
+    // The display offers a fixed list; SetResolution changes what width, height, mode and currentResolution report.
     public sealed class Screen
     {
         private static readonly Resolution[] Available =
@@ -223,39 +153,25 @@ namespace UnityEngine
             new Resolution { width = 1920, height = 1080, refreshRate = 60 },
         };
 
-        private static int _refreshRate;
-
         static Screen()
         {
             Reset();
         }
 
         public static Resolution[] resolutions => (Resolution[])Available.Clone();
-        public static int width { get; private set; }
-        public static int height { get; private set; }
+        public static Resolution currentResolution { get; private set; }
+        public static int width => currentResolution.width;
+        public static int height => currentResolution.height;
         public static FullScreenMode fullScreenMode { get; set; }
-
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = _refreshRate };
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate = 0)
         {
-            Screen.width = width;
-            Screen.height = height;
+            var refresh = preferredRefreshRate > 0 ? preferredRefreshRate : currentResolution.refreshRate;
+            currentResolution = new Resolution { width = width, height = height, refreshRate = refresh };
             fullScreenMode = fullscreenMode;
-            if (preferredRefreshRate > 0)
-            {
-                _refreshRate = preferredRefreshRate;
-            }
         }
 
-        internal static void Reset()
-        {
-            var last = Available[^1];
-            width = last.width;
-            height = last.height;
-            _refreshRate = last.refreshRate;
-            fullScreenMode = FullScreenMode.FullScreenWindow;
-        }
+        internal static void Reset() => SetResolution(1920, 1080, FullScreenMode.FullScreenWindow, 60);
     }
 
     public enum CursorMode
@@ -281,10 +197,9 @@ namespace UnityEngine
         internal static void Reset() => SetCursor(null, Vector2.zero, CursorMode.Auto);
     }
 
-    // Keys and scroll given by the host apply during the next frame.
+    // Keys and scroll the host gives apply during the next frame.
     public class Input
     {
-        private static readonly object Lock = new object();
         private static HashSet<string> _pendingKeys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private static HashSet<string> _frameKeys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private static float _pendingScroll;
@@ -292,62 +207,28 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
 
-        public static void PressKey(string name)
-        {
-            lock (Lock)
-            {
-                _pendingKeys.Add(name);
-            }
-        }
-
-        public static void Scroll(float delta)
-        {
-            lock (Lock)
-            {
-                _pendingScroll += delta;
-            }
-        }
-
-        public static bool GetKeyDown(string name)
-        {
-            lock (Lock)
-            {
-                return _frameKeys.Contains(name);
-            }
-        }
-
-        public static float GetAxis(string axisName)
-        {
-            lock (Lock)
-            {
-                return axisName == "Mouse ScrollWheel" ? _frameScroll : 0f;
-            }
-        }
+        public static void PressKey(string name) => _pendingKeys.Add(name);
+        public static void Scroll(float delta) => _pendingScroll += delta;
+        public static bool GetKeyDown(string name) => _frameKeys.Contains(name);
+        public static float GetAxis(string axisName) => axisName == "Mouse ScrollWheel" ? _frameScroll : 0f;
 
         internal static void BeginFrame()
         {
-            lock (Lock)
-            {
-                _frameKeys = _pendingKeys;
-                _pendingKeys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                _frameScroll = _pendingScroll;
-                _pendingScroll = 0;
-            }
+            (_frameKeys, _pendingKeys) = (_pendingKeys, _frameKeys);
+            _pendingKeys.Clear();
+            (_frameScroll, _pendingScroll) = (_pendingScroll, 0f);
         }
 
         internal static void Reset()
         {
-            lock (Lock)
-            {
-                _pendingKeys.Clear();
-                _frameKeys.Clear();
-                _pendingScroll = _frameScroll = 0;
-                mousePosition = Vector3.zero;
-            }
+            _pendingKeys.Clear();
+            _frameKeys.Clear();
+            _pendingScroll = _frameScroll = 0;
+            mousePosition = Vector3.zero;
         }
     }
 
-    // ScriptableObjects come from <app dir>/Resources/<path>.json; there is no art, so textures and sprites are null.
+    // A ScriptableObject comes from <app dir>/Resources/<path>.json; there is no art, so textures and sprites are null.
     public static class Resources
     {
         private static readonly Dictionary<(string, Type), Object> Cache = new Dictionary<(string, Type), Object>();
@@ -356,26 +237,20 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
-            if (!typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) || systemTypeInstance.IsAbstract)
-            {
-                return null;
-            }
-
-            if (Cache.TryGetValue((path, systemTypeInstance), out var cached) && cached != null)
-            {
-                return cached;
-            }
-
             var file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".json");
-            if (!File.Exists(file))
+            if (!typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) || systemTypeInstance.IsAbstract || !File.Exists(file))
             {
                 return null;
             }
 
-            var asset = ScriptableObject.CreateInstance(systemTypeInstance);
-            asset.name = Path.GetFileName(path);
-            JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
-            Cache[(path, systemTypeInstance)] = asset;
+            if (!Cache.TryGetValue((path, systemTypeInstance), out var asset) || asset == null)
+            {
+                asset = ScriptableObject.CreateInstance(systemTypeInstance);
+                asset.name = Path.GetFileName(path);
+                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
+                Cache[(path, systemTypeInstance)] = asset;
+            }
+
             return asset;
         }
 

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
@@ -12,19 +11,9 @@ namespace UnityEngine.SceneManagement
         Additive,
     }
 
-    internal sealed class SceneData
+    internal sealed class SceneData(string name)
     {
-        private static int _nextHandle;
-
-        public SceneData(string name)
-        {
-            Name = name;
-            Handle = ++_nextHandle;
-        }
-
-        public readonly string Name;
-        public readonly int Handle;
-        public bool Loaded = true;
+        public readonly string Name = name;
     }
 
     public struct Scene : IEquatable<Scene>
@@ -37,9 +26,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public string name => Data?.Name;
-        public int handle => Data?.Handle ?? 0;
-        public bool isLoaded => Data != null && Data.Loaded;
-        public int rootCount => GetRootGameObjects().Length;
         public bool IsValid() => Data != null;
 
         public GameObject[] GetRootGameObjects()
@@ -52,7 +38,7 @@ namespace UnityEngine.SceneManagement
         public static bool operator !=(Scene a, Scene b) => a.Data != b.Data;
         public bool Equals(Scene other) => Data == other.Data;
         public override bool Equals(object other) => other is Scene s && Equals(s);
-        public override int GetHashCode() => handle;
+        public override int GetHashCode() => Data?.GetHashCode() ?? 0;
     }
 
     public class SceneManager
@@ -70,26 +56,12 @@ namespace UnityEngine.SceneManagement
             Reset();
         }
 
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-
         // Scene the next new GameObject goes to: the one being built, else the active one.
         internal static SceneData TargetScene => _building ?? _active;
 
         public static int sceneCount => Loaded.Count;
         public static Scene GetActiveScene() => new Scene(_active);
         public static Scene GetSceneAt(int index) => new Scene(Loaded[index]);
-        public static Scene GetSceneByName(string name) => new Scene(Loaded.FirstOrDefault(s => s.Name == name));
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!Loaded.Contains(scene.Data))
-            {
-                return false;
-            }
-
-            _active = scene.Data;
-            return true;
-        }
 
         public static void RegisterScene(string name, Action build) => Registry[name] = build;
 
@@ -122,11 +94,6 @@ namespace UnityEngine.SceneManagement
                         Engine.DestroyNow(root);
                     }
 
-                    foreach (var scene in Loaded)
-                    {
-                        scene.Loaded = false;
-                    }
-
                     Loaded.Clear();
                 }
 
@@ -139,14 +106,6 @@ namespace UnityEngine.SceneManagement
 
                 Build(data, Registry[name]);
                 op.isDone = true;
-                try
-                {
-                    sceneLoaded?.Invoke(new Scene(data), mode);
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
             }
         }
 

@@ -76,11 +76,7 @@ namespace UnityEngine
                 throw new ArgumentException("The Object you want to instantiate is null.");
             }
 
-            if (parent == null)
-            {
-                parent = null;
-            }
-
+            parent = parent == null ? null : parent;
             if (original is ScriptableObject asset)
             {
                 var copy = ScriptableObject.CreateInstance(asset.GetType());
@@ -175,7 +171,7 @@ namespace UnityEngine
         {
             foreach (var field in SerializedFields.Of(source.GetType()))
             {
-                var value = CopyValue(field.GetValue(source), field.FieldType, remap, depth);
+                var value = CopyValue(field.GetValue(source), remap, depth);
                 if (!ReferenceEquals(value, Skip))
                 {
                     field.SetValue(target, value);
@@ -183,65 +179,51 @@ namespace UnityEngine
             }
         }
 
-        private static object CopyValue(object value, Type declared, Func<Object, Object> remap, int depth)
+        // Object references are remapped, value types copied, arrays/List<T> and [Serializable] classes copied deeply;
+        // anything else is Skip (the new instance keeps what its field initializer made).
+        private static object CopyValue(object value, Func<Object, Object> remap, int depth)
         {
-            if (value == null)
-            {
-                return declared.IsValueType ? Skip : null;
-            }
-
-            var type = value.GetType();
+            var type = value?.GetType();
             switch (value)
             {
+                case null:
+                    return null;
+                case string:
+                    return value;
                 case Object o:
                     return remap(o);
-                case string _:
-                    return value;
                 case UnityEventBase unityEvent:
                     return unityEvent.CloneFor(remap);
+                case IList list when type.IsArray && type.GetArrayRank() == 1 || SerializedFields.IsList(type):
+                    var element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                    var items = list.Cast<object>().Select(item => CopyValue(item, remap, depth + 1))
+                        .Select(item => ReferenceEquals(item, Skip) ? (element.IsValueType ? Activator.CreateInstance(element) : null) : item).ToArray();
+                    if (type.IsArray)
+                    {
+                        var array = Array.CreateInstance(element, items.Length);
+                        Array.Copy(items, array, items.Length);
+                        return array;
+                    }
+
+                    var copy = (IList)Activator.CreateInstance(type);
+                    Array.ForEach(items, item => copy.Add(item));
+                    return copy;
             }
 
-            if (type.IsPrimitive || type.IsEnum || depth > 10)
+            if (depth > 10 || !type.IsValueType && !SerializedFields.IsSerializableComposite(type))
             {
-                return depth > 10 ? Skip : value;
+                return Skip;
             }
 
-            if (type.IsArray && type.GetArrayRank() == 1)
+            if (type.IsPrimitive || type.IsEnum || !SerializedFields.IsSerializableComposite(type))
             {
-                var array = (Array)value;
-                var element = type.GetElementType();
-                var copy = Array.CreateInstance(element, array.Length);
-                for (var i = 0; i < array.Length; i++)
-                {
-                    var item = CopyValue(array.GetValue(i), element, remap, depth + 1);
-                    copy.SetValue(ReferenceEquals(item, Skip) ? (element.IsValueType ? Activator.CreateInstance(element) : null) : item, i);
-                }
-
-                return copy;
+                return value;
             }
 
-            if (SerializedFields.IsList(type))
-            {
-                var element = type.GetGenericArguments()[0];
-                var copy = (IList)Activator.CreateInstance(type);
-                foreach (var entry in (IList)value)
-                {
-                    var item = CopyValue(entry, element, remap, depth + 1);
-                    copy.Add(ReferenceEquals(item, Skip) ? (element.IsValueType ? Activator.CreateInstance(element) : null) : item);
-                }
-
-                return copy;
-            }
-
-            if (SerializedFields.IsSerializableComposite(type))
-            {
-                // Structs: a boxed copy, then serialized members remapped; classes: a fresh instance.
-                var copy = type.IsValueType ? RuntimeHelpers.GetObjectValue(value) : SerializedFields.New(type);
-                CopyFields(value, copy, remap, depth + 1);
-                return copy;
-            }
-
-            return type.IsValueType ? value : Skip;
+            // Structs: a boxed copy with its serialized members redone; classes: a fresh instance.
+            var composite = type.IsValueType ? RuntimeHelpers.GetObjectValue(value) : SerializedFields.New(type);
+            CopyFields(value, composite, remap, depth + 1);
+            return composite;
         }
     }
 

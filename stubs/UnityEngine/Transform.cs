@@ -22,37 +22,13 @@ namespace UnityEngine
         {
         }
 
-        public Transform parent
-        {
-            get => _parent;
-            set => SetParent(value);
-        }
-
-        public Transform root
-        {
-            get
-            {
-                var t = this;
-                while (t._parent != null)
-                {
-                    t = t._parent;
-                }
-
-                return t;
-            }
-        }
+        public Transform parent { get => _parent; set => SetParent(value); }
+        public Transform root => _parent == null ? this : _parent.root;
 
         public int childCount => _children.Count;
 
-        public Transform GetChild(int index)
-        {
-            if (index < 0 || index >= _children.Count)
-            {
-                throw new UnityException("Transform child out of bounds");
-            }
-
-            return _children[index];
-        }
+        public Transform GetChild(int index) =>
+            index >= 0 && index < _children.Count ? _children[index] : throw new UnityException("Transform child out of bounds");
 
         public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
 
@@ -68,34 +44,15 @@ namespace UnityEngine
             siblings.Insert(Mathf.Clamp(index, 0, siblings.Count), this);
         }
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (var t = this; t != null; t = t._parent)
-            {
-                if (ReferenceEquals(t, parent))
-                {
-                    return true;
-                }
-            }
+        public bool IsChildOf(Transform parent) => ReferenceEquals(this, parent) || _parent != null && _parent.IsChildOf(parent);
 
-            return false;
-        }
-
+        // A child by name, or a path "a/b" of names below this transform.
         public Transform Find(string n)
         {
             var t = this;
-            foreach (var part in n.Split('/'))
+            foreach (var part in n.Split('/', System.StringSplitOptions.RemoveEmptyEntries))
             {
-                if (part.Length == 0)
-                {
-                    continue;
-                }
-
-                t = t._children.Find(c => c.gameObject.name == part);
-                if (t == null)
-                {
-                    return null;
-                }
+                t = t?._children.Find(c => c.gameObject.name == part);
             }
 
             return t;
@@ -108,11 +65,7 @@ namespace UnityEngine
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
-            if (parent == null)
-            {
-                parent = null;
-            }
-
+            parent = parent == null ? null : parent;
             if (ReferenceEquals(parent, _parent))
             {
                 return;
@@ -130,11 +83,7 @@ namespace UnityEngine
             var rotation = this.rotation;
             var scale = lossyScale;
             var oldRoot = root.gameObject;
-            if (_parent != null)
-            {
-                _parent._children.Remove(this);
-            }
-
+            _parent?._children.Remove(this);
             _parent = parent;
             if (parent != null)
             {

@@ -16,18 +16,18 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        [SerializeField] private float m_FillAmount = 1f;
+        [SerializeField] private float _fillAmount = 1f;
 
         [field: SerializeField] public Sprite sprite { get; set; }
-        public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
+        public float fillAmount { get => _fillAmount; set => _fillAmount = Mathf.Clamp01(value); }
         [field: SerializeField] public float alphaHitTestMinimumThreshold { get; set; }
     }
 
     public class Text : MaskableGraphic
     {
-        [SerializeField] private string m_Text = "";
+        [SerializeField] private string _text = "";
 
-        public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
+        public virtual string text { get => _text; set => _text = value ?? ""; }
     }
 
     public class Selectable : UIBehaviour
@@ -92,20 +92,20 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField] private string m_Text = "";
+        [SerializeField] private string _text = "";
 
         [field: SerializeField] public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         [field: SerializeField] public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 
         public string text
         {
-            get => m_Text;
+            get => _text;
             set
             {
                 value ??= "";
-                if (value != m_Text)
+                if (value != _text)
                 {
-                    m_Text = value;
+                    _text = value;
                     onValueChanged.Invoke(value);
                 }
             }
@@ -119,13 +119,13 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField] private float m_Value;
+        [SerializeField] private float _value;
 
         [field: SerializeField] public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         [field: SerializeField] public float minValue { get; set; }
         [field: SerializeField] public float maxValue { get; set; } = 1f;
         [field: SerializeField] public bool wholeNumbers { get; set; }
-        public virtual float value { get => m_Value; set => Set(value, true); }
+        public virtual float value { get => _value; set => Set(value, true); }
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
@@ -137,12 +137,12 @@ namespace UnityEngine.UI
                 v = Mathf.Round(v);
             }
 
-            if (v == m_Value)
+            if (v == _value)
             {
                 return;
             }
 
-            m_Value = v;
+            _value = v;
             if (notify)
             {
                 onValueChanged.Invoke(v);
