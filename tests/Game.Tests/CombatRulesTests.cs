@@ -138,14 +138,12 @@ namespace Game.Tests
             invader.Attack(Assassin, 0, 2);
             var shadowBoxer = invader.Attack(Assassin, 0, 3); // two ShadowBoxers next to it
             var endBoxer = invader.Attack(Assassin, 0, 4);
-            var invadingDefender = invader.Attack(Militia, 2, 1);
-            invader.Attack(Militia, 2, 0);
+            var invadingDefender = invader.Attack(Militia, 1, 4); // next to a defending Militia
             var defender = new Side();
-            defender.Block(Militia, 3, 2);
-            var guard = defender.Block(Militia, 3, 3);
-            defender.Block(Militia, 3, 4);
-            var defendingBoxer = defender.Block(Assassin, 0, 0);
-            defender.Block(Assassin, 0, 1);
+            defender.Block(Militia, 2, 2);
+            var guard = defender.Block(Militia, 2, 3); // (1, 6), two Defenders next to it
+            defender.Block(Militia, 2, 4);
+            var defendingBoxer = defender.Block(Assassin, 3, 4); // (0, 5), next to a ShadowBoxer
 
             var result = new CombatRunner(invader, defender).CalculateResults();
             (int, int) Stats(UnitDef u) => (FirstSnapshot(result, u).attack, FirstSnapshot(result, u).life);

@@ -26,20 +26,19 @@ namespace Game.Tests
         {
             var human = StartSoloGame();
             SetGold(human, 20);
-            var offer = human.BuyableUnits().First();
+            var (knight, archer) = (Unit(Knight), Unit(Archer)); // tiers 3 and 2
+            Offer(human, knight, archer);
 
-            human.TryBuyingUnit(offer);
-            Assert.Equal(20 - UnitDatabase.PriceFor(offer.Type), human.Gold);
-            Assert.Equal(offer, human.UnitsInHand.First());
-            Assert.DoesNotContain(offer, human.BuyableUnits());
+            human.TryBuyingUnit(knight);
+            Assert.Equal(20 - 3, human.Gold);
+            Assert.Equal(knight, human.UnitsInHand.First());
+            Assert.Equal(new[] { archer }, human.BuyableUnits());
 
             Advance(); // attack phase
-            var second = human.BuyableUnits().First();
-            var gold = human.Gold;
-            human.TryBuyingUnitToBattlefield(second, BattlefieldState.Type.Attack, 2, 0);
-            Assert.Equal(second, human.AttackerLaneState().UnitAt(2, 0));
-            Assert.Equal(gold - UnitDatabase.PriceFor(second.Type), human.Gold);
-            Assert.DoesNotContain(second, Hand(human));
+            human.TryBuyingUnitToBattlefield(archer, BattlefieldState.Type.Attack, 2, 0);
+            Assert.Equal(archer, human.AttackerLaneState().UnitAt(2, 0));
+            Assert.Equal(20 - 3 - 2, human.Gold);
+            Assert.Equal(new[] { knight }, Hand(human));
             Assert.Empty(Problems);
         }
 
@@ -143,23 +142,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SellingPaysTheSellPriceAndReturnsTheUnitToThePool()
-        {
-            var human = StartSoloGame();
-            SetGold(human, 10);
-            var pikeman = Offer(human, Unit(Pikeman, 2))[0];
-            human.TryBuyingUnit(pikeman);
-            var gold = human.Gold;
-            int PikemenInPool() => PoolContents(GamePool)[1].Count(t => t == Pikeman);
-            var pooled = PikemenInPool();
-
-            human.TrySellingUnit(pikeman);
-            Assert.Equal(gold + UnitDatabase.SellPrice(Pikeman, 2), human.Gold);
-            Assert.False(human.UnitOwned(pikeman));
-            Assert.Equal(pooled + 1, PikemenInPool());
-        }
-
-        [Fact]
         public void SellingFollowsThePhaseRules()
         {
             var human = StartSoloGame();
@@ -183,6 +165,23 @@ namespace Game.Tests
             human.TrySellingUnit(attacker);
             Assert.True(human.UnitOwned(attacker));
             Assert.Equal(gold, human.Gold);
+        }
+
+        [Fact]
+        public void SellingPaysTheSellPriceAndReturnsTheUnitToThePool()
+        {
+            var human = StartSoloGame();
+            SetGold(human, 10);
+            var pikeman = Offer(human, Unit(Pikeman, 2))[0];
+            human.TryBuyingUnit(pikeman);
+            var gold = human.Gold;
+            int Pooled() => PoolContents(GamePool)[1].Count(t => t == Pikeman);
+            var pooled = Pooled();
+
+            human.TrySellingUnit(pikeman);
+            Assert.Equal(gold + 5, human.Gold); // tier 2, level 2: 2 * 3 - 1
+            Assert.False(human.UnitOwned(pikeman));
+            Assert.Equal(pooled + 1, Pooled());
         }
 
         [Fact]

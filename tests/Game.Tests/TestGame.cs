@@ -21,9 +21,7 @@ namespace Game.Tests
     {
         private const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
-        /// <summary>
-        /// Every Exception and Error logged since the last Reset, as "Type: message".
-        /// </summary>
+        /// <summary>Every Exception and Error logged since the last Reset, as "Type: message".</summary>
         public static readonly List<string> Problems = new List<string>();
 
         public static IEnumerable<string> Exceptions => Problems.Where(p => p.StartsWith(nameof(LogType.Exception)));
@@ -107,17 +105,13 @@ namespace Game.Tests
             return LocalGameManager.Instance.PlayerState;
         }
 
-        /// <summary>
-        /// Deadlines are wall-clock times: push the current one away so only Advance moves on.
-        /// </summary>
+        /// <summary>Deadlines are wall-clock times: push the current one away so only Advance moves on.</summary>
         private static void Hold()
         {
             GameState.Instance.gamePhaseManager.nextRoundIn = DateTime.Now.AddHours(1);
         }
 
-        /// <summary>
-        /// The lock-in: skip to the next phase and run frames until the phase ticker changed it.
-        /// </summary>
+        /// <summary>The lock-in: skip to the next phase and run frames until the phase ticker changed it.</summary>
         public static GamePhaseManager.Phase Advance()
         {
             var from = CurrentPhase;
@@ -140,9 +134,7 @@ namespace Game.Tests
             return new UnitDef { Id = Guid.NewGuid(), Type = type, Level = level };
         }
 
-        /// <summary>
-        /// Replaces the player's market offers.
-        /// </summary>
+        /// <summary>Replaces the player's market offers.</summary>
         public static UnitDef[] Offer(PlayerState ps, params UnitDef[] units)
         {
             ps.SetAvailableUnits(units.ToList());
@@ -159,17 +151,13 @@ namespace Game.Tests
             return ps.UnitsInHand.Where(u => u.HasValue).Select(u => u.Value).ToList();
         }
 
-        /// <summary>
-        /// Total experience, from the level and the experience within it.
-        /// </summary>
+        /// <summary>Total experience, from the level and the experience within it.</summary>
         public static int Exp(PlayerState ps)
         {
             return (ps.Level > 1 ? GameConfig.ExperiencePerLevel[ps.Level - 2] : 0) + ps.ExpInThisLevel();
         }
 
-        /// <summary>
-        /// The unit types left in each tier of a pool (reflection: the pool keeps them private).
-        /// </summary>
+        /// <summary>The unit types left in each tier of a pool (reflection: the pool keeps them private).</summary>
         public static List<List<UnitType>> PoolContents(UnitPool pool)
         {
             var tiers = (List<List<UnitType>>)typeof(UnitPool).GetField("unitsPerLevel", Hidden).GetValue(pool);
@@ -188,17 +176,14 @@ namespace Game.Tests
         public readonly BattlefieldState Blockers = new BattlefieldState();
         public readonly List<RewardDef> RewardList = new List<RewardDef>();
 
-        public UnitDef Attack(UnitType type, int lane, int slot, int level = 1)
-        {
-            var unit = TestGame.Unit(type, level);
-            Attackers.PlaceUnit(lane, slot, unit);
-            return unit;
-        }
+        public UnitDef Attack(UnitType type, int lane, int slot, int level = 1) => Place(Attackers, type, lane, slot, level);
 
-        public UnitDef Block(UnitType type, int lane, int slot, int level = 1)
+        public UnitDef Block(UnitType type, int lane, int slot, int level = 1) => Place(Blockers, type, lane, slot, level);
+
+        private static UnitDef Place(BattlefieldState side, UnitType type, int lane, int slot, int level)
         {
             var unit = TestGame.Unit(type, level);
-            Blockers.PlaceUnit(lane, slot, unit);
+            side.PlaceUnit(lane, slot, unit);
             return unit;
         }
 

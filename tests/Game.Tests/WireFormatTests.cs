@@ -65,51 +65,17 @@ namespace Game.Tests
         private static IEnumerable<string> Describe(CombatResult r)
         {
             string Stat(string kind, UnitStatUpdate s) => $"{kind} {s.statType} {s.newValue} {s.unit}";
-            yield return $"{r.expForInvader} {r.expForDefender} {r.damageToDefender} {r.bonusGoldForInvader}";
-            foreach (var reward in r.RewardsGained)
-            {
-                yield return $"reward {reward.Type} {reward.Amount} {reward.Health}";
-            }
-
-            foreach (var t in r.turns)
-            {
-                yield return "turn";
-                foreach (var c in t.preMoveCasts)
-                {
-                    yield return $"cast {c.Source} {c.CastType} {string.Join(",", c.Targets)}";
-                }
-
-                foreach (var s in t.preMoveStatUpdates)
-                {
-                    yield return Stat("pre", s);
-                }
-
-                foreach (var c in t.unitStatChanges)
-                {
-                    var s = c.stats;
-                    yield return $"stats {c.Unit} {s.attack} {s.life} {s.armor} {s.range} {s.magicPower} {s.magicResistance} {s.manaPerTurn}";
-                }
-
-                foreach (var d in t.preMoveDeaths)
-                {
-                    yield return "death " + d;
-                }
-
-                foreach (var m in t.unitMoves)
-                {
-                    yield return $"move {m.unit} {m.From} {m.To}";
-                }
-
-                foreach (var a in t.unitAttacks)
-                {
-                    yield return $"attack {a.source} {a.target} {a.Damage} {a.TargetKilled} {a.TargetPosition}";
-                }
-
-                foreach (var s in t.postAttackStatChanges)
-                {
-                    yield return Stat("post", s);
-                }
-            }
+            return new[] { $"{r.expForInvader} {r.expForDefender} {r.damageToDefender} {r.bonusGoldForInvader}" }
+                .Concat(r.RewardsGained.Select(x => $"reward {x.Type} {x.Amount} {x.Health}"))
+                .Concat(r.turns.SelectMany(t => new[] { "turn" }
+                    .Concat(t.preMoveCasts.Select(c => $"cast {c.Source} {c.CastType} {string.Join(",", c.Targets)}"))
+                    .Concat(t.preMoveStatUpdates.Select(s => Stat("pre", s)))
+                    .Concat(t.unitStatChanges.Select(c => $"stats {c.Unit} {c.stats.attack} {c.stats.life} {c.stats.armor} " +
+                                                          $"{c.stats.range} {c.stats.magicPower} {c.stats.magicResistance} {c.stats.manaPerTurn}"))
+                    .Concat(t.preMoveDeaths.Select(d => "death " + d))
+                    .Concat(t.unitMoves.Select(m => $"move {m.unit} {m.From} {m.To}"))
+                    .Concat(t.unitAttacks.Select(a => $"attack {a.source} {a.target} {a.Damage} {a.TargetKilled} {a.TargetPosition}"))
+                    .Concat(t.postAttackStatChanges.Select(s => Stat("post", s)))));
         }
 
         /// <summary>
