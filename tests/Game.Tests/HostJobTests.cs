@@ -224,6 +224,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheAttackRewardShowsGreenOnceTheLanesWouldTakeIt()
+        {
+            PlaySolo();
+            Gesture("doubleclick Market/0");
+            LockIn();
+            var health = GameObject.Find("AttackRewards").GetComponentsInChildren<TMPro.TMP_Text>().Single(t => t.name == "HealthAmount");
+            Assert.Equal(Me.Rewards().Single().Health.ToString(), health.text);
+            Assert.Equal(Color.red, health.color);
+
+            Gesture("drag Hand/0 AttackLanes/0/0");
+            Gesture("wait 0.1");
+            Assert.Equal(Color.green, health.color);
+            Assert.Empty(TestGame.Problems);
+        }
+
+        [Fact]
         public void AClickedUnitShowsItsStatsAndSellsForItsPrice()
         {
             PlaySolo();
