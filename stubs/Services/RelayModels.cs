@@ -5,70 +5,29 @@ namespace Unity.Services.Relay.Models
 {
     public class RelayServer
     {
-        public RelayServer(string ipV4, int port)
-        {
-            IpV4 = ipV4;
-            Port = port;
-        }
-
-        public string IpV4 { get; }
-        public int Port { get; }
+        public string IpV4 { get; set; }
+        public int Port { get; set; }
     }
 
     public class Region
     {
-        public Region(string id, string description)
-        {
-            Id = id;
-            Description = description;
-        }
-
-        public string Id { get; }
-        public string Description { get; }
+        public string Id { get; set; }
+        public string Description { get; set; }
     }
 
     public class Allocation
     {
-        public Allocation(Guid allocationId, RelayServer relayServer, byte[] key, byte[] connectionData, byte[] allocationIdBytes,
-            string region)
-        {
-            AllocationId = allocationId;
-            RelayServer = relayServer;
-            Key = key;
-            ConnectionData = connectionData;
-            AllocationIdBytes = allocationIdBytes;
-            Region = region;
-        }
-
-        public Guid AllocationId { get; }
-        public RelayServer RelayServer { get; }
-        public byte[] Key { get; }
-        public byte[] ConnectionData { get; }
-        public byte[] AllocationIdBytes { get; }
-        public string Region { get; }
-        internal string JoinCode { get; set; }
+        public Guid AllocationId { get; set; }
+        public byte[] AllocationIdBytes { get; set; }
+        public RelayServer RelayServer { get; set; }
+        public byte[] Key { get; set; }
+        public byte[] ConnectionData { get; set; }
+        public string Region { get; set; }
     }
 
-    public class JoinAllocation
+    /// <summary>A client's allocation on the host's relay server (a plain class beside Allocation in the real SDK).</summary>
+    public class JoinAllocation : Allocation
     {
-        public JoinAllocation(Guid allocationId, RelayServer relayServer, byte[] key, byte[] connectionData, byte[] allocationIdBytes,
-            string region, byte[] hostConnectionData)
-        {
-            AllocationId = allocationId;
-            RelayServer = relayServer;
-            Key = key;
-            ConnectionData = connectionData;
-            AllocationIdBytes = allocationIdBytes;
-            Region = region;
-            HostConnectionData = hostConnectionData;
-        }
-
-        public Guid AllocationId { get; }
-        public RelayServer RelayServer { get; }
-        public byte[] Key { get; }
-        public byte[] ConnectionData { get; }
-        public byte[] AllocationIdBytes { get; }
-        public string Region { get; }
-        public byte[] HostConnectionData { get; }
+        public byte[] HostConnectionData { get; set; }
     }
 }
