@@ -102,17 +102,6 @@ public class DefenseRewardManager : BaseRewardManager
     /// </summary>
     public void setRewardedPreview(List<RewardDef> rewardsGained)
     {
-        foreach (var chest in RewardObjs)
-        {
-            var tooltip = chest.Value.GetComponent<TooltippableReward>();
-            if (rewardsGained.Contains(chest.Key))
-            {
-                tooltip.SetRewardHealthRed();
-            }
-            else
-            {
-                tooltip.SetRewardHealthGreen();
-            }
-        }
+        MarkRewards(rewardsGained, false);
     }
 }

@@ -73,18 +73,7 @@ public class RewardManager : BaseRewardManager
     /// </summary>
     public void setRewardedPreview(List<RewardDef> rewardsGained)
     {
-        foreach (var chest in RewardObjs)
-        {
-            var tooltip = chest.Value.GetComponent<TooltippableReward>();
-            if (rewardsGained.Contains(chest.Key))
-            {
-                tooltip.SetRewardHealthGreen();
-            }
-            else
-            {
-                tooltip.SetRewardHealthRed();
-            }
-        }
+        MarkRewards(rewardsGained, true);
     }
     
     /// <summary>

@@ -59,6 +59,25 @@ namespace Managers
             return unitObj;
         }
 
+        /// <summary>
+        /// Colours each placed reward's health green or red by whether the previewed attack takes it.
+        /// </summary>
+        protected void MarkRewards(List<RewardDef> rewardsGained, bool takenIsGreen)
+        {
+            foreach (var chest in RewardObjs)
+            {
+                var tooltip = chest.Value.GetComponent<TooltippableReward>();
+                if (rewardsGained.Contains(chest.Key) == takenIsGreen)
+                {
+                    tooltip.SetRewardHealthGreen();
+                }
+                else
+                {
+                    tooltip.SetRewardHealthRed();
+                }
+            }
+        }
+
         protected void ClearRewards()
         {
             // Only the chests' children are destroyed. The chests and their dictionary entries
