@@ -91,7 +91,7 @@ namespace Game.Tests
             Start();
             Gesture("click PlaySolo");
             Gesture("wait 0.5");
-            Hold();
+            TestGame.Hold();
         }
 
         /// <summary>
@@ -110,18 +110,10 @@ namespace Game.Tests
             }
 
             Gesture("wait 0.6");
-            Hold();
+            TestGame.Hold();
         }
 
         public static PlayerState Me => LocalGameManager.Instance.PlayerState;
-
-        /// <summary>
-        /// Phase deadlines are wall-clock times; push the current one away so only the lock-in moves on.
-        /// </summary>
-        private static void Hold()
-        {
-            GameState.Instance.gamePhaseManager.nextRoundIn = DateTime.Now.AddHours(1);
-        }
     }
 
     /// <summary>

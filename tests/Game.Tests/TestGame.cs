@@ -106,7 +106,7 @@ namespace Game.Tests
         }
 
         /// <summary>Deadlines are wall-clock times: push the current one away so only Advance moves on.</summary>
-        private static void Hold()
+        public static void Hold()
         {
             GameState.Instance.gamePhaseManager.nextRoundIn = DateTime.Now.AddHours(1);
         }
