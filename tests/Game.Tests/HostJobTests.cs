@@ -255,13 +255,17 @@ namespace Game.Tests
         public void ThreeAlikeCombineIntoOneUnitALevelHigher()
         {
             PlaySolo();
-            Me.AddGold(150);
-            var wanted = Cards("market")[0].Split(" tier")[0];
+            Me.AddGold(300);
+            Gesture("wait 0.1");
+            var market = Cards("market");
+            var wanted = (market.FirstOrDefault(c => c.EndsWith(" tier 1")) ?? market[0]).Split(" tier")[0];
             // Buy every offer of the wanted unit, refresh when there is none, until the hand holds a level 2 unit.
-            for (var i = 0; i < 50 && !Cards("hand").Any(c => c.Contains(" L2")); i++)
+            // The market draws one offer a frame, so each gesture waits for the whole market.
+            for (var i = 0; i < 100 && !Cards("hand").Any(c => c.Contains(" L2")); i++)
             {
                 var offer = Cards("market").FindIndex(o => o.StartsWith(wanted + " "));
                 Gesture(offer >= 0 ? $"doubleclick Market/{offer}" : "click Refresh");
+                Gesture("wait 0.1");
             }
 
             Assert.Equal(wanted.Replace(" L1", " L2 levelled-up"), Assert.Single(Cards("hand"), c => c != "-"));
