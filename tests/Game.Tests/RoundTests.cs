@@ -146,9 +146,10 @@ namespace Game.Tests
         public void ASoloGameAdvancedPhaseByPhaseEndsWithTheLastOneStanding()
         {
             // Two bots at the unit cap whose blockers always win can hold out for ever (about one
-            // game in seventy): such a game is set aside and another one played.
+            // game in seventy), and when everyone left falls in the same round nobody wins (about
+            // two in fifteen): such a game is set aside and another one played.
             var ended = false;
-            for (var game = 0; game < 3 && !ended; game++)
+            for (var game = 0; game < 5 && !ended; game++)
             {
                 StartSoloGame();
                 for (var step = 0; step < 1200 && CurrentPhase != Phase.Ended; step++)
