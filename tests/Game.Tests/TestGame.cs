@@ -77,15 +77,8 @@ namespace Game.Tests
         public static PlayerState StartSoloGame()
         {
             Reset();
-            var player = GameObject.CreatePrefab("Player");
-            player.AddComponent<NetworkObject>();
-            player.AddComponent<PlayerState>();
-            player.AddComponent<OpponentState>();
-            player.AddComponent<Player>();
-            var bot = GameObject.CreatePrefab("Bot");
-            bot.AddComponent<NetworkObject>();
-            bot.AddComponent<PlayerState>();
-            bot.AddComponent<OpponentState>();
+            // The host's player and bot prefabs.
+            Host.Prefabs.Create();
             // The end-of-game scenes the game loads additively; their content is the host's.
             SceneManager.RegisterScene("WinScene", () => { });
             SceneManager.RegisterScene("LossScene", () => { });
@@ -93,10 +86,10 @@ namespace Game.Tests
             var networkObject = new GameObject("NetworkManager");
             var networkManager = networkObject.AddComponent<NetworkManager>();
             networkObject.AddComponent<UnityTransport>();
-            networkManager.NetworkConfig.PlayerPrefab = player;
+            networkManager.NetworkConfig.PlayerPrefab = Host.Prefabs.Player;
             networkManager.StartHost();
             GameState.Instance.ExpectedRealPlayers = 1;
-            new GameObject("GameManager").AddComponent<GameManager>().aiPlayerPrefab = bot;
+            new GameObject("GameManager").AddComponent<GameManager>().aiPlayerPrefab = Host.Prefabs.Bot;
 
             FramesUntil(() => LocalGameManager.Instance.PlayerState != null &&
                               CurrentPhase == GamePhaseManager.Phase.Buy && State.allPlayerStates().Count == 8,
