@@ -40,7 +40,8 @@ namespace TimeLogic
         private bool IsDone => _cancelled || (_hasOwner && _owner == null);
 
         /// <summary>
-        /// A duration of zero or less fires on the next frame. A timer with an owner ends with it.
+        /// A new timer counts from the updater's next pass, which may come later in this frame; a
+        /// duration of zero or less fires on that pass. A timer with an owner ends with it.
         /// </summary>
         public static Timer Register(float duration, Action onComplete, Action<float> onUpdate = null,
             bool isLooped = false, bool useRealTime = false, MonoBehaviour autoDestroyOwner = null)

@@ -402,7 +402,6 @@ namespace combat
                     PathNode alreadyChecked = fullChecked.FirstOrDefault(e => e.pos.Equals(surPos));
                     if (alreadyChecked != null)
                     {
-                        // Lowering a stored distance here does not re-walk the nodes beyond it.
                         if (alreadyChecked.distance > possibleNewLowestDistance)
                         {
                             //Path is shorter if we go around like this

@@ -76,7 +76,7 @@ namespace model
         /// </summary>
         public void SwapUnits(UnitDef onField, UnitDef replacement)
         {
-            var slot = IndexOfUnit(onField) ?? throw new ArgumentException("Unit not on battlefield " + onField);
+            var slot = IndexOfUnit(onField);
             _lanes[slot.Item1][slot.Item2] = replacement;
             OnUnitAdded();
             OnLanesChanged();

@@ -3,8 +3,8 @@ using System;
 namespace model
 {
     /// <summary>
-    /// Makes the reward each player guards in a round. Higher levels give bigger rewards that are
-    /// harder to take and cost the defender more life.
+    /// Makes a player's reward for a round, drawn at that player's level; its opponent guards it.
+    /// Higher levels give bigger rewards that are harder to take and cost the defender more life.
     /// </summary>
     public class RewardPool
     {
