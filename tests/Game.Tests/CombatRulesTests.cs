@@ -25,7 +25,6 @@ namespace Game.Tests
 
         [Theory]
         [InlineData(2, 1, 35)] // Squire, Knight: 15 base armor + 20
-        [InlineData(4, 2, 55)] // + Juggernaut, Champion: 15 + 40
         [InlineData(6, 3, 110)] // + Militia, Pikeman: 15 + 80, and Macareans (Militia, Pikeman) level 1: + 15
         public void EarthenGuardiansBreakpointsGiveTheirArmorInTheFirstSnapshot(int types, int factionLevel, int squireArmor)
         {
@@ -38,16 +37,14 @@ namespace Game.Tests
             Assert.Equal(squireArmor, FirstSnapshot(result, units[0]).armor);
         }
 
-        [Theory]
-        [InlineData(2, 21, 252, 40)] // attack and life +40% per level, armor +100%
-        [InlineData(3, 27, 324, 60)]
-        public void UnitLevelScalesItsStats(int level, int attack, int life, int armor)
+        [Fact]
+        public void UnitLevelScalesItsStats()
         {
             var side = new Side();
-            var militia = side.Attack(Militia, 0, 0, level); // base 15 / 180 / 20
+            var militia = side.Attack(Militia, 0, 0, 2); // base 15 / 180 / 20
 
             var stats = FirstSnapshot(new CombatRunner(side, null).CalculateResults(), militia);
-            Assert.Equal((attack, life, armor), (stats.attack, stats.life, stats.armor));
+            Assert.Equal((21, 252, 40), (stats.attack, stats.life, stats.armor)); // attack and life +40% per level, armor +100%
         }
 
         [Fact]

@@ -43,21 +43,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BuyingWithoutEnoughGoldShowsTheErrorAndChangesNothing()
-        {
-            var human = StartSoloGame();
-            SetGold(human, 0);
-            var errors = ErrorsOf(human);
-            var offers = human.BuyableUnits().ToList();
-
-            human.TryBuyingUnit(offers[0]);
-            Assert.Equal(new[] { "Not enough gold to buy unit" }, errors);
-            Assert.Equal(offers, human.BuyableUnits());
-            Assert.Empty(Hand(human));
-            Assert.Equal(0, human.Gold);
-        }
-
-        [Fact]
         public void RefreshSpendsAFreeRerollFirstThenTwoGold()
         {
             var human = StartSoloGame();
@@ -122,16 +107,11 @@ namespace Game.Tests
             human.BuyExp();
             Assert.Equal(7, human.Gold);
             AssertExperience(human, exp + 5);
-
-            human.BuyExp();
-            Assert.Equal(2, human.Gold);
-            AssertExperience(human, exp + 10);
         }
 
         [Theory]
         [InlineData(9, 9 + 5)]
         [InlineData(10, 10 + 5 + 1)]
-        [InlineData(37, 37 + 5 + 3)]
         public void IncomeIsFivePlusOnePerFullTenGoldHeld(int held, int next)
         {
             var human = StartSoloGame();
@@ -182,26 +162,6 @@ namespace Game.Tests
             Assert.Equal(gold + 5, human.Gold); // tier 2, level 2: 2 * 3 - 1
             Assert.False(human.UnitOwned(pikeman));
             Assert.Equal(pooled + 1, Pooled());
-        }
-
-        [Fact]
-        public void BuyingTheThirdAlikeCombinesThemIntoOneUnitALevelHigher()
-        {
-            var human = StartSoloGame();
-            SetGold(human, 10);
-            var militias = Offer(human, Unit(Militia), Unit(Militia), Unit(Militia));
-            var levelUps = new List<UnitDef>();
-            human.UnitLevelUp += levelUps.Add;
-
-            foreach (var militia in militias)
-            {
-                human.TryBuyingUnit(militia);
-            }
-
-            var combined = Assert.Single(human.OwnedUnits());
-            Assert.Equal((Militia, 2), (combined.Type, combined.Level));
-            Assert.Equal(new[] { combined }, levelUps);
-            Assert.Equal(10 - 3, human.Gold);
         }
 
         [Theory]

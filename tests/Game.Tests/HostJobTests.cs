@@ -240,7 +240,7 @@ namespace Game.Tests
             Gesture("click Hand/0");
             Assert.True(Shown("UnitPreview") && Shown("UnitPreview/Sell"));
             Assert.Equal(unit, Text("UnitPreview/Name"));
-            Assert.Contains("Factions: ", Text("Stats"));
+            Assert.Contains("Factions: " + string.Join(", ", UnitDatabase.Instance.GetByType(Enum.Parse<UnitType>(unit)).factions), Text("Stats"));
             var price = int.Parse(Text("UnitPreview/Cost/Text"));
             var gold = Gold;
 
@@ -255,20 +255,17 @@ namespace Game.Tests
         public void ThreeAlikeCombineIntoOneUnitALevelHigher()
         {
             PlaySolo();
-            Me.AddGold(300);
-            Gesture("wait 0.1");
-            var market = Cards("market");
-            var wanted = (market.FirstOrDefault(c => c.EndsWith(" tier 1")) ?? market[0]).Split(" tier")[0];
-            // Buy every offer of the wanted unit, refresh when there is none, until the hand holds a level 2 unit.
+            TestGame.Offer(Me, TestGame.Unit(UnitType.Slinger), TestGame.Unit(UnitType.Slinger), TestGame.Unit(UnitType.Slinger));
             // The market draws one offer a frame, so each gesture waits for the whole market.
-            for (var i = 0; i < 100 && !Cards("hand").Any(c => c.Contains(" L2")); i++)
+            Gesture("wait 0.1");
+            for (var i = 0; i < 3; i++)
             {
-                var offer = Cards("market").FindIndex(o => o.StartsWith(wanted + " "));
-                Gesture(offer >= 0 ? $"doubleclick Market/{offer}" : "click Refresh");
+                Gesture("doubleclick Market/0");
                 Gesture("wait 0.1");
             }
 
-            Assert.Equal(wanted.Replace(" L1", " L2 levelled-up"), Assert.Single(Cards("hand"), c => c != "-"));
+            Assert.Equal("Slinger L2 levelled-up", Assert.Single(Cards("hand"), c => c != "-"));
+            Assert.Equal(5 - 3, Gold);
             Assert.Empty(TestGame.Problems);
         }
 
@@ -298,10 +295,14 @@ namespace Game.Tests
             LockIn();
             Gesture("drag Hand/0 AttackLanes/0/0");
             Gesture("drag Hand/1 AttackLanes/1/0");
-            // The opponent blocks lane 0 (its lane 3 faces it) with one of its units and sends nothing else.
+            // The opponent blocks lane 0 (its lane 3 faces it) with one of its units, and a Reaper
+            // comes down this player's unguarded lanes.
             var opponent = Me.OpponentState.RealState;
             opponent.AI = null;
             opponent.TrySendUnitToLane(opponent.OwnedUnits().First(), BattlefieldState.Type.Block, 3, 0);
+            TestGame.SetGold(opponent, 5);
+            var reaper = TestGame.Offer(opponent, TestGame.Unit(UnitType.Reaper))[0];
+            opponent.TryBuyingUnitToBattlefield(reaper, BattlefieldState.Type.Attack, 3, 4);
             LockIn();
             LockIn();
             var replay = "";
@@ -318,6 +319,8 @@ namespace Game.Tests
             LockIn();
             Assert.True(Shown("NotificationMessagePanel"));
             Assert.Equal("Combat finished", Text("Title"));
+            var lost = int.Parse(Regex.Match(Text("Body"), @"(\d+) life lost").Groups[1].Value);
+            Assert.Matches($@"(?m)^  \d: \S+  life {40 - lost}  .*\(you\)", Showing);
             Assert.Empty(TestGame.Problems);
         }
 
@@ -359,6 +362,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheLastOneStandingWinsAndTheHostShutsDown()
+        {
+            PlaySolo();
+            LockIn();
+            LockIn();
+            LockIn();
+            foreach (var other in TestGame.State.allPlayerStates().Where(p => p != Me))
+            {
+                other.takeDamage(other.Life);
+            }
+
+            TestGame.State.skipToNextPhase();
+            Gesture("wait 0.6");
+            Assert.StartsWith("== screen: BattlefieldScene + WinScene", Showing);
+            Assert.Equal("You won!", Text("WinText"));
+
+            TestGame.State.skipToNextPhase();
+            Gesture("wait 0.6");
+            Assert.False(Unity.Netcode.NetworkManager.Singleton.IsListening);
+            Assert.Equal(new[] { "Error: Stopping host" }, TestGame.Problems);
+        }
+
+        [Fact]
         public void BotsSendTheirUnitsIntoTheLanes()
         {
             PlaySolo();
@@ -373,7 +399,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SettingsAreSavedAppliedAndRememberedNextStart()
+        public void SettingsAreRememberedThePauseMenuQuitsAndMessagesHideOnTime()
         {
             Start(freshPrefs: true);
             Gesture("slide Master 0.3");
@@ -391,14 +417,11 @@ namespace Game.Tests
             Assert.StartsWith("[Windowed]", Text("WindowMode"));
             Assert.True(Mixer().GetFloat("MasterVolume", out volume));
             Assert.Equal(20 * Math.Log10(0.3), volume, 3);
-            Assert.Empty(TestGame.Problems);
             File.Delete(PlayerPrefs.FilePath);
-        }
 
-        [Fact]
-        public void EscapeTogglesThePauseMenuQuitQuitsAndMessagesHideOnTime()
-        {
-            PlaySolo();
+            Gesture("click PlaySolo");
+            Gesture("wait 0.5");
+            TestGame.Hold();
             var quit = false;
             Action onQuit = () => quit = true;
             Application.quitting += onQuit;

@@ -114,6 +114,7 @@ namespace Game.Tests
             Gesture("click Host");
             Assert.DoesNotContain("Start", Line("disabled: ").Substring(10).Split(", "));
             Assert.Equal("Number of Players: 1", Text("PlayersTicker"));
+            Assert.Equal("connected", Text("ConnectionState"));
             Gesture("click Start");
             Assert.StartsWith("== screen: BattlefieldScene", Showing);
             Assert.True(NetworkManager.Singleton.IsHost);

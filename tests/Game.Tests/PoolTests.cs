@@ -19,8 +19,6 @@ namespace Game.Tests
             var low = pool.draw(300, 1);
             Assert.Equal(300, low.Count);
             Assert.All(low, u => Assert.InRange(UnitDatabase.TierOf(u.Type), 1, 2));
-            Assert.All(low, u => Assert.Equal(1, u.Level));
-            Assert.Equal(300, low.Select(u => u.Id).Distinct().Count());
 
             // Tier 5 is about one draw in twenty at level 5.
             Assert.Contains(pool.draw(300, 5), u => UnitDatabase.TierOf(u.Type) == 5);

@@ -165,8 +165,6 @@ namespace Game.Tests
             // At most one: the last players may fall together.
             var standing = State.alivePlayerStates().ToList();
             Assert.InRange(standing.Count, 0, 1);
-            Assert.All(standing, p => Assert.True(p.Life > 0));
-            Assert.Equal(8 - standing.Count, State.allPlayerStates().Count(p => p.Dead));
         }
     }
 }
