@@ -394,7 +394,10 @@ namespace Game.Tests
             }
 
             Assert.StartsWith("Block Phase", Text("TimeBar/Text"));
-            Assert.Matches(@"\w+ L\d", Board("Invaders"));
+            // Each card in a bot's hand is played on a coin flip, so one bot may send nothing; all seven together do.
+            var bots = TestGame.State.allPlayerStates().Where(p => p.isAI()).ToList();
+            Assert.Contains(bots, b => b.AttackerLaneState().AllUnits().Any());
+            Assert.All(Me.OpponentState.RealState.AttackerLaneState().AllUnits(), u => Assert.Contains($"{u.Type} L{u.Level}", Board("Invaders")));
             Assert.Empty(TestGame.Problems);
         }
 
