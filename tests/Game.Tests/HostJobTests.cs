@@ -290,6 +290,10 @@ namespace Game.Tests
         public void CombatReplaysOnTheBoardsAndEndsWithASummary()
         {
             PlaySolo();
+            // Two Reapers: strong enough to beat any first-round blocker and take the chest.
+            TestGame.SetGold(Me, 10);
+            TestGame.Offer(Me, TestGame.Unit(UnitType.Reaper), TestGame.Unit(UnitType.Reaper));
+            Gesture("wait 0.1");
             Gesture("doubleclick Market/0");
             Gesture("doubleclick Market/0");
             LockIn();
