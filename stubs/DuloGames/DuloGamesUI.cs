@@ -74,8 +74,6 @@ namespace DuloGames.UI
         public ChangeEvent onChange = new ChangeEvent();
         [SerializeField] private int _selectedIndex = -1;
 
-        public int selectedOptionIndex => _selectedIndex;
-
         // Setting the value selects that option quietly; SelectOptionByIndex is the user's choice and raises onChange.
         public string value
         {

@@ -13,11 +13,8 @@ namespace Unity.Netcode
         bool IsReader { get; }
         bool IsWriter { get; }
         FastBufferReader GetFastBufferReader();
-        FastBufferWriter GetFastBufferWriter();
         void SerializeValue<T>(ref T value) where T : unmanaged;
         void SerializeValue<T>(ref T[] array) where T : unmanaged;
-        void SerializeValue(ref string s, bool oneByteChars = false);
-        void SerializeNetworkSerializable<T>(ref T value) where T : INetworkSerializable, new();
     }
 
     /// <summary>One serialization routine for both directions: the wrapped reader or writer decides.</summary>
@@ -35,20 +32,10 @@ namespace Unity.Netcode
 
         public FastBufferReader GetFastBufferReader() => _implementation.GetFastBufferReader();
 
-        public FastBufferWriter GetFastBufferWriter() => _implementation.GetFastBufferWriter();
-
         public void SerializeValue<T>(ref T value) where T : unmanaged => _implementation.SerializeValue(ref value);
 
         /// <summary>An int length, then the elements; reading makes a new array.</summary>
         public void SerializeValue<T>(ref T[] array) where T : unmanaged => _implementation.SerializeValue(ref array);
-
-        public void SerializeValue(ref string s, bool oneByteChars = false) => _implementation.SerializeValue(ref s, oneByteChars);
-
-        /// <summary>Reading makes a new T and lets it fill itself in.</summary>
-        public void SerializeNetworkSerializable<T>(ref T value) where T : INetworkSerializable, new()
-        {
-            _implementation.SerializeNetworkSerializable(ref value);
-        }
     }
 
     public struct BufferSerializerWriter : IReaderWriter
@@ -63,21 +50,11 @@ namespace Unity.Netcode
         public bool IsReader => false;
         public bool IsWriter => true;
 
-        public FastBufferReader GetFastBufferReader() =>
-            throw new InvalidOperationException("Cannot retrieve a FastBufferReader from a serializer where IsReader = false");
-
-        public FastBufferWriter GetFastBufferWriter() => _writer;
+        public FastBufferReader GetFastBufferReader() => throw new InvalidOperationException("A writing serializer has no reader");
 
         public void SerializeValue<T>(ref T value) where T : unmanaged => _writer.WriteValueSafe(in value);
 
         public void SerializeValue<T>(ref T[] array) where T : unmanaged => _writer.WriteValueSafe(array);
-
-        public void SerializeValue(ref string s, bool oneByteChars = false) => _writer.WriteValueSafe(s, oneByteChars);
-
-        public void SerializeNetworkSerializable<T>(ref T value) where T : INetworkSerializable, new()
-        {
-            value.NetworkSerialize(new BufferSerializer<BufferSerializerWriter>(this));
-        }
     }
 
     public struct BufferSerializerReader : IReaderWriter
@@ -94,19 +71,8 @@ namespace Unity.Netcode
 
         public FastBufferReader GetFastBufferReader() => _reader;
 
-        public FastBufferWriter GetFastBufferWriter() =>
-            throw new InvalidOperationException("Cannot retrieve a FastBufferWriter from a serializer where IsWriter = false");
-
         public void SerializeValue<T>(ref T value) where T : unmanaged => _reader.ReadValueSafe(out value);
 
         public void SerializeValue<T>(ref T[] array) where T : unmanaged => _reader.ReadValueSafe(out array);
-
-        public void SerializeValue(ref string s, bool oneByteChars = false) => _reader.ReadValueSafe(out s, oneByteChars);
-
-        public void SerializeNetworkSerializable<T>(ref T value) where T : INetworkSerializable, new()
-        {
-            value = new T();
-            value.NetworkSerialize(new BufferSerializer<BufferSerializerReader>(this));
-        }
     }
 }

@@ -7,14 +7,10 @@ namespace Unity.Collections
 {
     public enum Allocator
     {
-        Invalid = 0,
-        None = 1,
-        Temp = 2,
-        TempJob = 3,
-        Persistent = 4
+        Temp
     }
 
-    public struct FixedString32Bytes : IEquatable<FixedString32Bytes>
+    public struct FixedString32Bytes
     {
         public const int UTF8MaxLengthInBytes = 29;
 
@@ -40,17 +36,12 @@ namespace Unity.Collections
             var count = Encoding.UTF8.GetByteCount(source);
             if (count > UTF8MaxLengthInBytes)
             {
-                throw new ArgumentException($"FixedString32Bytes: Truncation while copying \"{source}\"");
+                throw new ArgumentException($"\"{source}\" is longer than {UTF8MaxLengthInBytes} UTF-8 bytes");
             }
 
             Encoding.UTF8.GetBytes(source, _bytes);
             _length = (ushort)count;
         }
-
-        public int Length => _length;
-        public int Capacity => UTF8MaxLengthInBytes;
-        public bool IsEmpty => _length == 0;
-        public string Value => ToString();
 
         public static implicit operator FixedString32Bytes(string b) => new FixedString32Bytes(b);
 
@@ -59,20 +50,5 @@ namespace Unity.Collections
             ReadOnlySpan<byte> bytes = _bytes;
             return Encoding.UTF8.GetString(bytes.Slice(0, _length));
         }
-
-        public bool Equals(FixedString32Bytes other)
-        {
-            ReadOnlySpan<byte> mine = _bytes;
-            ReadOnlySpan<byte> theirs = other._bytes;
-            return _length == other._length && mine.Slice(0, _length).SequenceEqual(theirs.Slice(0, _length));
-        }
-
-        public override bool Equals(object obj) => obj is FixedString32Bytes other && Equals(other) || obj is string s && ToString() == s;
-
-        public override int GetHashCode() => ToString().GetHashCode();
-
-        public static bool operator ==(FixedString32Bytes a, FixedString32Bytes b) => a.Equals(b);
-
-        public static bool operator !=(FixedString32Bytes a, FixedString32Bytes b) => !a.Equals(b);
     }
 }

@@ -13,10 +13,9 @@ namespace Unity.Netcode
         public int Position;
         public int Length;
         public int MaxCapacity;
-        public bool Disposed;
     }
 
-    public struct FastBufferWriter : IDisposable
+    public struct FastBufferWriter
     {
         private BufferState _state;
 
@@ -31,20 +30,7 @@ namespace Unity.Netcode
             _state = new BufferState { Data = new byte[size], MaxCapacity = Math.Max(size, maxSize) };
         }
 
-        public bool IsInitialized => _state != null;
-        public int Position => State.Position;
-        public int Length => State.Length;
-        public int Capacity => State.Data.Length;
-        public int MaxCapacity => State.MaxCapacity;
-
         private BufferState State => FastBufferReader.Check(_state, nameof(FastBufferWriter));
-
-        public void Seek(int where)
-        {
-            var state = State;
-            state.Length = Math.Max(state.Length, state.Position);
-            state.Position = Math.Clamp(where, 0, state.Length);
-        }
 
         public void WriteValueSafe<T>(ref readonly T value) where T : unmanaged
         {
@@ -61,35 +47,7 @@ namespace Unity.Netcode
             bytes.CopyTo(span.Slice(sizeof(int)));
         }
 
-        /// <summary>Writes the char count as a uint, then each char as two bytes (one byte when oneByteChars).</summary>
-        public void WriteValueSafe(string s, bool oneByteChars = false)
-        {
-            ArgumentNullException.ThrowIfNull(s);
-            var span = Reserve(sizeof(uint) + s.Length * (oneByteChars ? 1 : 2));
-            MemoryMarshal.Write(span, (uint)s.Length);
-            for (var i = 0; i < s.Length; i++)
-            {
-                if (oneByteChars)
-                {
-                    span[sizeof(uint) + i] = (byte)s[i];
-                }
-                else
-                {
-                    MemoryMarshal.Write(span.Slice(sizeof(uint) + 2 * i), (ushort)s[i]);
-                }
-            }
-        }
-
         public byte[] ToArray() => State.Data.AsSpan(0, State.Length).ToArray();
-
-        public void Dispose()
-        {
-            if (_state != null)
-            {
-                _state.Disposed = true;
-                _state.Data = null;
-            }
-        }
 
         private Span<byte> Reserve(int count)
         {
@@ -113,7 +71,7 @@ namespace Unity.Netcode
         }
     }
 
-    public struct FastBufferReader : IDisposable
+    public struct FastBufferReader
     {
         private BufferState _state;
 
@@ -131,16 +89,10 @@ namespace Unity.Netcode
         {
         }
 
-        public bool IsInitialized => _state != null;
         public int Position => State.Position;
         public int Length => State.Length;
 
         private BufferState State => Check(_state, nameof(FastBufferReader));
-
-        public void Seek(int where)
-        {
-            State.Position = Math.Clamp(where, 0, State.Length);
-        }
 
         public void ReadValueSafe<T>(out T value) where T : unmanaged
         {
@@ -158,36 +110,6 @@ namespace Unity.Netcode
 
             array = new T[count];
             Take(count * Unsafe.SizeOf<T>()).CopyTo(MemoryMarshal.AsBytes(array.AsSpan()));
-        }
-
-        public void ReadValueSafe(out string s, bool oneByteChars = false)
-        {
-            ReadValueSafe(out uint count);
-            var charSize = oneByteChars ? 1 : 2;
-            if (count * (long)charSize > State.Length - State.Position)
-            {
-                throw new OverflowException("Reading past the end of the buffer");
-            }
-
-            var bytes = Take((int)count * charSize);
-            var chars = new char[count];
-            for (var i = 0; i < chars.Length; i++)
-            {
-                chars[i] = oneByteChars ? (char)bytes[i] : (char)MemoryMarshal.Read<ushort>(bytes.Slice(2 * i));
-            }
-
-            s = new string(chars);
-        }
-
-        public byte[] ToArray() => State.Data.AsSpan(0, State.Length).ToArray();
-
-        public void Dispose()
-        {
-            if (_state != null)
-            {
-                _state.Disposed = true;
-                _state.Data = null;
-            }
         }
 
         private ReadOnlySpan<byte> Take(int count)
@@ -208,11 +130,6 @@ namespace Unity.Netcode
             if (state == null)
             {
                 throw new InvalidOperationException(type + " is not initialized");
-            }
-
-            if (state.Disposed)
-            {
-                throw new ObjectDisposedException(type);
             }
 
             return state;

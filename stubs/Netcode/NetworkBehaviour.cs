@@ -1,4 +1,4 @@
-// Stand-in for Unity Netcode's NetworkBehaviour and NetworkBehaviourReference: ownership and role flags read from the object's NetworkObject and the NetworkManager.
+// Stand-in for Unity Netcode's NetworkBehaviour and NetworkBehaviourReference: ownership read from the object's NetworkObject.
 using System;
 using UnityEngine;
 
@@ -24,12 +24,7 @@ namespace Unity.Netcode
             }
         }
 
-        public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
-        public bool IsClient => NetworkManager != null && NetworkManager.IsClient;
-        public bool IsHost => NetworkManager != null && NetworkManager.IsHost;
         public bool IsOwner => NetworkObject != null && NetworkObject.IsOwner;
-        public bool IsLocalPlayer => NetworkObject != null && NetworkObject.IsLocalPlayer;
-        public bool IsSpawned => NetworkObject != null && NetworkObject.IsSpawned;
         public ulong OwnerClientId => NetworkObject != null ? NetworkObject.OwnerClientId : NetworkManager.ServerClientId;
 
         public virtual void OnNetworkSpawn()
@@ -54,11 +49,6 @@ namespace Unity.Netcode
             }
 
             _behaviour = networkBehaviour;
-        }
-
-        public bool TryGet(out NetworkBehaviour networkBehaviour, NetworkManager networkManager = null)
-        {
-            return TryGet<NetworkBehaviour>(out networkBehaviour, networkManager);
         }
 
         public bool TryGet<T>(out T networkBehaviour, NetworkManager networkManager = null) where T : NetworkBehaviour

@@ -4,19 +4,9 @@ using System.Collections.Generic;
 
 namespace Unity.Netcode
 {
+    /// <summary>No handler reads what changed, so the event carries nothing.</summary>
     public struct NetworkListEvent<T>
     {
-        public enum EventType : byte
-        {
-            Add,
-            Remove,
-            Clear,
-            Full
-        }
-
-        public EventType Type;
-        public T Value;
-        public int Index;
     }
 
     public class NetworkList<T> : NetworkVariableBase where T : unmanaged, IEquatable<T>
@@ -27,12 +17,7 @@ namespace Unity.Netcode
 
         private readonly List<T> _list = new List<T>();
 
-        public NetworkList()
-        {
-        }
-
-        public NetworkList(IEnumerable<T> values = null, NetworkVariableReadPermission readPerm = NetworkVariableReadPermission.Everyone)
-            : base(readPerm)
+        public NetworkList(IEnumerable<T> values = null)
         {
             if (values != null)
             {
@@ -52,7 +37,7 @@ namespace Unity.Netcode
         public void Add(T item)
         {
             _list.Add(item);
-            Changed(NetworkListEvent<T>.EventType.Add, _list.Count - 1, item);
+            Changed();
         }
 
         public bool Contains(T item) => _list.Contains(item);
@@ -66,14 +51,14 @@ namespace Unity.Netcode
             }
 
             _list.RemoveAt(index);
-            Changed(NetworkListEvent<T>.EventType.Remove, index, item);
+            Changed();
             return true;
         }
 
         public void Clear()
         {
             _list.Clear();
-            Changed(NetworkListEvent<T>.EventType.Clear, 0, default);
+            Changed();
         }
 
         /// <summary>Deltas carry the whole list.</summary>
@@ -93,7 +78,7 @@ namespace Unity.Netcode
             }
         }
 
-        /// <summary>Replaces the contents and raises one Full event.</summary>
+        /// <summary>Replaces the contents and raises one event.</summary>
         public override void ReadField(FastBufferReader reader)
         {
             _list.Clear();
@@ -104,7 +89,7 @@ namespace Unity.Netcode
                 _list.Add(item);
             }
 
-            OnListChanged?.Invoke(new NetworkListEvent<T> { Type = NetworkListEvent<T>.EventType.Full });
+            Changed();
         }
 
         public override void ReadDelta(FastBufferReader reader, bool keepDirtyDelta)
@@ -112,10 +97,6 @@ namespace Unity.Netcode
             ReadField(reader);
         }
 
-        private void Changed(NetworkListEvent<T>.EventType type, int index, T value)
-        {
-            SetDirty(true);
-            OnListChanged?.Invoke(new NetworkListEvent<T> { Type = type, Index = index, Value = value });
-        }
+        private void Changed() => OnListChanged?.Invoke(new NetworkListEvent<T>());
     }
 }

@@ -15,19 +15,12 @@ namespace Unity.Netcode
 
     public class NetworkClient
     {
-        public ulong ClientId;
-        public NetworkObject PlayerObject;
     }
 
     public enum SceneEventProgressStatus
     {
-        None,
         Started,
-        SceneNotLoaded,
-        SceneEventInProgress,
         InvalidSceneName,
-        SceneFailedVerification,
-        InternalNetcodeError,
         ServerOnlyAction
     }
 
@@ -45,7 +38,7 @@ namespace Unity.Netcode
         {
             if (!_networkManager.IsServer)
             {
-                Debug.LogError("Only server can start a scene event!");
+                Debug.LogError("Only the server loads scenes for everyone");
                 return SceneEventProgressStatus.ServerOnlyAction;
             }
 
@@ -72,7 +65,6 @@ namespace Unity.Netcode
 
         private readonly Dictionary<ulong, NetworkClient> _connectedClients = new Dictionary<ulong, NetworkClient>();
         private readonly List<NetworkObject> _spawnedObjects = new List<NetworkObject>();
-        private ulong _nextObjectId = 1;
 
         public bool IsServer { get; private set; }
         public bool IsClient { get; private set; }
@@ -113,7 +105,7 @@ namespace Unity.Netcode
         {
             if (IsListening)
             {
-                Debug.LogWarning("Cannot start host while an instance is already running");
+                Debug.LogWarning("Already started: shut down before starting the host");
                 return false;
             }
 
@@ -123,8 +115,7 @@ namespace Unity.Netcode
             IsConnectedClient = true;
             LocalClientId = ServerClientId;
             SceneManager = new NetworkSceneManager(this);
-            var client = new NetworkClient { ClientId = ServerClientId };
-            _connectedClients[ServerClientId] = client;
+            _connectedClients[ServerClientId] = new NetworkClient();
 
             if (NetworkConfig.PlayerPrefab != null)
             {
@@ -136,7 +127,6 @@ namespace Unity.Netcode
                 else
                 {
                     player.SpawnAsPlayerObject(ServerClientId);
-                    client.PlayerObject = player;
                 }
             }
 
@@ -148,7 +138,7 @@ namespace Unity.Netcode
         {
             if (IsListening)
             {
-                Debug.LogWarning("Cannot start client while an instance is already running");
+                Debug.LogWarning("Already started: shut down before starting a client");
                 return false;
             }
 
@@ -183,7 +173,6 @@ namespace Unity.Netcode
 
         internal void Register(NetworkObject networkObject)
         {
-            networkObject.NetworkObjectId = _nextObjectId++;
             _spawnedObjects.Add(networkObject);
         }
 

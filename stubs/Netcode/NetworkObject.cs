@@ -28,14 +28,11 @@ namespace Unity.Netcode
     public sealed class NetworkObject : MonoBehaviour
     {
         public NetworkManager NetworkManager => NetworkManager.Singleton;
-        public ulong NetworkObjectId { get; internal set; }
         public ulong OwnerClientId { get; internal set; }
         public bool IsSpawned { get; internal set; }
         public bool IsPlayerObject { get; internal set; }
-        public bool DestroyWithScene { get; private set; }
         public bool IsOwner => NetworkManager != null && OwnerClientId == NetworkManager.LocalClientId;
         public bool IsLocalPlayer => IsPlayerObject && IsOwner;
-        public bool IsOwnedByServer => OwnerClientId == NetworkManager.ServerClientId;
 
         /// <summary>Server only: spawns with the server as owner.</summary>
         public void Spawn(bool destroyWithScene = false)
@@ -43,29 +40,9 @@ namespace Unity.Netcode
             SpawnInternal(NetworkManager.ServerClientId, false, destroyWithScene);
         }
 
-        public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false)
-        {
-            SpawnInternal(clientId, false, destroyWithScene);
-        }
-
         public void SpawnAsPlayerObject(ulong clientId, bool destroyWithScene = false)
         {
             SpawnInternal(clientId, true, destroyWithScene);
-        }
-
-        /// <summary>Calls OnNetworkDespawn on the behaviours, then destroys the GameObject when destroy.</summary>
-        public void Despawn(bool destroy = true)
-        {
-            if (!IsSpawned)
-            {
-                throw new SpawnStateException("Object is not spawned");
-            }
-
-            DespawnInternal();
-            if (destroy)
-            {
-                Destroy(gameObject);
-            }
         }
 
         internal void DespawnInternal()
@@ -95,12 +72,12 @@ namespace Unity.Netcode
             var manager = NetworkManager;
             if (manager == null || !manager.IsListening)
             {
-                throw new NotListeningException("NetworkManager is not listening, start a server or host before spawning objects");
+                throw new NotListeningException("Start the host before spawning");
             }
 
             if (!manager.IsServer)
             {
-                throw new NotServerException("Only server can spawn NetworkObjects");
+                throw new NotServerException("Spawning is for the server");
             }
 
             if (IsSpawned)
@@ -110,7 +87,6 @@ namespace Unity.Netcode
 
             OwnerClientId = ownerClientId;
             IsPlayerObject = playerObject;
-            DestroyWithScene = destroyWithScene;
             IsSpawned = true;
             manager.Register(this);
             if (!destroyWithScene)

@@ -1,4 +1,4 @@
-// Stand-in for Unity Netcode's NetworkVariableBase and NetworkVariable<T>: a dirty-tracked value with change events, written and read through the fast buffers.
+// Stand-in for Unity Netcode's NetworkVariableBase and NetworkVariable<T>: a value with change events, written and read through the fast buffers.
 using System;
 using System.Runtime.InteropServices;
 
@@ -6,31 +6,23 @@ namespace Unity.Netcode
 {
     public enum NetworkVariableReadPermission
     {
-        Everyone,
-        Owner
+        Everyone
     }
 
-    public abstract class NetworkVariableBase : IDisposable
+    /// <summary>Nothing is sent from this process, so the dirty flag is not kept.</summary>
+    public abstract class NetworkVariableBase
     {
-        public readonly NetworkVariableReadPermission ReadPerm;
-        private bool _isDirty;
-
         protected NetworkVariableBase(NetworkVariableReadPermission readPermIn = NetworkVariableReadPermission.Everyone)
         {
-            ReadPerm = readPermIn;
         }
 
         public virtual void SetDirty(bool isDirty)
         {
-            _isDirty = isDirty;
         }
 
         public virtual void ResetDirty()
         {
-            _isDirty = false;
         }
-
-        public virtual bool IsDirty() => _isDirty;
 
         public abstract void WriteDelta(FastBufferWriter writer);
 
@@ -39,10 +31,6 @@ namespace Unity.Netcode
         public abstract void ReadField(FastBufferReader reader);
 
         public abstract void ReadDelta(FastBufferReader reader, bool keepDirtyDelta);
-
-        public virtual void Dispose()
-        {
-        }
     }
 
     public class NetworkVariable<T> : NetworkVariableBase where T : unmanaged
@@ -54,13 +42,12 @@ namespace Unity.Netcode
 
         private T _value;
 
-        public NetworkVariable(T value = default, NetworkVariableReadPermission readPerm = NetworkVariableReadPermission.Everyone)
-            : base(readPerm)
+        public NetworkVariable(T value = default)
         {
             _value = value;
         }
 
-        /// <summary>Setting a bitwise-equal value does nothing; a different one marks dirty and raises OnValueChanged.</summary>
+        /// <summary>Setting a bitwise-equal value does nothing; a different one raises OnValueChanged.</summary>
         public virtual T Value
         {
             get => _value;
@@ -71,7 +58,6 @@ namespace Unity.Netcode
                     return;
                 }
 
-                SetDirty(true);
                 var previous = _value;
                 _value = value;
                 OnValueChanged?.Invoke(previous, _value);
@@ -98,11 +84,6 @@ namespace Unity.Netcode
         {
             var previous = _value;
             reader.ReadValueSafe(out _value);
-            if (keepDirtyDelta)
-            {
-                SetDirty(true);
-            }
-
             OnValueChanged?.Invoke(previous, _value);
         }
 

@@ -7,7 +7,6 @@ namespace Unity.Services.Authentication
 {
     public interface IAuthenticationService
     {
-        bool IsSignedIn { get; }
         string PlayerId { get; }
         Task SignInAnonymouslyAsync();
         void SignOut(bool clearCredentials = false);
@@ -15,7 +14,7 @@ namespace Unity.Services.Authentication
 
     public class AuthenticationException : RequestFailedException
     {
-        public AuthenticationException(int errorCode, string message) : base(errorCode, message)
+        public AuthenticationException(string message) : base(message)
         {
         }
     }
@@ -24,21 +23,20 @@ namespace Unity.Services.Authentication
     {
         private static readonly LocalAuthentication _instance = new LocalAuthentication();
 
-        /// <summary>Throws until UnityServices.InitializeAsync has run, as the real service does.</summary>
+        /// <summary>Throws until UnityServices.InitializeAsync has run.</summary>
         public static IAuthenticationService Instance => UnityServices.State == ServicesInitializationState.Initialized
             ? _instance
-            : throw new ServicesInitializationException("You are trying to access a service before initializing it. Please call UnityServices.InitializeAsync().");
+            : throw new ServicesInitializationException("UnityServices.InitializeAsync has not run yet");
 
         private class LocalAuthentication : IAuthenticationService
         {
-            public bool IsSignedIn => PlayerId != null;
             public string PlayerId { get; private set; }
 
             public Task SignInAnonymouslyAsync()
             {
-                if (IsSignedIn)
+                if (PlayerId != null)
                 {
-                    return Task.FromException(new AuthenticationException(10000, "Invalid state for this operation. The player is already signed in."));
+                    return Task.FromException(new AuthenticationException("Already signed in"));
                 }
 
                 PlayerId = Guid.NewGuid().ToString();

@@ -24,13 +24,10 @@ namespace Unity.Services.Core
 
     public class RequestFailedException : Exception
     {
-        public RequestFailedException(int errorCode, string message, Exception innerException = null)
-            : base(message, innerException)
+        public RequestFailedException(string message)
+            : base(message)
         {
-            ErrorCode = errorCode;
         }
-
-        public int ErrorCode { get; }
     }
 
     public class ServicesInitializationException : Exception

@@ -11,7 +11,6 @@ namespace Unity.Services.Lobbies
 {
     public enum LobbyExceptionReason
     {
-        Unknown,
         LobbyNotFound,
         PlayerNotFound,
         NoOpenLobbies,
@@ -20,7 +19,7 @@ namespace Unity.Services.Lobbies
 
     public class LobbyServiceException : RequestFailedException
     {
-        public LobbyServiceException(LobbyExceptionReason reason, string message) : base((int)reason, message)
+        public LobbyServiceException(LobbyExceptionReason reason, string message) : base(message)
         {
             Reason = reason;
         }
@@ -38,7 +37,6 @@ namespace Unity.Services.Lobbies
     public class QuickJoinLobbyOptions
     {
         public List<QueryFilter> Filter { get; set; }
-        public Player Player { get; set; }
     }
 
     public class UpdateLobbyOptions
@@ -52,16 +50,6 @@ namespace Unity.Services.Lobbies
         public Dictionary<string, PlayerDataObject> Data { get; set; }
     }
 
-    public interface ILobbyServiceSDK
-    {
-        Task<Lobby> CreateLobbyAsync(string lobbyName, int maxPlayers, CreateLobbyOptions options = null);
-        Task<Lobby> QuickJoinLobbyAsync(QuickJoinLobbyOptions options = null);
-        Task<Lobby> GetLobbyAsync(string lobbyId);
-        Task SendHeartbeatPingAsync(string lobbyId);
-        Task<Lobby> UpdateLobbyAsync(string lobbyId, UpdateLobbyOptions options);
-        Task<Lobby> UpdatePlayerAsync(string lobbyId, string playerId, UpdatePlayerOptions options);
-    }
-
     public static class Lobbies
     {
         public static InMemoryLobbies Instance { get; } = new InMemoryLobbies();
@@ -70,7 +58,7 @@ namespace Unity.Services.Lobbies
     /// <summary>
     /// The lobby service for this process; calls act as the signed-in player. Callers get copies, as from a server.
     /// </summary>
-    public class InMemoryLobbies : ILobbyServiceSDK
+    public class InMemoryLobbies
     {
         private readonly List<Lobby> _lobbies = new List<Lobby>();
 
@@ -84,7 +72,7 @@ namespace Unity.Services.Lobbies
             var lobby = _lobbies.FirstOrDefault(l => !l.IsPrivate && l.AvailableSlots > 0 && l.Players.All(p => p.Id != playerId)
                 && (options?.Filter ?? new List<QueryFilter>()).All(f => Matches(l, f)))
                 ?? throw new LobbyServiceException(LobbyExceptionReason.NoOpenLobbies, "No open lobby fits the filter");
-            lobby.Players.Add(new Player(playerId, options?.Player?.ConnectionInfo, options?.Player?.Data));
+            lobby.Players.Add(new Player(playerId));
             return Copy(lobby);
         });
 
@@ -115,13 +103,12 @@ namespace Unity.Services.Lobbies
             var lobby = new Lobby
             {
                 Id = Guid.NewGuid().ToString("N"),
-                Name = lobbyName,
                 HostId = hostPlayerId,
                 MaxPlayers = maxPlayers,
                 IsPrivate = options?.IsPrivate ?? false,
                 Data = Merge(null, options?.Data)
             };
-            lobby.Players.Add(new Player(hostPlayerId, options?.Player?.ConnectionInfo, Merge(null, options?.Player?.Data)));
+            lobby.Players.Add(new Player(hostPlayerId, Merge(null, options?.Player?.Data)));
             _lobbies.Add(lobby);
             return Copy(lobby);
         }
@@ -155,12 +142,11 @@ namespace Unity.Services.Lobbies
             return new Lobby
             {
                 Id = lobby.Id,
-                Name = lobby.Name,
                 HostId = lobby.HostId,
                 MaxPlayers = lobby.MaxPlayers,
                 IsPrivate = lobby.IsPrivate,
                 Data = Merge(null, lobby.Data),
-                Players = lobby.Players.Select(p => new Player(p.Id, p.ConnectionInfo, Merge(null, p.Data))).ToList()
+                Players = lobby.Players.Select(p => new Player(p.Id, Merge(null, p.Data))).ToList()
             };
         }
 

@@ -6,7 +6,6 @@ namespace Unity.Services.Lobbies.Models
     public class Lobby
     {
         public string Id { get; set; }
-        public string Name { get; set; }
         public string HostId { get; set; }
         public int MaxPlayers { get; set; }
         public bool IsPrivate { get; set; }
@@ -18,15 +17,13 @@ namespace Unity.Services.Lobbies.Models
 
     public class Player
     {
-        public Player(string id = null, string connectionInfo = null, Dictionary<string, PlayerDataObject> data = null)
+        public Player(string id = null, Dictionary<string, PlayerDataObject> data = null)
         {
             Id = id;
-            ConnectionInfo = connectionInfo;
             Data = data;
         }
 
         public string Id { get; }
-        public string ConnectionInfo { get; }
         /// <summary>Null until a key is set.</summary>
         public Dictionary<string, PlayerDataObject> Data { get; set; }
     }
@@ -35,18 +32,14 @@ namespace Unity.Services.Lobbies.Models
     {
         public enum VisibilityOptions
         {
-            Public = 1,
-            Member = 2,
-            Private = 3
+            Member
         }
 
         public DataObject(VisibilityOptions visibility, string value = null)
         {
-            Visibility = visibility;
             Value = value;
         }
 
-        public VisibilityOptions Visibility { get; }
         public string Value { get; }
     }
 
@@ -54,18 +47,14 @@ namespace Unity.Services.Lobbies.Models
     {
         public enum VisibilityOptions
         {
-            Public = 1,
-            Member = 2,
-            Private = 3
+            Member
         }
 
         public PlayerDataObject(VisibilityOptions visibility, string value = null)
         {
-            Visibility = visibility;
             Value = value;
         }
 
-        public VisibilityOptions Visibility { get; }
         public string Value { get; }
     }
 

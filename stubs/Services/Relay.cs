@@ -11,7 +11,7 @@ namespace Unity.Services.Relay
 {
     public class RelayServiceException : RequestFailedException
     {
-        public RelayServiceException(string message) : base(0, message)
+        public RelayServiceException(string message) : base(message)
         {
         }
     }
@@ -33,13 +33,12 @@ namespace Unity.Services.Relay
         /// </summary>
         private class LocalRelay : IRelayServiceSDK
         {
-            private static readonly string[] RegionIds = { "us-east1", "europe-west2", "asia-northeast1" };
             private readonly Dictionary<Guid, Allocation> _allocations = new Dictionary<Guid, Allocation>();
             private readonly Dictionary<string, Allocation> _byJoinCode = new Dictionary<string, Allocation>();
 
             public Task<Allocation> CreateAllocationAsync(int maxConnections, string region = null)
             {
-                var allocation = NewAllocation<Allocation>(region ?? RegionIds[0], Server());
+                var allocation = NewAllocation<Allocation>(Server());
                 _allocations[allocation.AllocationId] = allocation;
                 return Task.FromResult(allocation);
             }
@@ -65,17 +64,17 @@ namespace Unity.Services.Relay
                     return Task.FromException<JoinAllocation>(new RelayServiceException($"Join code {joinCode} not found"));
                 }
 
-                var allocation = NewAllocation<JoinAllocation>(host.Region, host.RelayServer);
+                var allocation = NewAllocation<JoinAllocation>(host.RelayServer);
                 allocation.HostConnectionData = host.ConnectionData;
                 return Task.FromResult(allocation);
             }
 
             public Task<List<Region>> ListRegionsAsync()
             {
-                return Task.FromResult(RegionIds.Select(r => new Region { Id = r, Description = r }).ToList());
+                return Task.FromResult(new List<Region> { new Region(), new Region(), new Region() });
             }
 
-            private static T NewAllocation<T>(string region, RelayServer server) where T : Allocation, new()
+            private static T NewAllocation<T>(RelayServer server) where T : Allocation, new()
             {
                 var id = Guid.NewGuid();
                 return new T
@@ -84,8 +83,7 @@ namespace Unity.Services.Relay
                     AllocationIdBytes = id.ToByteArray(),
                     RelayServer = server,
                     Key = RandomNumberGenerator.GetBytes(64),
-                    ConnectionData = RandomNumberGenerator.GetBytes(16),
-                    Region = region
+                    ConnectionData = RandomNumberGenerator.GetBytes(16)
                 };
             }
 

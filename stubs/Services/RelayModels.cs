@@ -11,8 +11,6 @@ namespace Unity.Services.Relay.Models
 
     public class Region
     {
-        public string Id { get; set; }
-        public string Description { get; set; }
     }
 
     public class Allocation
@@ -22,7 +20,6 @@ namespace Unity.Services.Relay.Models
         public RelayServer RelayServer { get; set; }
         public byte[] Key { get; set; }
         public byte[] ConnectionData { get; set; }
-        public string Region { get; set; }
     }
 
     /// <summary>A client's allocation on the host's relay server (a plain class beside Allocation in the real SDK).</summary>

@@ -6,28 +6,17 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus
-    {
-        None,
-        Succeeded,
-        Failed,
-    }
-
     // Every operation here is finished when it is handed out.
     public struct AsyncOperationHandle<TObject>
     {
         private readonly Task<TObject> _task;
 
-        internal AsyncOperationHandle(TObject result, Exception error = null)
+        internal AsyncOperationHandle(TObject result)
         {
             _task = System.Threading.Tasks.Task.FromResult(result);
-            OperationException = error;
         }
 
         public bool IsDone => _task != null;
-        public AsyncOperationStatus Status =>
-            _task == null ? AsyncOperationStatus.None : OperationException == null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
-        public Exception OperationException { get; }
         public TObject Result => IsDone ? _task.Result : default;
         public Task<TObject> Task => _task;
 
@@ -74,9 +63,8 @@ namespace UnityEngine.AddressableAssets
         {
             if (key == null || !Registry.TryGetValue(key.ToString(), out var prefab) || prefab == null)
             {
-                var error = new InvalidOperationException($"InvalidKeyException: no Addressable registered for key '{key}'");
-                Debug.LogException(error);
-                return new AsyncOperationHandle<GameObject>(null, error);
+                Debug.LogException(new InvalidOperationException($"InvalidKeyException: no Addressable registered for key '{key}'"));
+                return new AsyncOperationHandle<GameObject>(null);
             }
 
             return new AsyncOperationHandle<GameObject>(make(prefab));
@@ -107,7 +95,5 @@ namespace UnityEngine.AddressableAssets
 
         public virtual AsyncOperationHandle<GameObject> InstantiateAsync(Vector3 position, Quaternion rotation, Transform parent = null) =>
             Addressables.InstantiateAsync(RuntimeKey, position, rotation, parent);
-
-        public override string ToString() => "[" + m_AssetGUID + "]";
     }
 }

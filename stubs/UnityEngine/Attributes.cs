@@ -1,4 +1,4 @@
-// Stand-in for Unity's serialization and inspector attributes (SerializeField, HideInInspector, Header, Range, CreateAssetMenu, FormerlySerializedAs).
+// Stand-in for Unity's serialization and inspector attributes (SerializeField, HideInInspector, Header, Range, CreateAssetMenu).
 using System;
 
 namespace UnityEngine
@@ -13,22 +13,20 @@ namespace UnityEngine
     {
     }
 
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public abstract class PropertyAttribute : Attribute
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public class HeaderAttribute : Attribute
     {
+        public HeaderAttribute(string header)
+        {
+        }
     }
 
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
-    public class HeaderAttribute(string header) : PropertyAttribute
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class RangeAttribute : Attribute
     {
-        public readonly string header = header;
-    }
-
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class RangeAttribute(float min, float max) : PropertyAttribute
-    {
-        public readonly float min = min;
-        public readonly float max = max;
+        public RangeAttribute(float min, float max)
+        {
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
@@ -40,11 +38,10 @@ namespace UnityEngine
     }
 }
 
+// The game's files import this namespace but use nothing in it; an empty type keeps the namespace.
 namespace UnityEngine.Serialization
 {
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
-    public class FormerlySerializedAsAttribute(string oldName) : Attribute
+    internal static class NamespaceKept
     {
-        public string oldName { get; } = oldName;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's built-in components and assets (Camera, Animator, AudioSource, AudioMixer, particles, colliders, renderers, Canvas, CanvasGroup, Grid, Sprite, textures, clips); they keep their values and draw nothing.
+// Stand-in for Unity's built-in components and assets (Camera, Animator, AudioSource, AudioMixer, particles, colliders, renderers, Canvas, CanvasGroup, Grid, Sprite, textures, clips); nothing is drawn or heard.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,11 +54,7 @@ namespace UnityEngine
         [field: SerializeField] public bool ignoreParentGroups { get; set; }
     }
 
-    public class GridLayout : Behaviour
-    {
-    }
-
-    public sealed class Grid : GridLayout
+    public sealed class Grid : Behaviour
     {
         [field: SerializeField] public Vector3 cellSize { get; set; } = Vector3.one;
     }
@@ -74,7 +70,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        [field: SerializeField] public bool enabled { get; set; } = true;
     }
 
     public class SkinnedMeshRenderer : Renderer
@@ -84,47 +79,30 @@ namespace UnityEngine
     public enum ParticleSystemScalingMode
     {
         Hierarchy,
-        Local,
-        Shape,
     }
 
     public enum ParticleSystemRenderSpace
     {
-        View,
-        World,
         Local,
-        Facing,
-        Velocity,
     }
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        [field: SerializeField] public ParticleSystemScalingMode scalingMode { get; set; } = ParticleSystemScalingMode.Local;
+        [field: SerializeField] public ParticleSystemScalingMode scalingMode { get; set; }
 
-        public void Play(bool withChildren = true) => SetPlaying(true, withChildren);
-        public void Stop(bool withChildren = true) => SetPlaying(false, withChildren);
-
-        private void SetPlaying(bool playing, bool withChildren)
+        public void Play()
         {
-            foreach (var system in withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this })
-            {
-                system.isPlaying = playing;
-            }
         }
     }
 
     public sealed class ParticleSystemRenderer : Renderer
     {
-        [field: SerializeField] public ParticleSystemRenderSpace alignment { get; set; } = ParticleSystemRenderSpace.View;
+        [field: SerializeField] public ParticleSystemRenderSpace alignment { get; set; }
     }
 
     public enum AvatarIKGoal
     {
-        LeftFoot,
-        RightFoot,
         LeftHand,
-        RightHand,
     }
 
     public struct AnimatorClipInfo
@@ -139,16 +117,12 @@ namespace UnityEngine
         public float weight { get; }
     }
 
-    // Keeps parameter values by hash (a trigger is a bool that stays set until reset) and IK goals.
+    // Parameters and IK goals are taken and dropped (nothing reads them back); only the current clip is kept.
     public class Animator : Behaviour
     {
         [SerializeField] private AnimationClip _currentClip;
-        private readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
-        private readonly Dictionary<int, float> _floats = new Dictionary<int, float>();
-        private readonly Dictionary<AvatarIKGoal, (Vector3 Position, Quaternion Rotation, float PositionWeight, float RotationWeight)> _ik =
-            new Dictionary<AvatarIKGoal, (Vector3, Quaternion, float, float)>();
 
-        // Unity's hash is the CRC-32 of the name.
+        // A fixed number for each parameter name: the CRC-32 of its UTF-8 bytes.
         public static int StringToHash(string name)
         {
             var crc = 0xFFFFFFFFu;
@@ -164,14 +138,17 @@ namespace UnityEngine
             return unchecked((int)~crc);
         }
 
-        public void SetBool(int id, bool value) => _bools[id] = value;
-        public bool GetBool(int id) => _bools.TryGetValue(id, out var v) && v;
-        public bool GetBool(string name) => GetBool(StringToHash(name));
-        public void SetFloat(int id, float value) => _floats[id] = value;
-        public float GetFloat(int id) => _floats.TryGetValue(id, out var v) ? v : 0f;
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
-        public void SetTrigger(int id) => _bools[id] = true;
-        public void ResetTrigger(int id) => _bools[id] = false;
+        public void SetBool(int id, bool value)
+        {
+        }
+
+        public void SetFloat(int id, float value)
+        {
+        }
+
+        public void SetTrigger(int id)
+        {
+        }
 
         // Stand-in only: the clip the current state plays (default: "Default", 1 second).
         public void SetCurrentClip(string name, float length) => _currentClip = new AnimationClip { name = name, length = length };
@@ -187,81 +164,45 @@ namespace UnityEngine
             return new[] { new AnimatorClipInfo(_currentClip, 1f) };
         }
 
-        private (Vector3 Position, Quaternion Rotation, float PositionWeight, float RotationWeight) Ik(AvatarIKGoal goal) =>
-            _ik.TryGetValue(goal, out var v) ? v : (Vector3.zero, Quaternion.identity, 0f, 0f);
-
-        public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) => _ik[goal] = Ik(goal) with { Position = goalPosition };
-        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) => _ik[goal] = Ik(goal) with { Rotation = goalRotation };
-        public void SetIKPositionWeight(AvatarIKGoal goal, float value) => _ik[goal] = Ik(goal) with { PositionWeight = value };
-        public void SetIKRotationWeight(AvatarIKGoal goal, float value) => _ik[goal] = Ik(goal) with { RotationWeight = value };
-        public Vector3 GetIKPosition(AvatarIKGoal goal) => Ik(goal).Position;
-        public Quaternion GetIKRotation(AvatarIKGoal goal) => Ik(goal).Rotation;
-        public float GetIKPositionWeight(AvatarIKGoal goal) => Ik(goal).PositionWeight;
-        public float GetIKRotationWeight(AvatarIKGoal goal) => Ik(goal).RotationWeight;
-    }
-
-    public class AudioBehaviour : Behaviour
-    {
-    }
-
-    // Keeps what was played: isPlaying until Stop or the clip's length has passed (game time), plus stand-in counters.
-    public sealed class AudioSource : AudioBehaviour
-    {
-        private readonly List<AudioClip> _oneShots = new List<AudioClip>();
-        private bool _playing;
-        private double _startedAt;
-
-        [field: SerializeField] public AudioClip clip { get; set; }
-        [field: SerializeField] public bool loop { get; set; }
-        public bool isPlaying => _playing && clip != null && (loop || clip.length <= 0f || Time.Now < _startedAt + clip.length);
-
-        // Stand-in only: how many times Play was called, and every clip given to PlayOneShot.
-        public int playCount { get; private set; }
-        public IReadOnlyList<AudioClip> playedOneShots => _oneShots;
-
-        public void Play()
+        public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition)
         {
-            playCount++;
-            _playing = true;
-            _startedAt = Time.Now;
         }
 
-        public void Stop() => _playing = false;
-
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
+        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation)
         {
-            if (clip == null)
-            {
-                Debug.LogWarning("PlayOneShot was called with a null AudioClip.");
-                return;
-            }
+        }
 
-            _oneShots.Add(clip);
+        public void SetIKPositionWeight(AvatarIKGoal goal, float value)
+        {
+        }
+
+        public void SetIKRotationWeight(AvatarIKGoal goal, float value)
+        {
+        }
+    }
+
+    // Nothing is heard, so playing does nothing.
+    public sealed class AudioSource : Behaviour
+    {
+        public void Play()
+        {
+        }
+
+        public void PlayOneShot(AudioClip clip)
+        {
         }
     }
 
     public sealed class AudioClip : Object
     {
-        // Settable in the stand-in (there is no audio data to measure).
-        public float length { get; set; }
     }
 
-    public class Motion : Object
-    {
-    }
-
-    public sealed class AnimationClip : Motion
+    public sealed class AnimationClip : Object
     {
         public float length { get; set; }
     }
 
-    public class Texture : Object
-    {
-    }
-
-    public sealed class Texture2D : Texture
+    public sealed class Texture2D : Object
     {
     }
 

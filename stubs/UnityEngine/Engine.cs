@@ -122,7 +122,6 @@ namespace UnityEngine
             Resources.Reset();
             PlayerPrefs.Reset();
             Screen.Reset();
-            Cursor.Reset();
         }
 
         // Also called when game code first runs, so awaits made before the first Step queue here too.
@@ -231,7 +230,7 @@ namespace UnityEngine
 
             if (obj is Transform)
             {
-                Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
+                Debug.LogError("A Transform is removed only with its GameObject");
                 return;
             }
 
@@ -273,27 +272,14 @@ namespace UnityEngine
             return co;
         }
 
-        // Unity's UnitySynchronizationContext: continuations are queued and run on the frame loop's thread.
+        // Posted continuations are queued and run on the frame loop's thread.
         private sealed class MainThreadContext : SynchronizationContext
         {
-            private readonly ConcurrentQueue<(SendOrPostCallback Callback, object State, ManualResetEventSlim Done)> _queue =
-                new ConcurrentQueue<(SendOrPostCallback, object, ManualResetEventSlim)>();
+            private readonly ConcurrentQueue<(SendOrPostCallback Callback, object State)> _queue =
+                new ConcurrentQueue<(SendOrPostCallback, object)>();
 
-            public override void Post(SendOrPostCallback d, object state) => _queue.Enqueue((d, state, null));
+            public override void Post(SendOrPostCallback d, object state) => _queue.Enqueue((d, state));
             public override SynchronizationContext CreateCopy() => this;
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                if (_mainThread == null || _mainThread == Thread.CurrentThread)
-                {
-                    d(state);
-                    return;
-                }
-
-                using var done = new ManualResetEventSlim();
-                _queue.Enqueue((d, state, done));
-                done.Wait();
-            }
 
             public void RunPending()
             {
@@ -307,20 +293,10 @@ namespace UnityEngine
                     {
                         Debug.LogException(e);
                     }
-                    finally
-                    {
-                        item.Done?.Set();
-                    }
                 }
             }
 
-            public void Clear()
-            {
-                while (_queue.TryDequeue(out var item))
-                {
-                    item.Done?.Set();
-                }
-            }
+            public void Clear() => _queue.Clear();
         }
     }
 
@@ -329,7 +305,6 @@ namespace UnityEngine
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
 
         public static float deltaTime { get; private set; }
-        public static float time => (float)Now;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => (float)Clock.Elapsed.TotalSeconds;
         internal static double Now { get; private set; }
@@ -349,11 +324,7 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour Owner;
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
@@ -443,7 +414,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSeconds(float seconds) : YieldInstruction
+    public sealed class WaitForSeconds(float seconds)
     {
         internal readonly float Seconds = seconds;
     }
@@ -486,9 +457,8 @@ namespace UnityEngine
     }
 
     // Done once its scene load has happened (end of frame).
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
     }
 }

@@ -24,7 +24,6 @@ namespace UnityEngine.Events
 
         protected void RemoveCall(Delegate call) => _calls.RemoveAll(c => c.Equals(call));
         protected T[] Calls<T>() where T : Delegate => _calls.Cast<T>().ToArray();
-        public void RemoveAllListeners() => _calls.Clear();
 
         // Instantiate: listeners on objects (as the editor wires them) follow into the clone; closures are runtime-only and dropped.
         internal UnityEventBase CloneFor(Func<Object, Object> remap)
@@ -47,7 +46,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddCall(call);
-        public void RemoveListener(UnityAction call) => RemoveCall(call);
         public void Invoke() => Array.ForEach(Calls<UnityAction>(), call => call());
     }
 
@@ -63,7 +61,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
         public void Invoke(T0 arg0, T1 arg1) => Array.ForEach(Calls<UnityAction<T0, T1>>(), call => call(arg0, arg1));
     }
 }
@@ -119,21 +116,9 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get; set; }
     }
 
-    public abstract class AbstractEventData
-    {
-    }
-
-    public class BaseEventData : AbstractEventData
-    {
-        public BaseEventData(EventSystem eventSystem)
-        {
-        }
-    }
-
-    public class PointerEventData : BaseEventData
+    public class PointerEventData
     {
         public PointerEventData(EventSystem eventSystem)
-            : base(eventSystem)
         {
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Localization package: one locale, initialized at once; string tables exist by name and hold only the entries added to them.
+// Stand-in for Unity's Localization package: one locale, initialized at once; string tables exist by name and are empty.
 using System.Collections.Generic;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;
@@ -94,39 +94,27 @@ namespace UnityEngine.Localization.Tables
 
     public class StringTableEntry
     {
-        internal StringTableEntry(string key, string value)
-        {
-            Key = key;
-            LocalizedValue = value;
-        }
-
-        public string Key { get; }
         public string LocalizedValue { get; }
     }
 
+    // Nothing adds entries, so GetEntry finds none and callers fall back to the key.
     public class StringTable : ScriptableObject
     {
-        private readonly Dictionary<string, StringTableEntry> _entries = new Dictionary<string, StringTableEntry>();
-
-        public StringTableEntry AddEntry(string key, string localized) => _entries[key] = new StringTableEntry(key, localized);
-        public StringTableEntry GetEntry(string key) => key != null && _entries.TryGetValue(key, out var entry) ? entry : null;
+        public StringTableEntry GetEntry(string key) => null;
     }
 }
 
+// The game's files import the two namespaces below but use nothing in them; an empty type keeps each namespace.
 namespace UnityEngine.Localization.Components
 {
-    // Listeners of OnUpdateString receive the localized string.
-    public class LocalizeStringEvent : MonoBehaviour
+    internal static class NamespaceKept
     {
-        public Events.UnityEvent<string> OnUpdateString = new Events.UnityEvent<string>();
     }
 }
 
 namespace UnityEngine.Localization.SmartFormat.PersistentVariables
 {
-    [System.Serializable]
-    public class StringVariable
+    internal static class NamespaceKept
     {
-        public string Value;
     }
 }

@@ -17,8 +17,6 @@ namespace UnityEngine
 
         public virtual string name { get => _name; set => _name = value; }
 
-        public int GetInstanceID() => _id;
-
         public static bool operator ==(Object x, Object y)
         {
             var xNull = x is null || x._destroyed;
@@ -44,7 +42,7 @@ namespace UnityEngine
             var go = target as GameObject ?? (target as Component)?.gameObject;
             if (go != null && go.transform.parent != null)
             {
-                Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+                Debug.LogWarning($"DontDestroyOnLoad ignored: '{go.name}' has a parent");
             }
             else if (go != null && !go._asset)
             {
@@ -60,11 +58,6 @@ namespace UnityEngine
             (T)Cloner.Instantiate(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
             (T)Cloner.Instantiate(original, parent, true, position, rotation);
-
-        // Components on active scene objects (not prefabs).
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static T[] FindObjectsOfType<T>() where T : Object =>
-            Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g._components.OfType<T>()).ToArray();
     }
 
     public sealed class GameObject : Object
@@ -74,11 +67,6 @@ namespace UnityEngine
         internal bool _asset;
         internal SceneData _scene;
         private string _tag = "Untagged";
-
-        public GameObject()
-            : this("New Game Object")
-        {
-        }
 
         public GameObject(string name)
             : this(name, false)
@@ -99,13 +87,11 @@ namespace UnityEngine
         public static GameObject CreatePrefab(string name) => new GameObject(name, true);
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && (transform._parent == null || transform._parent.gameObject.activeInHierarchy);
         internal GameObject Root => transform.root.gameObject;
         internal bool IsAsset => Root._asset;
-        public Scene scene => new Scene(Root._scene);
 
         public string tag { get => _tag; set => _tag = value ?? "Untagged"; }
         public bool CompareTag(string tag) => _tag == tag;
@@ -192,10 +178,7 @@ namespace UnityEngine
         public Transform transform => _gameObject?.transform;
 
         public override string name { get => _gameObject?.name; set => _gameObject.name = value; }
-        public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
-        public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);

@@ -139,8 +139,6 @@ namespace UnityEngine
         public int width { get; set; }
         public int height { get; set; }
         public int refreshRate { get; set; }
-
-        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
     }
 
     // The display offers a fixed list; SetResolution changes what width, height, mode and currentResolution report.
@@ -182,19 +180,9 @@ namespace UnityEngine
 
     public class Cursor
     {
-        // Stand-in only: what SetCursor was last given.
-        public static Texture2D currentTexture { get; private set; }
-        public static Vector2 currentHotspot { get; private set; }
-        public static CursorMode currentMode { get; private set; }
-
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
         {
-            currentTexture = texture;
-            currentHotspot = hotspot;
-            currentMode = cursorMode;
         }
-
-        internal static void Reset() => SetCursor(null, Vector2.zero, CursorMode.Auto);
     }
 
     // Keys and scroll the host gives apply during the next frame.

@@ -16,7 +16,7 @@ namespace UnityEngine.SceneManagement
         public readonly string Name = name;
     }
 
-    public struct Scene : IEquatable<Scene>
+    public struct Scene
     {
         internal readonly SceneData Data;
 
@@ -26,19 +26,12 @@ namespace UnityEngine.SceneManagement
         }
 
         public string name => Data?.Name;
-        public bool IsValid() => Data != null;
 
         public GameObject[] GetRootGameObjects()
         {
             var data = Data;
             return Engine.SceneObjects().Where(g => g.transform.parent == null && g._scene == data && data != null).ToArray();
         }
-
-        public static bool operator ==(Scene a, Scene b) => a.Data == b.Data;
-        public static bool operator !=(Scene a, Scene b) => a.Data != b.Data;
-        public bool Equals(Scene other) => Data == other.Data;
-        public override bool Equals(object other) => other is Scene s && Equals(s);
-        public override int GetHashCode() => Data?.GetHashCode() ?? 0;
     }
 
     public class SceneManager
@@ -60,7 +53,6 @@ namespace UnityEngine.SceneManagement
         internal static SceneData TargetScene => _building ?? _active;
 
         public static int sceneCount => Loaded.Count;
-        public static Scene GetActiveScene() => new Scene(_active);
         public static Scene GetSceneAt(int index) => new Scene(Loaded[index]);
 
         public static void RegisterScene(string name, Action build) => Registry[name] = build;
@@ -71,7 +63,7 @@ namespace UnityEngine.SceneManagement
         {
             if (sceneName == null || !Registry.ContainsKey(sceneName))
             {
-                Debug.LogError($"Scene '{sceneName}' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
+                Debug.LogError($"No scene named '{sceneName}' is registered");
                 return null;
             }
 

@@ -73,7 +73,7 @@ namespace UnityEngine
         {
             if (original == null)
             {
-                throw new ArgumentException("The Object you want to instantiate is null.");
+                throw new ArgumentException("Nothing to copy: the original is null");
             }
 
             parent = parent == null ? null : parent;
@@ -259,18 +259,6 @@ namespace UnityEngine
 
         public static string ToJson(object obj, bool prettyPrint) =>
             obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), new JsonSerializerOptions(Options) { WriteIndented = prettyPrint });
-
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
-        public static object FromJson(string json, Type type)
-        {
-            if (typeof(Object).IsAssignableFrom(type))
-            {
-                throw new ArgumentException($"Cannot deserialize JSON to new instances of type '{type.Name}.'");
-            }
-
-            return string.IsNullOrWhiteSpace(json) ? SerializedFields.New(type) : JsonSerializer.Deserialize(json, type, Options);
-        }
 
         // Fields present in the JSON are replaced; the others keep their values.
         public static void FromJsonOverwrite(string json, object objectToOverwrite)

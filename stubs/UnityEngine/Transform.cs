@@ -28,9 +28,7 @@ namespace UnityEngine
         public int childCount => _children.Count;
 
         public Transform GetChild(int index) =>
-            index >= 0 && index < _children.Count ? _children[index] : throw new UnityException("Transform child out of bounds");
-
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
+            index >= 0 && index < _children.Count ? _children[index] : throw new UnityException($"No child at index {index}");
 
         public void SetSiblingIndex(int index)
         {
@@ -127,8 +125,6 @@ namespace UnityEngine
 
         public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         // Local point -> parent space is T * R * S; the chain up to the root gives world space.
         public Vector3 TransformPoint(Vector3 point)

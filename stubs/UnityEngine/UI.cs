@@ -10,11 +10,7 @@ namespace UnityEngine.UI
         [field: SerializeField] public virtual Color color { get; set; } = Color.white;
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         [SerializeField] private float _fillAmount = 1f;
 
@@ -23,7 +19,7 @@ namespace UnityEngine.UI
         [field: SerializeField] public float alphaHitTestMinimumThreshold { get; set; }
     }
 
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         [SerializeField] private string _text = "";
 
@@ -87,29 +83,11 @@ namespace UnityEngine.UI
         {
         }
 
-        [Serializable]
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
         [SerializeField] private string _text = "";
 
         [field: SerializeField] public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        [field: SerializeField] public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 
-        public string text
-        {
-            get => _text;
-            set
-            {
-                value ??= "";
-                if (value != _text)
-                {
-                    _text = value;
-                    onValueChanged.Invoke(value);
-                }
-            }
-        }
+        public string text { get => _text; set => _text = value ?? ""; }
     }
 
     public class Slider : Selectable
@@ -125,11 +103,9 @@ namespace UnityEngine.UI
         [field: SerializeField] public float minValue { get; set; }
         [field: SerializeField] public float maxValue { get; set; } = 1f;
         [field: SerializeField] public bool wholeNumbers { get; set; }
-        public virtual float value { get => _value; set => Set(value, true); }
+        public virtual float value { get => _value; set => Set(value); }
 
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
-
-        private void Set(float input, bool notify)
+        private void Set(float input)
         {
             var v = Mathf.Clamp(input, minValue, maxValue);
             if (wholeNumbers)
@@ -143,10 +119,7 @@ namespace UnityEngine.UI
             }
 
             _value = v;
-            if (notify)
-            {
-                onValueChanged.Invoke(v);
-            }
+            onValueChanged.Invoke(v);
         }
     }
 }
