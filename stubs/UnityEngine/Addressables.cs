@@ -63,7 +63,7 @@ namespace UnityEngine.AddressableAssets
         {
             if (key == null || !Registry.TryGetValue(key.ToString(), out var prefab) || prefab == null)
             {
-                Debug.LogException(new InvalidOperationException($"InvalidKeyException: no Addressable registered for key '{key}'"));
+                Debug.LogException(new InvalidOperationException($"No prefab is registered under '{key}'"));
                 return new AsyncOperationHandle<GameObject>(null);
             }
 
@@ -76,8 +76,7 @@ namespace UnityEngine.AddressableAssets
     [Serializable]
     public class AssetReference
     {
-        // Unity's serialized name, so JSON data can give the key.
-        [SerializeField] private string m_AssetGUID = "";
+        [SerializeField] private string _key = "";
 
         public AssetReference()
         {
@@ -85,10 +84,10 @@ namespace UnityEngine.AddressableAssets
 
         public AssetReference(string guid)
         {
-            m_AssetGUID = guid;
+            _key = guid;
         }
 
-        public virtual object RuntimeKey => m_AssetGUID;
+        public virtual object RuntimeKey => _key;
 
         public virtual AsyncOperationHandle<GameObject> InstantiateAsync(Transform parent = null, bool instantiateInWorldSpace = false) =>
             Addressables.InstantiateAsync(RuntimeKey, parent, instantiateInWorldSpace);

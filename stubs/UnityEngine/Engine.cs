@@ -261,7 +261,7 @@ namespace UnityEngine
         {
             if (routine == null || owner._destroyed || !owner.gameObject.activeInHierarchy)
             {
-                Debug.LogError($"Coroutine couldn't be started: the routine is null or the game object '{owner.name}' is inactive!");
+                Debug.LogError($"No coroutine started: the routine is null or '{owner.name}' is inactive");
                 return null;
             }
 

@@ -115,7 +115,7 @@ namespace UnityEngine
             if (componentType == null || !typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract ||
                 componentType == typeof(Transform))
             {
-                Debug.LogError($"AddComponent asking for invalid type '{componentType?.Name}' on '{name}'");
+                Debug.LogError($"'{componentType?.Name}' is not a component type; nothing added to '{name}'");
                 return null;
             }
 

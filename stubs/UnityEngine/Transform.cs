@@ -71,7 +71,7 @@ namespace UnityEngine
 
             if (parent != null && parent.IsChildOf(this))
             {
-                Debug.LogError("Cannot set the parent of a Transform to itself or one of its children.");
+                Debug.LogError("Refused: the new parent is this object or lies below it");
                 return;
             }
 
