@@ -426,9 +426,7 @@ namespace Game.Tests
             Assert.Equal(20 * Math.Log10(0.3), volume, 3);
             File.Delete(PlayerPrefs.FilePath);
 
-            Gesture("click PlaySolo");
-            Gesture("wait 0.5");
-            TestGame.Hold();
+            PlaySolo();
             var quit = false;
             Action onQuit = () => quit = true;
             Application.quitting += onQuit;
