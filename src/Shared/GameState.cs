@@ -221,6 +221,14 @@ namespace Shared
                     return true;
                 }
             }
+            // When the last players fall in the same round nobody is left to win; the game ends
+            // all the same.
+            if (!alivePlayerStates().Any())
+            {
+                setNextRoundTimer(0.5f);
+                gamePhaseManager.ChangePhase(GamePhaseManager.Phase.Ended);
+                return true;
+            }
             return false;
         }
 

@@ -243,11 +243,11 @@ namespace Shared
             {
                 statement += $"{LastAttackCombatResult.bonusGoldForInvader.ToString()} bonus gold gained\n";
             }
-            if (LastBlockCombatResult.expForDefender > 0)
+            if (LastBlockCombatResult?.expForDefender > 0)
             {
                 statement += $"{LastBlockCombatResult.expForDefender.ToString()} Exp gained from defending\n";
             }
-            if (LastBlockCombatResult.damageToDefender > 0)
+            if (LastBlockCombatResult?.damageToDefender > 0)
             {
                 statement += $"{LastBlockCombatResult.damageToDefender.ToString()} life lost\n";
             }
@@ -465,7 +465,7 @@ namespace Shared
 
         public void ClearUnitCombineHold()
         {
-            foreach (var t in _unitCombineHold.Distinct())
+            foreach (var t in _unitCombineHold.Distinct().ToList())
             {
                 Debug.Log("Checking " + t.Item1.ToString() + " " + t.Item2.ToString());
                 if (!CheckUnitCombine(t.Item1, t.Item2))
@@ -628,7 +628,7 @@ namespace Shared
         [ServerRpc]
         public void SwapUnitInHandServerRpc(model.UnitDef unit, int ix)
         {
-            if (!IsOwner) return;
+            if (!NetworkManager.IsServer) return;
             var originIx = _handState.IndexOf(unit);
             _handState.Swap(originIx, ix);
         }

@@ -193,13 +193,17 @@ namespace combat
         }
 
         /// <summary>
-        /// Jumps straight to the lane end, overwriting whatever occupies that slot. It stays in the
-        /// same lane.
+        /// Jumps straight to the lane end. It stays in the same lane, and stays where it is while
+        /// another unit occupies that slot.
         /// </summary>
         public GridPosition MoveToReward(CombatUnit mu)
         {
             List<CombatUnit> lane = _board[mu.Lane];
             GridPosition rewardPosition = RewardPosition(mu);
+            if (lane[rewardPosition.y] != null && lane[rewardPosition.y] != mu)
+            {
+                return new GridPosition(mu.Lane, mu.Position);
+            }
             lane[mu.Position] = null;
             mu.Position = rewardPosition.y;
             lane[mu.Position] = mu;

@@ -365,22 +365,31 @@ namespace Game.Tests
             Assert.Empty(TestGame.Problems);
         }
 
-        [Fact]
-        public void TheLastOneStandingWinsAndTheHostShutsDown()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheLastOneStandingWinsAndTheHostShutsDown(bool allFallTogether)
         {
             PlaySolo();
             LockIn();
             LockIn();
             LockIn();
-            foreach (var other in TestGame.State.allPlayerStates().Where(p => p != Me))
+            foreach (var other in TestGame.State.allPlayerStates().Where(p => p != Me || allFallTogether))
             {
                 other.takeDamage(other.Life);
             }
 
             TestGame.State.skipToNextPhase();
             Gesture("wait 0.6");
-            Assert.StartsWith("== screen: BattlefieldScene + WinScene", Showing);
-            Assert.Equal("You won!", Text("WinText"));
+            if (allFallTogether)
+            {
+                Assert.StartsWith("== screen: BattlefieldScene + LossScene", Showing);
+            }
+            else
+            {
+                Assert.StartsWith("== screen: BattlefieldScene + WinScene", Showing);
+                Assert.Equal("You won!", Text("WinText"));
+            }
 
             TestGame.State.skipToNextPhase();
             Gesture("wait 0.6");

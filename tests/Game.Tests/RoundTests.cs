@@ -146,8 +146,7 @@ namespace Game.Tests
         public void ASoloGameAdvancedPhaseByPhaseEndsWithTheLastOneStanding()
         {
             // Two bots at the unit cap whose blockers always win can hold out for ever (about one
-            // game in seventy), and when everyone left falls in the same round nobody wins (about
-            // two in fifteen): such a game is set aside and another one played.
+            // game in seventy): such a game is set aside and another one played.
             var ended = false;
             for (var game = 0; game < 5 && !ended; game++)
             {
