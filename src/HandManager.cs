@@ -84,12 +84,12 @@ public class HandManager : MonoBehaviour
 
                 card.transform.localScale = new Vector3(unitScale, unitScale, unitScale);
 
-                // The model loads asynchronously; two equal UnitDefs in the hand would throw on
-                // the second Add to the dictionary.
+                // The model loads asynchronously; a load that ends after a later redraw replaces
+                // the unit's entry instead of adding it twice.
                 unitModelDatabase.FindModel(unitDef.Type, unitDef.Level).InstantiateAsync(card.transform, false).Completed += handle =>
                 {
                     UnitController unitController = handle.Result.GetComponent<UnitController>();
-                    unitObjs.Add(unitDef, unitController);
+                    unitObjs[unitDef] = unitController;
                 };
 
 

@@ -133,7 +133,7 @@ public abstract class LaneManager : MonoBehaviour
             {
                 unitLimitText.Display(
                     BattlefieldState().AllUnits().Count(),
-                    GameConfig.SlotsPerLevel(playerState.Level)
+                    GameConfig.SlotsPerLevel(((ActivePlayer() as OpponentState)?.RealState ?? playerState).Level)
                 );
             }
             else

@@ -49,11 +49,11 @@ public class LaneSlot : MonoBehaviour, IDropHandler
             // can change the phase.
             CheckActivation();
             state.ExperienceChanged +=
-                (_, _) => CheckActivation();
+                CheckActivation;
             state.AttackPhaseStarted += CheckActivation;
             state.BlockPhaseStarted += CheckActivation;
-            state.AttackPlaybackStarted += (_, _) => CheckActivation();
-            state.BlockPlaybackStarted += (_, _) => CheckActivation();
+            state.AttackPlaybackStarted += CheckActivation;
+            state.BlockPlaybackStarted += CheckActivation;
 
             dragStateManager = Camera.main.GetComponent<DragStateManager>();
             // The highlight is chosen only when the drag starts, so a slot that becomes active
@@ -66,6 +66,21 @@ public class LaneSlot : MonoBehaviour, IDropHandler
     public void CheckActivation()
     {
         if (ShouldBeActive()) activate(); else deactivate();
+    }
+
+    private void CheckActivation(object sender, object e) => CheckActivation();
+
+    /// <summary>
+    /// The player state outlives the scene, so its events let go of this slot when it is destroyed.
+    /// </summary>
+    private void OnDestroy()
+    {
+        if (state == null) return;
+        state.ExperienceChanged -= CheckActivation;
+        state.AttackPhaseStarted -= CheckActivation;
+        state.BlockPhaseStarted -= CheckActivation;
+        state.AttackPlaybackStarted -= CheckActivation;
+        state.BlockPlaybackStarted -= CheckActivation;
     }
     
     /// <summary>

@@ -18,6 +18,13 @@ public class LevelUpListener : MonoBehaviour
         });
     }
 
+    private void OnDestroy()
+    {
+        // The player state outlives the scene, so its event lets go of this listener.
+        if (LocalGameManager.Instance.PlayerState != null)
+            LocalGameManager.Instance.PlayerState.UnitLevelUp -= RegisterUnitListener;
+    }
+
     /// <summary>
     /// A level-up can fire before the unit's view exists, so the effect is retried.
     /// </summary>

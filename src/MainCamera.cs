@@ -97,7 +97,7 @@ public class MainCamera : MonoBehaviour
         }
         else if (scrollInput > 0)
         {
-            if (_cameraAngle > MINCameraAngle)
+            if (_cameraAngle - 2 >= MINCameraAngle)
             {
                 _cameraAngle -= 2;
                 Vector3 currEuler = transform.eulerAngles;

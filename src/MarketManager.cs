@@ -19,6 +19,10 @@ public class MarketManager : MonoBehaviour
     [SerializeField] private UnitModelDatabase unitModelDatabase;
 
     private Coroutine _unitRenderCoroutine;
+    /// <summary>
+    /// The slot whose model is still loading; it joins the market only once loaded.
+    /// </summary>
+    private GameObject _renderingSlot;
 
     void Start()
     {
@@ -35,12 +39,16 @@ public class MarketManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Stops any render still running so slots from an old buy list are not added after the clear.
+    /// Stops any render still running, and drops the slot it was loading, so slots from an old buy
+    /// list are not added after the clear.
     /// </summary>
     private void UpdateBuyableUnits()
     {
         if (_unitRenderCoroutine != null)
+        {
             StopCoroutine(_unitRenderCoroutine);
+            Destroy(_renderingSlot);
+        }
 
         _units.Clear();
         foreach (Transform child in transform) Destroy(child.gameObject);
@@ -56,6 +64,7 @@ public class MarketManager : MonoBehaviour
         foreach (var unit in _state.BuyableUnits())
         {
             var obj = Instantiate(slotPrefab, new Vector3(0, 0, -50), Quaternion.identity);
+            _renderingSlot = obj;
             obj.GetComponent<UnitData>().unit = unit;
 
             AssetReference model = unitModelDatabase.FindModel(unit.Type, unit.Level);

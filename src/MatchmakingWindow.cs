@@ -32,6 +32,7 @@ public class MatchmakingWindow : MonoBehaviour
     private bool _startIncomplete = false;
     private int _joinedPlayerCount;
     private Coroutine _lobbyHeartbeatCo;
+    private string _lobbyId;
 
     /// <summary>
     /// Lobby data key where the host publishes the Relay join code; clients poll for it.
@@ -57,8 +58,10 @@ public class MatchmakingWindow : MonoBehaviour
 
     public async void StartMatchmaking()
     {
-        // Sign-in must finish before any lobby call, because the lobby uses the player id.
-        await AuthenticationService.Instance.SignInAnonymouslyAsync();
+        // Sign-in must finish before any lobby call, because the lobby uses the player id. A window
+        // opened again keeps the first sign-in.
+        if (!AuthenticationService.Instance.IsSignedIn)
+            await AuthenticationService.Instance.SignInAnonymouslyAsync();
         UpdateState("Matchmaking in progress");
 
         Lobby assignedLobby;
@@ -85,6 +88,11 @@ public class MatchmakingWindow : MonoBehaviour
                 // no open lobbies
                 case LobbyExceptionReason.NoOpenLobbies:
                     assignedLobby = await CreateNewLobby();
+                    if (assignedLobby == null)
+                    {
+                        UpdateState("Matchmaking failed");
+                        return;
+                    }
                     // Only the lobby creator runs the heartbeat, sending a ping every 15 seconds
                     // while it waits.
                     _lobbyHeartbeatCo = StartCoroutine(HeartbeatLobbyCoroutine(assignedLobby.Id, 15));
@@ -97,6 +105,7 @@ public class MatchmakingWindow : MonoBehaviour
             }
         }
 
+        _lobbyId = assignedLobby.Id;
         StartCoroutine(CO_WaitForLobby(assignedLobby));
     }
 
@@ -347,14 +356,14 @@ public class MatchmakingWindow : MonoBehaviour
     }
 
     /// <summary>
-    /// Fire-and-forget: the update is not awaited, so the catch only sees exceptions thrown before
-    /// the first await.
+    /// The update is awaited, so a failure ends matchmaking instead of leaving everyone waiting
+    /// for the code.
     /// </summary>
-    private void PublishLobbyCode(Lobby lobby, string joinCode)
+    private async void PublishLobbyCode(Lobby lobby, string joinCode)
     {
         try
         {
-            Lobbies.Instance.UpdateLobbyAsync(lobby.Id,
+            await Lobbies.Instance.UpdateLobbyAsync(lobby.Id,
                 new UpdateLobbyOptions
                 {
                     HostId = AuthenticationService.Instance.PlayerId,
@@ -368,19 +377,21 @@ public class MatchmakingWindow : MonoBehaviour
         }
         catch (LobbyServiceException e)
         {
-            Debug.Log(e);
+            Debug.LogError(e);
+            StopAllCoroutines();
+            UpdateState("Matchmaking failed");
         }
     }
 
     /// <summary>
-    /// Fire-and-forget, like PublishLobbyCode; exceptions from the request are not seen by this
-    /// catch.
+    /// Awaited like PublishLobbyCode, so a failure is reported instead of shown as a wait for the
+    /// host.
     /// </summary>
-    private void PublishRelayJoined(string lobbyId, string playerId)
+    private async void PublishRelayJoined(string lobbyId, string playerId)
     {
         try
         {
-            Lobbies.Instance.UpdatePlayerAsync(lobbyId, playerId,
+            await Lobbies.Instance.UpdatePlayerAsync(lobbyId, playerId,
                 new UpdatePlayerOptions
                 {
                     Data = new Dictionary<string, PlayerDataObject>
@@ -393,7 +404,8 @@ public class MatchmakingWindow : MonoBehaviour
         }
         catch (LobbyServiceException e)
         {
-            Debug.Log(e);
+            Debug.LogError(e);
+            UpdateState("Matchmaking failed");
         }
     }
 
@@ -433,7 +445,12 @@ public class MatchmakingWindow : MonoBehaviour
     {
         stateText.text = "Matchmaking cancelled";
 
-        StopCoroutine(_lobbyHeartbeatCo);
+        // Ends the heartbeat and every wait, and leaves the lobby so nobody waits for this player.
+        StopAllCoroutines();
+        if (_lobbyId != null)
+        {
+            Lobbies.Instance.RemovePlayerAsync(_lobbyId, AuthenticationService.Instance.PlayerId);
+        }
     }
 
     /// <summary>
@@ -472,7 +489,7 @@ public class MatchmakingWindow : MonoBehaviour
         Debug.Log($"server: {allocation.ConnectionData[0]} {allocation.ConnectionData[1]}");
         Debug.Log($"server: {allocation.AllocationId}");
 
-        string joinCode = await FetchJoinCode(allocation);
+        string joinCode = await FetchJoinCode(allocation) ?? throw new Exception("No relay join code");
 
         return (
             ipv4Address: allocation.RelayServer.IpV4,

@@ -89,6 +89,13 @@ public class UnitPreviewPanel : MonoBehaviour
             .InstantiateAsync(Vector3.zero, Quaternion.Euler(0f, 210f, 0f), null).Completed +=
             handle =>
             {
+                // A model that arrives after another unit was selected, or the panel hid, is dropped.
+                if (!_selectedUnit.Equals(unit))
+                {
+                    Destroy(handle.Result);
+                    return;
+                }
+
                 var preview = handle.Result.GetComponent<UnitController>();
                 preview.transform.localScale = new Vector3(_unitScale, _unitScale, _unitScale);
                 // With worldPositionStays false, the position, rotation and scale set above are

@@ -74,8 +74,9 @@ namespace UI
             get
             {
                 var len = Resolutions.Length;
-                // Without a saved index, the last entry of Screen.resolutions is used.
-                var resolution = Resolutions[PlayerPrefs.GetInt(resolutionKey, len-1)];
+                // Without a saved index, or with one past the end of Screen.resolutions (another
+                // display), the last entry is used.
+                var resolution = Resolutions[Math.Min(PlayerPrefs.GetInt(resolutionKey, len-1), len-1)];
 
                 return resolution;
             }

@@ -8,6 +8,7 @@ namespace Unity.Services.Authentication
     public interface IAuthenticationService
     {
         string PlayerId { get; }
+        bool IsSignedIn { get; }
         Task SignInAnonymouslyAsync();
         void SignOut(bool clearCredentials = false);
     }
@@ -31,6 +32,8 @@ namespace Unity.Services.Authentication
         private class LocalAuthentication : IAuthenticationService
         {
             public string PlayerId { get; private set; }
+
+            public bool IsSignedIn => PlayerId != null;
 
             public Task SignInAnonymouslyAsync()
             {

@@ -97,6 +97,23 @@ namespace Unity.Services.Lobbies
             return Copy(lobby);
         });
 
+        /// <summary>The player leaves; a lobby left empty is gone.</summary>
+        public Task RemovePlayerAsync(string lobbyId, string playerId) => Run(() =>
+        {
+            var lobby = Find(lobbyId);
+            if (lobby.Players.RemoveAll(p => p.Id == playerId) == 0)
+            {
+                throw new LobbyServiceException(LobbyExceptionReason.PlayerNotFound, $"Player {playerId} is not in the lobby");
+            }
+
+            if (lobby.Players.Count == 0)
+            {
+                _lobbies.Remove(lobby);
+            }
+
+            return lobby;
+        });
+
         /// <summary>Stand-in only: a lobby created by another player (its host).</summary>
         public Lobby AddLobbyAs(string hostPlayerId, string lobbyName, int maxPlayers, CreateLobbyOptions options = null)
         {

@@ -199,6 +199,8 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
 
         public void StopCoroutine(Coroutine routine) => routine?.Stop();
+
+        public void StopAllCoroutines() => Engine.Coroutines.Where(c => c.Owner == this).ToList().ForEach(c => c.Stop());
     }
 
     public class ScriptableObject : Object

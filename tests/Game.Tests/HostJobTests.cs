@@ -433,6 +433,13 @@ namespace Game.Tests
             Assert.StartsWith("[Windowed]", Text("WindowMode"));
             Assert.True(Mixer().GetFloat("MasterVolume", out volume));
             Assert.Equal(20 * Math.Log10(0.3), volume, 3);
+
+            // A resolution saved on another display, past the end of this one's list: the last entry.
+            PlayerPrefs.SetInt("resolution", UnityEngine.Screen.resolutions.Length);
+            Start();
+            var last = UnityEngine.Screen.resolutions.Last();
+            Assert.Equal((last.width, last.height, FullScreenMode.Windowed), (UnityEngine.Screen.width, UnityEngine.Screen.height, UnityEngine.Screen.fullScreenMode));
+            Assert.Empty(TestGame.Problems);
             File.Delete(PlayerPrefs.FilePath);
 
             PlaySolo();

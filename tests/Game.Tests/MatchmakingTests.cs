@@ -84,10 +84,20 @@ namespace Game.Tests
             var allocation = Relay.Instance.CreateAllocationAsync(8).Result;
             var code = Relay.Instance.GetJoinCodeAsync(allocation.AllocationId).Result;
             Auth.SignOut();
-            var data = new Dictionary<string, DataObject> { ["JoinCode"] = new DataObject(DataObject.VisibilityOptions.Member, code) };
-            var lobby = Lobbies.Instance.AddLobbyAs("other-host", "standard lobby", 8, new CreateLobbyOptions { Data = data });
+            var lobby = Lobbies.Instance.AddLobbyAs("other-host", "standard lobby", 8);
 
+            // Cancelling leaves the lobby and ends the wait; the window opened again joins anew.
             Gesture("click Matchmaking");
+            Until(() => Text("State") == "Players in lobby 2 / 8", "lobby not joined");
+            Gesture("click Cancel");
+            Gesture("wait 1.5");
+            Assert.Equal("Matchmaking cancelled", Text("State"));
+            Assert.Single(Lobbies.Instance.GetLobbyAsync(lobby.Id).Result.Players);
+            Gesture("click Matchmaking");
+            Until(() => Text("State") == "Players in lobby 2 / 8", "lobby not joined again");
+
+            var data = new Dictionary<string, DataObject> { ["JoinCode"] = new DataObject(DataObject.VisibilityOptions.Member, code) };
+            Lobbies.Instance.UpdateLobbyAsync(lobby.Id, new UpdateLobbyOptions { Data = data }).Wait();
             Until(() => NetworkManager.Singleton.IsClient, "no client started");
             Assert.Null(Text("StartNow/Label"));
             Assert.Equal("Waiting for host", Text("State"));
