@@ -153,10 +153,10 @@ namespace UnityEngine.EventSystems
             return true;
         }
 
-        // The OnMouseDown message on the target's behaviours (as for a click on its collider).
+        // The OnMouseDown message on the target's behaviours, when it has an enabled collider to click on.
         public static bool MouseDown(GameObject target)
         {
-            if (target == null || !target.activeInHierarchy)
+            if (target == null || !target.activeInHierarchy || !target._components.OfType<Collider>().Any(c => c.enabled))
             {
                 return false;
             }

@@ -235,8 +235,14 @@ namespace Game.Tests
         public void AClickedUnitShowsItsStatsAndSellsForItsPrice()
         {
             PlaySolo();
+            // The second offer's click leaves it in the preview; a drag no slot takes in the buy phase
+            // leaves the first card clickable.
+            TestGame.Offer(Me, TestGame.Unit(UnitType.Scout), TestGame.Unit(UnitType.Militia));
+            Gesture("wait 0.1");
+            Gesture("doubleclick Market/0");
             Gesture("doubleclick Market/0");
             var unit = Cards("hand")[0].Split(' ')[0];
+            Gesture("drag Hand/0 AttackLanes/0/0");
             Gesture("click Hand/0");
             Assert.True(Shown("UnitPreview") && Shown("UnitPreview/Sell"));
             Assert.Equal(unit, Text("UnitPreview/Name"));
@@ -246,7 +252,7 @@ namespace Game.Tests
 
             Gesture("click Sell");
             Assert.Equal(gold + price, Gold);
-            Assert.All(Cards("hand"), c => Assert.Equal("-", c));
+            Assert.Equal(new[] { "-", "Militia L1" }, Cards("hand").Take(2));
             Assert.False(Shown("UnitPreview"));
             Assert.Empty(TestGame.Problems);
         }
@@ -290,10 +296,11 @@ namespace Game.Tests
         public void CombatReplaysOnTheBoardsAndEndsWithASummary()
         {
             PlaySolo();
-            // Two Reapers: strong enough to beat any first-round blocker and take the chest.
-            TestGame.SetGold(Me, 10);
-            TestGame.Offer(Me, TestGame.Unit(UnitType.Reaper), TestGame.Unit(UnitType.Reaper));
+            // Two Reapers: strong enough to beat any first-round blocker and take the chest; a Squire to block.
+            TestGame.SetGold(Me, 11);
+            TestGame.Offer(Me, TestGame.Unit(UnitType.Reaper), TestGame.Unit(UnitType.Reaper), TestGame.Unit(UnitType.Squire));
             Gesture("wait 0.1");
+            Gesture("doubleclick Market/0");
             Gesture("doubleclick Market/0");
             Gesture("doubleclick Market/0");
             LockIn();
@@ -308,6 +315,7 @@ namespace Game.Tests
             var reaper = TestGame.Offer(opponent, TestGame.Unit(UnitType.Reaper))[0];
             opponent.TryBuyingUnitToBattlefield(reaper, BattlefieldState.Type.Attack, 3, 4);
             LockIn();
+            Gesture("drag Hand/2 BlockLanes/0/0");
             LockIn();
             var replay = "";
             for (var i = 0; i < 40; i++)
@@ -319,6 +327,19 @@ namespace Game.Tests
             Assert.Matches(@"L\d tier \d hp \d+%", replay);
             Assert.Matches(@"UnitContainer\(Clone\)/\w+\(Clone\)/FloatingText\(Clone\)/Text: \d+\r?\n", replay);
             Assert.Matches(@"Chest\(Clone\)/FloatingText\(Clone\)/Text: .* gained\r?\n", replay);
+            // Each Reaper ends its walk on the cell its last move reached; the block board shows the opponent's
+            // lanes and rows mirrored (its lane x is this player's lane 3 - x, its row y is row 9 - y).
+            var walks = new[] { ("AttackLanes", Me.LastAttackCombatResult, false), ("BlockLanes", Me.LastBlockCombatResult, true) };
+            foreach (var (board, result, mirrored) in walks)
+            {
+                var grid = GameObject.Find(board).GetComponent<BattlefieldGrid>();
+                foreach (var model in GameObject.Find(board).GetComponentsInChildren<UnitController>().Where(m => m.name.StartsWith("Reaper")))
+                {
+                    var unit = model.GetComponentInParent<UnitData>().unit;
+                    var to = result.turns.SelectMany(t => t.unitMoves).Last(m => m.unit.Equals(unit)).To;
+                    Assert.Equal(grid.cellPos(mirrored ? new GridPosition(3 - to.x, 9 - to.y) : to), model.transform.position);
+                }
+            }
 
             LockIn();
             Assert.True(Shown("NotificationMessagePanel"));
