@@ -79,22 +79,22 @@ namespace Game.Tests
         public void AnOpenLobbyIsJoinedAndItsHostsRelayUsed()
         {
             StartSignedOut();
-            // Another player hosts: its relay allocation, and a lobby with the join code and room for more.
+            // Another player hosts: its relay allocation, and a lobby with one free seat that gets the join code.
             Auth.SignInAnonymouslyAsync().Wait();
             var allocation = Relay.Instance.CreateAllocationAsync(8).Result;
             var code = Relay.Instance.GetJoinCodeAsync(allocation.AllocationId).Result;
             Auth.SignOut();
-            var lobby = Lobbies.Instance.AddLobbyAs("other-host", "standard lobby", 8);
+            var lobby = Lobbies.Instance.AddLobbyAs("other-host", "standard lobby", 2);
 
             // Cancelling leaves the lobby and ends the wait; the window opened again joins anew.
             Gesture("click Matchmaking");
-            Until(() => Text("State") == "Players in lobby 2 / 8", "lobby not joined");
+            Until(() => Text("State") == "Players in lobby 2 / 2", "lobby not joined");
             Gesture("click Cancel");
             Gesture("wait 1.5");
             Assert.Equal("Matchmaking cancelled", Text("State"));
             Assert.Single(Lobbies.Instance.GetLobbyAsync(lobby.Id).Result.Players);
             Gesture("click Matchmaking");
-            Until(() => Text("State") == "Players in lobby 2 / 8", "lobby not joined again");
+            Until(() => Text("State") == "Players in lobby 2 / 2", "lobby not joined again");
 
             var data = new Dictionary<string, DataObject> { ["JoinCode"] = new DataObject(DataObject.VisibilityOptions.Member, code) };
             Lobbies.Instance.UpdateLobbyAsync(lobby.Id, new UpdateLobbyOptions { Data = data }).Wait();
