@@ -91,11 +91,13 @@ public abstract class LaneManager : MonoBehaviour
                 {
                     if (!unitObjects.ContainsKey(unit.Value))
                     {
-                        // Awaited one unit at a time, so lanes are filled in order and no unit is
-                        // rendered twice for the same key.
+                        // Awaited one unit at a time, so lanes are filled in order. An update that
+                        // overlaps this one may render the same unit meanwhile; the later copy goes.
                         var newUnit = await RenderUnit(unit.Value);
-                        unitObjects.Add(unit.Value, newUnit);
-                        HealthBarsUI.Register(unitObjects[unit.Value]);
+                        if (unitObjects.TryAdd(unit.Value, newUnit))
+                            HealthBarsUI.Register(newUnit);
+                        else
+                            Destroy(newUnit.transform.parent.gameObject);
                     }
 
                     sendUnitToSlot(unitObjects[unit.Value], laneSlotAt(laneIx, unitIx));
