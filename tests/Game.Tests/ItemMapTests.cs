@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The NHance wrappers' keyed lookups (job 17).
+    /// The NHance wrappers' keyed lookups.
     /// </summary>
     public class ItemMapTests
     {

@@ -13,7 +13,7 @@ using static model.UnitType;
 namespace Game.Tests
 {
     /// <summary>
-    /// Job 16: the game's own wire formats through the Netcode stand-in's buffers.
+    /// The game's own wire formats through the Netcode stand-in's buffers.
     /// </summary>
     public class WireFormatTests
     {

@@ -117,9 +117,9 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// One test per job of JOBS.md (1, 4-15), played through the host's scenes.
+    /// What a player does in the game, one test each, played through the host's scenes.
     /// </summary>
-    public class HostJobTests
+    public class HostPlayTests
     {
         [Fact]
         public void PlaySoloStartsABattleWithSevenNamedBots()
