@@ -34,7 +34,7 @@ namespace combat
                 for (int i = 0; i < 5; i++)
                 {
                     UnitDef? unit = invaders[lane][i];
-                    CombatUnit movableUnit = null;
+                    CombatUnit combatUnit = null;
                     if (unit != null)
                     {
                         // An empty Id is rejected. Cast targets treat an empty Id as "no unit", so
@@ -44,10 +44,10 @@ namespace combat
                             throw new ArgumentException("Invalid UnitDef " + unit.Value.Type + " " + unit.Value.Level);
                         }
                         // Invaders move with direction +1, toward the high end of the lane.
-                        movableUnit = new CombatUnit(unit.Value, lane, i, /*invaders*/1, true);
-                        UnitMap.Add(unit.Value, movableUnit);
+                        combatUnit = new CombatUnit(unit.Value, lane, i, /*invaders*/1, true);
+                        UnitMap.Add(unit.Value, combatUnit);
                     }
-                    boardlane.Add(movableUnit);
+                    boardlane.Add(combatUnit);
                 }
                 // Defender lanes are mirrored, so defender lane 0 faces invader lane 3.
                 int defenderLane = 4 - 1 - lane;
@@ -56,7 +56,7 @@ namespace combat
                 for (int i = 5 - 1; i >= 0; i--)
                 {
                     UnitDef? unit = defenders[defenderLane][i];
-                    CombatUnit movableUnit = null;
+                    CombatUnit combatUnit = null;
                     if (unit != null)
                     {
                         if (unit.Value.Id == Guid.Empty)
@@ -65,10 +65,10 @@ namespace combat
                         }
                         // The position is taken from the current count, 5 to 9. Defenders get
                         // direction -1, toward position 0.
-                        movableUnit = new CombatUnit(unit.Value, lane, boardlane.Count, /*Defenders*/ -1, false);
-                        UnitMap.Add(unit.Value, movableUnit);
+                        combatUnit = new CombatUnit(unit.Value, lane, boardlane.Count, /*Defenders*/ -1, false);
+                        UnitMap.Add(unit.Value, combatUnit);
                     }
-                    boardlane.Add(movableUnit);
+                    boardlane.Add(combatUnit);
                 }
             }
         }
@@ -300,24 +300,24 @@ namespace combat
                 }
                 throw new Exception("Unit " + mu.Name + " not present in _unitMap");
             }
-            CombatUnit first = null;
-            Distance second = new Distance(100, 100);
-            foreach (List<CombatUnit> list in _board)
+            CombatUnit nearest = null;
+            Distance nearestDistance = new Distance(100, 100);
+            foreach (List<CombatUnit> lane in _board)
             {
-                foreach (CombatUnit combatUnit in list)
+                foreach (CombatUnit combatUnit in lane)
                 {
                     if (combatUnit != null && combatUnit.IsInvader != mu.IsInvader)
                     {
                         Distance distance = new Distance(combatUnit.Lane - mu.Lane, combatUnit.Position - mu.Position);
-                        if (distance.euclideanDistance < second.euclideanDistance)
+                        if (distance.euclideanDistance < nearestDistance.euclideanDistance)
                         {
-                            first = combatUnit;
-                            second = distance;
+                            nearest = combatUnit;
+                            nearestDistance = distance;
                         }
                     }
                 }
             }
-            return new Tuple<CombatUnit, Distance>(first, second);
+            return new Tuple<CombatUnit, Distance>(nearest, nearestDistance);
         }
 
         internal CombatUnit FirstEnemyInReach(CombatUnit mu)
@@ -460,12 +460,12 @@ namespace combat
         internal GridPosition PositionOfUnit(CombatUnit unit)
         {
             // The indexer throws KeyNotFoundException for a unit not in the map.
-            CombatUnit unit1 = UnitMap[unit.UnitDef];
-            if (unit1 == null)
+            CombatUnit boardUnit = UnitMap[unit.UnitDef];
+            if (boardUnit == null)
             {
                 throw new ArgumentException("Unit not on board " + unit.Name);
             }
-            return new GridPosition(unit1.Lane, unit1.Position);
+            return new GridPosition(boardUnit.Lane, boardUnit.Position);
         }
 
         /// <summary>
@@ -481,9 +481,9 @@ namespace combat
         /// Looks one slot further along the given direction in the target's lane. Returns null off
         /// the board.
         /// </summary>
-        internal CombatUnit UnitDirectlyBehind(CombatUnit target, int muDirection)
+        internal CombatUnit UnitDirectlyBehind(CombatUnit target, int direction)
         {
-            int index = target.Position + muDirection;
+            int index = target.Position + direction;
             if (!positionInLaneBounds(index))
             {
                 return null;
@@ -494,9 +494,9 @@ namespace combat
         /// <summary>
         /// Scans past empty slots and returns the first unit beyond the target, ally or enemy.
         /// </summary>
-        internal CombatUnit NextUnitBehind(CombatUnit target, int muDirection)
+        internal CombatUnit NextUnitBehind(CombatUnit target, int direction)
         {
-            for (int index = target.Position + muDirection; positionInLaneBounds(index); index += muDirection)
+            for (int index = target.Position + direction; positionInLaneBounds(index); index += direction)
             {
                 if (_board[target.Lane][index] != null)
                 {

@@ -74,9 +74,9 @@ namespace combat
                     stats = unit.SerializedStats
                 });
             }
-            internal UnitCast BuildPreMoveCast(CombatUnit source, UnitCast.UnitCastType castTyp)
+            internal UnitCast BuildPreMoveCast(CombatUnit source, UnitCast.UnitCastType castType)
             {
-                UnitCast unitCast = new UnitCast(source, castTyp);
+                UnitCast unitCast = new UnitCast(source, castType);
                 preMoveCasts.Add(unitCast);
                 return unitCast;
             }
@@ -108,9 +108,9 @@ namespace combat
             /// Id, so this filter skips only unused entries.
             /// </summary>
             public IEnumerable<UnitDef> Targets => _targets.Where(ud => ud.Id != Guid.Empty);
-            internal void AddTarget(CombatUnit value)
+            internal void AddTarget(CombatUnit target)
             {
-                _targets[_targetIx++] = value.UnitDef;
+                _targets[_targetIx++] = target.UnitDef;
             }
             private int _targetIx;
             public enum UnitCastType

@@ -285,9 +285,9 @@ namespace combat
                         // Only PackMasters units are buffed, each by the per-unit value times
                         // their count. At level 3 with 2 such units, each gains 50 attack and 70
                         // life.
-                        var orcishUnits = units.Where(u => u.IsFaction(Faction.PackMasters)).ToList();
-                        var count = orcishUnits.Count;
-                        foreach (var mu in orcishUnits)
+                        var packMastersUnits = units.Where(u => u.IsFaction(Faction.PackMasters)).ToList();
+                        var count = packMastersUnits.Count;
+                        foreach (var mu in packMastersUnits)
                         {
                             mu.Buff(new UnitStats
                             {
@@ -380,9 +380,9 @@ namespace combat
                 // nothing.
                 if (offense && unit.hasKeyword(CreatureKeywords.ShadowBoxer))
                 {
-                    var defenderBonus = InvaderBonusFor(unit);
-                    if (defenderBonus > 0)
-                        unit.Buff(new UnitStats { attack = 20 * defenderBonus * unit.Level, life = 10 * defenderBonus * unit.Level });
+                    var shadowBoxerBonus = InvaderBonusFor(unit);
+                    if (shadowBoxerBonus > 0)
+                        unit.Buff(new UnitStats { attack = 20 * shadowBoxerBonus * unit.Level, life = 10 * shadowBoxerBonus * unit.Level });
                 }
 
                 // This mirrors ShadowBoxer for the defending side, with stacks from nearby
@@ -561,10 +561,9 @@ namespace combat
             var killedUnits = new List<CombatUnit>();
             foreach (var mu in _board.AliveUnits())
             {
-                var (enemyMu, distance) = _board.NextEnemyWithDistance(mu);
-                if (enemyMu != null && distance.maxDistance <= mu.Reach())
+                var (enemy, distance) = _board.NextEnemyWithDistance(mu);
+                if (enemy != null && distance.maxDistance <= mu.Reach())
                 {
-                    var enemy = enemyMu;
                     // Deal base damage to target.
                     FightUnit(turn, enemy, mu, killedUnits);
 
@@ -602,10 +601,9 @@ namespace combat
             }
         }
 
-        private CombatResult.UnitAttack FightUnit(CombatResult.Turn turn, CombatUnit targetMu, CombatUnit attackerMu,
+        private CombatResult.UnitAttack FightUnit(CombatResult.Turn turn, CombatUnit enemy, CombatUnit attackerMu,
             List<CombatUnit> killedUnits, int? damageLimit = null)
         {
-            var enemy = targetMu;
             // An already dead target takes no damage, records no attack and gives no second
             // experience point.
             if (enemy.isKilled()) return null;
@@ -620,7 +618,7 @@ namespace combat
             CombatResult.UnitAttack attack;
             // A stat change is only recorded for a target that survives; a killed target is
             // reported through the attack entry instead.
-            if (!CheckUnitDeath(targetMu, killedUnits))
+            if (!CheckUnitDeath(enemy, killedUnits))
             {
                 turn.postAttackStatChanges.Add(dmgStat);
 
@@ -631,14 +629,14 @@ namespace combat
                     var dmgStat2 = CreateAttackDamage(enemy, damage);
                     totalDamage += damage;
                     
-                    if (!CheckUnitDeath(targetMu, killedUnits))
+                    if (!CheckUnitDeath(enemy, killedUnits))
                         turn.postAttackStatChanges.Add(dmgStat2);
                 }
             }
 
             attack = new CombatResult.UnitAttack(enemy, totalDamage,
                 enemy.isKilled(), attackerMu,
-                targetMu.GridPosition);
+                enemy.GridPosition);
             turn.unitAttacks.Add(attack);
             return attack;
         }
@@ -700,7 +698,7 @@ namespace combat
                         Debug.LogError("Something went wrong. New position is original position " +
                                       maybeNewPosition + " " + oldPosition);
                     }
-                    turn.unitMoves.Add(new CombatResult.UnitMove(combatUnit, oldPosition, _board.MoveTo(combatUnit, (GridPosition) maybeNewPosition)));
+                    turn.unitMoves.Add(new CombatResult.UnitMove(combatUnit, oldPosition, _board.MoveTo(combatUnit, gridPosition)));
                 }
             }
         }
@@ -760,7 +758,7 @@ namespace combat
         public CombatUnit(UnitDef unit, int lane, int position, int direction, bool isInvader)
         {
             UnitDef = unit;
-            // Load base stats and factions.
+            // Load tier, base stats and keywords.
             var info = UnitDatabase.Instance.GetByType(unit.Type);
 
             this.Tier = info.tier;
@@ -866,23 +864,23 @@ namespace combat
             return lifeAfterDamage() < 1;
         }
 
-        public int DamageTo(CombatUnit def)
+        public int DamageTo(CombatUnit target)
         {
-            float a = 0;
-            float c = 0;
+            float physicalDamage = 0;
+            float magicDamage = 0;
 
             // A Ruthless attacker ignores armor. Magic damage is always added, and since magic
             // power is at least 1 it adds a little even to plain attackers.
             if (hasKeyword(CreatureKeywords.Ruthless))
-                a = Attack;
+                physicalDamage = Attack;
             else
-                a = Attack * (1 - DamageReductionAt(def.Armor));
+                physicalDamage = Attack * (1 - DamageReductionAt(target.Armor));
             
-            c = MagicPower * (1 - DamageReductionAt(def.MagicResist));
+            magicDamage = MagicPower * (1 - DamageReductionAt(target.MagicResist));
     
             // At least 1 damage is always dealt. For example, attack 60 against armor 50 gives 40,
             // plus magic power 1 against resistance 0 gives 1, for 41 in total.
-            return Math.Max(1, Mathf.RoundToInt((a + c)));
+            return Math.Max(1, Mathf.RoundToInt((physicalDamage + magicDamage)));
         }
 
         public bool StatsChanged => _statsChanged;

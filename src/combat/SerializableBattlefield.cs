@@ -21,8 +21,8 @@ namespace combat
         /// Lane-major layout: index = lane * 5 + slot, so lane 2, slot 3 is index 13. UnitDef
         /// cannot be null here, so emptiness lives in _mask.
         /// </summary>
-        UnitDef[] _units = new UnitDef[ 1 * 4 * 5];
-        bool[] _mask = new bool[ 1 * 4 * 5];
+        UnitDef[] _units = new UnitDef[battlefieldLength * battlefieldHeight];
+        bool[] _mask = new bool[battlefieldLength * battlefieldHeight];
 
         public SerializableBattlefield()
         {
@@ -33,9 +33,9 @@ namespace combat
         /// Takes the given arrays as its own without copying. deepDup passes fresh copies for this
         /// reason.
         /// </summary>
-        SerializableBattlefield(UnitDef[] copy, bool[] mask)
+        SerializableBattlefield(UnitDef[] units, bool[] mask)
         {
-            _units = copy;
+            _units = units;
             _mask = mask;
         }
         
@@ -45,13 +45,13 @@ namespace combat
         /// </summary>
         public SerializableBattlefield(IBattlefield other)
         {
-            int lX = 0;
+            int laneIx = 0;
             foreach (IEnumerable<UnitDef?> lane in other)
             {
-                int uIx = 0;
+                int slotIx = 0;
                 foreach (UnitDef? unit in lane)
                 {
-                    int index = ConvertedIx(lX, uIx);
+                    int index = ConvertedIx(laneIx, slotIx);
                     
                     if (unit.HasValue)
                     {
@@ -59,10 +59,10 @@ namespace combat
                         _units[index] = unit.Value;
                     }
                     
-                    uIx += 1;
+                    slotIx += 1;
                 }
                 
-                lX += 1;
+                laneIx += 1;
             }
         }
         
@@ -142,9 +142,9 @@ namespace combat
         {
             // UnitDef is unmanaged, so CopyTo copies values and the duplicate shares no state with
             // this grid.
-            UnitDef[] unitCpy = new UnitDef[1 * 4 * 5];
+            UnitDef[] unitCpy = new UnitDef[battlefieldLength * battlefieldHeight];
             _units.CopyTo( unitCpy, 0 );
-            bool[] maskCpy = new bool[1 * 4 * 5];
+            bool[] maskCpy = new bool[battlefieldLength * battlefieldHeight];
             _mask.CopyTo( maskCpy, 0 );
             
             return new SerializableBattlefield( unitCpy, maskCpy );
@@ -189,11 +189,11 @@ namespace combat
         /// </summary>
         public IEnumerable<UnitDef?> UnitsInRow(int rowIx)
         {
-            List<UnitDef?> lst = new List<UnitDef?>();
+            List<UnitDef?> row = new List<UnitDef?>();
             for( int i = 0; i < battlefieldLength; i++ )
-                lst.Add( UnitAt( i, rowIx ) );
+                row.Add( UnitAt( i, rowIx ) );
 
-            return lst;
+            return row;
         }
 
         public UnitDef? UnitAt(int laneIx, int slotIx)
@@ -227,8 +227,8 @@ namespace combat
             readonly bool[] _mask;
             int position = -1;
             
-            public MaskedBattlefieldEnum(UnitDef[] list, bool[] mask) {
-                _units = list;
+            public MaskedBattlefieldEnum(UnitDef[] units, bool[] mask) {
+                _units = units;
                 _mask = mask;
             }
 
@@ -246,13 +246,13 @@ namespace combat
                 get {
                     try {
                         // First flat index of the current lane, e.g. position 3 gives 15.
-                        int ox = position * battlefieldHeight;
-                        return (IEnumerable<UnitDef?>)_units.Skip(ox).Take( battlefieldHeight ).Select( (u, i) =>
+                        int laneStart = position * battlefieldHeight;
+                        return _units.Skip(laneStart).Take( battlefieldHeight ).Select( (u, i) =>
                         {
-                            if (!_mask[ox + i])
+                            if (!_mask[laneStart + i])
                                 return (UnitDef?)null;
                             return u;
-                        } ).GetEnumerator();
+                        } );
                     }
                     catch( IndexOutOfRangeException )
                     {
