@@ -66,20 +66,20 @@ public class AttackerLaneManager : LaneManager
         // the lane.
         for (int lane = 0; lane < 4; lane++)
         {
-            List<GameObject> lanes = new List<GameObject>();
-            _laneSlots.Add(lanes);
+            List<GameObject> laneRow = new List<GameObject>();
+            _laneSlots.Add(laneRow);
             for (int ix = 0; ix < 5; ix++)
             {
                 GridPosition pos = new GridPosition(lane, ix);
                 GameObject slot = Instantiate(attackerSlotPrefab, grid.cellPos(pos), Quaternion.Euler(0, 0, 0));
                 slot.transform.SetParent(transform);
 
-                LaneSlot ls = slot.GetComponent<LaneSlot>();
-                ls.laneIx = lane;
-                ls.ix = ix;
-                ls.battlefieldState = playerState.FullAttackerLaneState();
-                ls.slotType = LaneSlot.SlotType.Offence;
-                lanes.Add(slot);
+                LaneSlot laneSlot = slot.GetComponent<LaneSlot>();
+                laneSlot.laneIx = lane;
+                laneSlot.ix = ix;
+                laneSlot.battlefieldState = playerState.FullAttackerLaneState();
+                laneSlot.slotType = LaneSlot.SlotType.Offence;
+                laneRow.Add(slot);
             }
         }
     }
@@ -102,9 +102,9 @@ public class AttackerLaneManager : LaneManager
     }
 
 
-    private protected override GridPosition translateLanePosition(GridPosition objTo)
+    private protected override GridPosition translateLanePosition(GridPosition position)
     {
         // Attacker lanes use board coordinates as they are, with no flip.
-        return objTo;
+        return position;
     }
 }

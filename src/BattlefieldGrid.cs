@@ -41,20 +41,20 @@ public class BattlefieldGrid : MonoBehaviour
     /// </summary>
     public Vector2Int cellIndex(Vector3 position)
     {
-        var center = grid.transform.position;
-        var x = position.x - center.x;
-        var y = position.z - center.z;
+        var origin = grid.transform.position;
+        var x = position.x - origin.x;
+        var y = position.z - origin.z;
 
         return new Vector2Int(Mathf.FloorToInt(x / size), Mathf.FloorToInt(y / size));
     }
 
-    public Vector3 cellPos(GridPosition ix)
+    public Vector3 cellPos(GridPosition cell)
     {
         var pos = grid.transform.position;
         // The +0.5 centres the point in the cell; with size 10, column 2 maps to 25. The point is
         // also lifted 1 unit.
-        pos.x += (ix.x + 0.5f) * size;
-        pos.z += (ix.y + 0.5f) * size;
+        pos.x += (cell.x + 0.5f) * size;
+        pos.z += (cell.y + 0.5f) * size;
         pos.y += 1;
         return pos;
     }

@@ -68,7 +68,7 @@ public class DefenderLaneManager : LaneManager
     /// Only defender lane updates trigger a redraw and combat preview; attacker lane updates are
     /// ignored here.
     /// </summary>
-    private void CheckRefresh(model.BattlefieldState.Type type, NetworkedBattlefield arg2)
+    private void CheckRefresh(model.BattlefieldState.Type type, NetworkedBattlefield battlefield)
     {
         if (type == model.BattlefieldState.Type.Block)
         {
@@ -99,20 +99,20 @@ public class DefenderLaneManager : LaneManager
     {
         for (int lane = 0; lane < 4; lane++)
         {
-            List<GameObject> lanes = new List<GameObject>();
-            _laneSlots.Add(lanes);
+            List<GameObject> laneRow = new List<GameObject>();
+            _laneSlots.Add(laneRow);
             for (int ix = 0; ix < 5; ix++)
             {
                 GridPosition pos = new GridPosition(lane, ix);
                 GameObject slot = Instantiate(defenderSlotPrefab, grid.cellPos(pos), Quaternion.Euler(0, 0, 0));
                 slot.transform.SetParent(transform);
 
-                LaneSlot ls = slot.GetComponent<LaneSlot>();
-                ls.laneIx = lane;
-                ls.ix = ix;
-                ls.battlefieldState = playerState.FullBlockerLaneState();
-                ls.slotType = LaneSlot.SlotType.Defence;
-                lanes.Add(slot);
+                LaneSlot laneSlot = slot.GetComponent<LaneSlot>();
+                laneSlot.laneIx = lane;
+                laneSlot.ix = ix;
+                laneSlot.battlefieldState = playerState.FullBlockerLaneState();
+                laneSlot.slotType = LaneSlot.SlotType.Defence;
+                laneRow.Add(slot);
             }
         }
     }
@@ -138,9 +138,9 @@ public class DefenderLaneManager : LaneManager
     /// Maps a lane and row into the opponent's view; for example lane 0 at row 2 becomes lane 3 at
     /// row 7.
     /// </summary>
-    private protected override GridPosition translateLanePosition(GridPosition objTo)
+    private protected override GridPosition translateLanePosition(GridPosition position)
     {
         // Flip X and Y on view because it makes more sense from the opponent's perspective. 
-        return new GridPosition(3 - objTo.x, 9 - objTo.y);
+        return new GridPosition(3 - position.x, 9 - position.y);
     }
 }

@@ -77,15 +77,15 @@ public class InvadersManager : LaneManager
         // matching the flipped translateLanePosition.
         for (int lane = 3; lane >= 0; lane--)
         {
-            var lanes = new System.Collections.Generic.List<GameObject>();
-            _laneSlots.Add(lanes);
+            var laneRow = new System.Collections.Generic.List<GameObject>();
+            _laneSlots.Add(laneRow);
 
             for (int ix = 4; ix >= 0; ix--)
             {
                 GridPosition pos = new GridPosition(lane, ix + 5);
                 var slot = Instantiate(opponentSlotPrefab, grid.cellPos(pos), Quaternion.Euler(0, 0, 0));
                 slot.transform.SetParent(transform);
-                lanes.Add(slot);
+                laneRow.Add(slot);
             }
         }
     }
@@ -95,9 +95,9 @@ public class InvadersManager : LaneManager
     /// </summary>
     protected override void registerDragHandler(DragHandler dragHandler) { }
 
-    private protected override model.GridPosition translateLanePosition(GridPosition objTo)
+    private protected override model.GridPosition translateLanePosition(GridPosition position)
     {
         // Opponent flips at y & x because it's the opponents POV
-        return new GridPosition(3 - objTo.x, 9 - objTo.y);
+        return new GridPosition(3 - position.x, 9 - position.y);
     }
 }

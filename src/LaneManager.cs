@@ -44,7 +44,7 @@ public abstract class LaneManager : MonoBehaviour
     protected abstract IPlayerState ActivePlayer();
     protected abstract bool InActivePhase(GamePhaseManager.Phase currentPhase);
     protected abstract void registerDragHandler(DragHandler dragHandler);
-    private protected abstract GridPosition translateLanePosition(GridPosition objTo);
+    private protected abstract GridPosition translateLanePosition(GridPosition position);
 
     // =============== Game State
     protected PlayerState playerState =>
@@ -64,9 +64,9 @@ public abstract class LaneManager : MonoBehaviour
         unitObjects.Clear();
     }
 
-    public GameObject laneSlotAt(int i, int unitIx)
+    public GameObject laneSlotAt(int laneIx, int unitIx)
     {
-        return _laneSlots[i][unitIx];
+        return _laneSlots[laneIx][unitIx];
     }
 
     /// <summary>
@@ -185,13 +185,6 @@ public abstract class LaneManager : MonoBehaviour
         // With no turns there is nothing to preview and the reward managers are left untouched.
         if (combatResult.turns.Any())
         {
-            combatResult.turns.First().preMoveStatUpdates.ForEach(sc =>
-            {
-                if (unitObjects.ContainsKey(sc.unit))
-                {
-                    var unitObject = unitObjects[sc.unit];
-                }
-            });
             GetComponent<RewardManager>()?.setRewardedPreview(combatResult.RewardsGained);
             GetComponent<DefenseRewardManager>()?.setRewardedPreview(combatResult.RewardsGained);
         }
@@ -227,8 +220,7 @@ public abstract class LaneManager : MonoBehaviour
 
         var unitObj = op.Result.GetComponent<UnitController>();
 
-        var statObj = Instantiate(unitStatsPrefab, new Vector3(-0.5f, 2.5f, 0.0f),
-            Quaternion.Euler(new Vector3(0, laneRotation, 0)));
+        var statObj = Instantiate(unitStatsPrefab, new Vector3(-0.5f, 2.5f, 0.0f), DefaultUnitRotation);
         statObj.GetComponent<UIUnitStats>().setUnit(unit);
         statObj.transform.SetParent(unitObj.transform, false);
         unitObj.GetComponent<UnitController>().startCombat();
@@ -522,7 +514,7 @@ public abstract class LaneManager : MonoBehaviour
         var explFx = Instantiate(fxPrefab, objPos, obj.transform.rotation);
         // Attached to the panel's parent, the lane slot, with world position kept, so the effect
         // stays on the spot even if the unit later moves or is destroyed.
-        explFx.transform.SetParent(obj.transform.parent.transform.parent.transform, true);
+        explFx.transform.SetParent(obj.transform.parent.parent, true);
 
         explFx.transform.position = objPos;
 

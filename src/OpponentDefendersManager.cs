@@ -67,14 +67,13 @@ public class OpponentDefendersManager : LaneManager
                 const float floorOffset = 0;
                 objPos.y -= floorOffset;
                 
-                GameObject dropPanelObj = Instantiate(
+                GameObject slot = Instantiate(
                     opponentSlotPrefab,
                     objPos, Quaternion.Euler(0, 0, 0));
 
-                var transform1 = transform;
-                dropPanelObj.transform.SetParent(transform1);
+                slot.transform.SetParent(transform);
 
-                laneRow.Add(dropPanelObj);
+                laneRow.Add(slot);
             }
         }
     }
@@ -87,8 +86,8 @@ public class OpponentDefendersManager : LaneManager
     /// <summary>
     /// Combat positions already use this grid's coordinates, so no translation is needed.
     /// </summary>
-    private protected override GridPosition translateLanePosition(GridPosition objTo)
+    private protected override GridPosition translateLanePosition(GridPosition position)
     {
-        return objTo;
+        return position;
     }
 }
