@@ -60,17 +60,16 @@ public class DefenseRewardManager : BaseRewardManager
                         {
                             pair.Value.Open();
 
-                            GameObject reward = Instantiate(
+                            GameObject rewardText = Instantiate(
                             rewardTextPrefab,
                             new Vector3(0, 1.5f, 0),
                             Quaternion.identity);
-                            var rewardDef = pair.Key;
 
-                            reward.GetComponent<FloatingText>().SetText(rewardDef.Health.ToString() + " health lost");
-                            reward.transform.SetParent(pair.Value.transform, false);
+                            rewardText.GetComponent<FloatingText>().SetText(pair.Key.Health.ToString() + " health lost");
+                            rewardText.transform.SetParent(pair.Value.transform, false);
 
-                            // Set the rotation of the reward so that it faces the camera
-                            reward.transform.rotation = Camera.main.transform.rotation;
+                            // Set the rotation of the reward text so that it faces the camera
+                            rewardText.transform.rotation = Camera.main.transform.rotation;
                         }
                     }
                 }
@@ -86,10 +85,10 @@ public class DefenseRewardManager : BaseRewardManager
         RewardObjs.Clear();
         foreach (var reward in playerState.OpponentState.Rewards())
         {
-            var t = rewardSlotAt(i).transform;
-            ClearRewardsOn(t);
+            var rewardSlot = rewardSlotAt(i).transform;
+            ClearRewardsOn(rewardSlot);
 
-            var rewardObj = PlaceReward(reward, Quaternion.identity, t);
+            var rewardObj = PlaceReward(reward, Quaternion.identity, rewardSlot);
             RewardObjs.Add(reward, rewardObj);
 
             i += 1;

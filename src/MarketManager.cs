@@ -63,13 +63,13 @@ public class MarketManager : MonoBehaviour
     {
         foreach (var unit in _state.BuyableUnits())
         {
-            var obj = Instantiate(slotPrefab, new Vector3(0, 0, -50), Quaternion.identity);
-            _renderingSlot = obj;
-            obj.GetComponent<UnitData>().unit = unit;
+            var slot = Instantiate(slotPrefab, new Vector3(0, 0, -50), Quaternion.identity);
+            _renderingSlot = slot;
+            slot.GetComponent<UnitData>().unit = unit;
 
             AssetReference model = unitModelDatabase.FindModel(unit.Type, unit.Level);
 
-            var op = model.InstantiateAsync(new Vector3(0, -35, -50), Quaternion.Euler(0, 180, 0), obj.transform);
+            var op = model.InstantiateAsync(new Vector3(0, -35, -50), Quaternion.Euler(0, 180, 0), slot.transform);
             // Waits for each model in turn, keeping slot order the same as the buy list order.
             yield return new WaitUntil(() => op.IsDone);
 
@@ -83,7 +83,7 @@ public class MarketManager : MonoBehaviour
             statsObj.transform.localScale = new Vector3(1, 1, 1);
 
             unitObj.transform.localScale = new Vector3(UnitScale, UnitScale, UnitScale);
-            obj.transform.SetParent(transform, false);
+            slot.transform.SetParent(transform, false);
         }
 
         // Runs only after every unit is rendered, because the highlights rely on _units being

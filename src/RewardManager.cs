@@ -95,7 +95,7 @@ public class RewardManager : BaseRewardManager
             RewardChest rewardObj = PlaceReward(
                 reward, 
                 Quaternion.Euler(0,180,0),
-                rewardSlot.transform);
+                rewardSlot);
             // Add throws on a duplicate key, so the reward list is assumed to hold no equal
             // RewardDef twice.
             RewardObjs.Add(reward, rewardObj);
@@ -105,20 +105,18 @@ public class RewardManager : BaseRewardManager
         }
     }
 
-    void playRewardAnimation(RewardChest rewardGO) {
+    void playRewardAnimation(RewardChest chest) {
         // A reward with no chest object gets no effect instead of failing on transform access.
-        if (rewardGO == null)
+        if (chest == null)
         {
             return;
         }
         
         GameObject fx = Instantiate(rewardFxPrefab, new Vector3(0,0,0), Quaternion.Euler(new Vector3(0,0,0)));
-        fx.transform.SetParent(rewardGO.transform, false);
+        fx.transform.SetParent(chest.transform, false);
         // The effect is doubled in size relative to the chest it is parented to.
         fx.transform.localScale = new Vector3(2,2,2);
 
-        ParticleSystem ps = fx.GetComponent<ParticleSystem>();
-        
-        ps.Play();
+        fx.GetComponent<ParticleSystem>().Play();
     }
 }

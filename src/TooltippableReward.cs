@@ -71,22 +71,22 @@ public class TooltippableReward : MonoBehaviour
             return;
         }
 
-        var val = _reward.Value;
+        var reward = _reward.Value;
 
         // Each field is checked on its own, so a prefab missing one child still shows the rest.
         if (rewardAmountText != null)
         {
-            rewardAmountText.text = val.FullRewardText();
+            rewardAmountText.text = reward.FullRewardText();
         }
 
         if (rewardIcon != null)
         {
-            rewardIcon.sprite = IconByRewardType(val.Type);
+            rewardIcon.sprite = IconByRewardType(reward.Type);
         }
 
         if (rewardHealthText != null)
         {
-            rewardHealthText.text = val.Health.ToString();
+            rewardHealthText.text = reward.Health.ToString();
         }
     }
 

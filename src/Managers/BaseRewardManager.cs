@@ -22,8 +22,7 @@ namespace Managers
 
         protected void DrawSlots()
         {
-            var instantiate = Instantiate(rewardSlotPrefab, rewardContainer);
-            _rewardSlots.Add(instantiate);
+            _rewardSlots.Add(Instantiate(rewardSlotPrefab, rewardContainer));
         }
 
         /// <summary>
@@ -54,9 +53,9 @@ namespace Managers
 
         protected RewardChest PlaceReward(RewardDef reward, Quaternion rotation, Transform parent)
         {
-            var unitObj = Instantiate(PrefabFor(reward.Health), parent.position, rotation, parent);
-            unitObj.GetComponent<TooltippableReward>().SetReward(reward);
-            return unitObj;
+            var chest = Instantiate(PrefabFor(reward.Health), parent.position, rotation, parent);
+            chest.GetComponent<TooltippableReward>().SetReward(reward);
+            return chest;
         }
 
         /// <summary>
