@@ -8,12 +8,12 @@ namespace Server
     public class UnitPool
     {
         /// <summary>
-        /// Number of unit tiers; unitsPerLevel and every row of chances use one slot per tier.
+        /// Number of unit tiers; unitsPerTier and every row of chances use one slot per tier.
         /// </summary>
-        private const int NumPoolLevels = 5;
+        private const int NumTiers = 5;
 
         private readonly List<List<float>> chances;
-        private readonly List<List<UnitType>> unitsPerLevel;
+        private readonly List<List<UnitType>> unitsPerTier;
         private readonly Random _rand;
 
         public UnitPool()
@@ -34,19 +34,19 @@ namespace Server
                 new List<float> {.1f, .1f, .1f, .3f, .4f}
             };
             _rand = new Random();
-            unitsPerLevel = new List<List<UnitType>>();
-            for (var i = 0; i < NumPoolLevels; i++)
+            unitsPerTier = new List<List<UnitType>>();
+            for (var i = 0; i < NumTiers; i++)
             {
-                unitsPerLevel.Add(new List<UnitType>());
+                unitsPerTier.Add(new List<UnitType>());
             }
 
             // Starting tier sizes. Pools are topped up to these capacities, but returned units can
             // push them higher.
-            FillPool(unitsPerLevel[0], 60, 1);
-            FillPool(unitsPerLevel[1], 50, 2);
-            FillPool(unitsPerLevel[2], 50, 3);
-            FillPool(unitsPerLevel[3], 40, 4);
-            FillPool(unitsPerLevel[4], 30, 5);
+            FillPool(unitsPerTier[0], 60, 1);
+            FillPool(unitsPerTier[1], 50, 2);
+            FillPool(unitsPerTier[2], 50, 3);
+            FillPool(unitsPerTier[3], 40, 4);
+            FillPool(unitsPerTier[4], 30, 5);
         }
 
         private void FillPool(List<UnitType> pool, int capacity, int tier)
@@ -82,7 +82,7 @@ namespace Server
 
         public void returnToPool(UnitDef unit)
         {
-            unitsPerLevel[UnitDatabase.TierOf(unit.Type) - 1].Add(unit.Type);
+            unitsPerTier[UnitDatabase.TierOf(unit.Type) - 1].Add(unit.Type);
         }
 
         public List<UnitDef> draw(int numUnits, int playerLevel)
@@ -93,34 +93,34 @@ namespace Server
             // and tier 2 hits 0.3 * 0.3 = 0.09, so tier 1 gives about 89% of draws.
             while (list.Count < numUnits)
             {
-                var unitLevel = 1;
+                var tier = 1;
                 foreach (var chance in chances[playerLevel - 1])
                 {
                     if (chance > _rand.NextDouble())
                     {
-                        list.Add(new UnitDef {Type = PopRandomUnitOfLevel(unitLevel), Level = 1, Id = Guid.NewGuid()});
+                        list.Add(new UnitDef {Type = PopRandomUnitOfTier(tier), Level = 1, Id = Guid.NewGuid()});
                         break;
                     }
 
-                    unitLevel++;
+                    tier++;
                 }
             }
 
             return list;
         }
 
-        private UnitType PopRandomUnitOfLevel(int i)
+        private UnitType PopRandomUnitOfTier(int tier)
         {
-            var pool = unitsPerLevel[i - 1];
+            var pool = unitsPerTier[tier - 1];
             // An empty tier is refilled with 10 fresh units, so drawing never runs dry.
             if (pool.Count == 0)
             {
-                FillPool(pool, 10, i);
+                FillPool(pool, 10, tier);
             }
 
-            var toReturn = _rand.Next(0, pool.Count);
-            var unit = pool[toReturn];
-            pool.RemoveAt(toReturn);
+            var index = _rand.Next(0, pool.Count);
+            var unit = pool[index];
+            pool.RemoveAt(index);
             return unit;
         }
     }

@@ -23,7 +23,7 @@ namespace Shared
         /// Defaults to midnight today, which is already past, so the first StartNewRound call
         /// leaves Init at once.
         /// </summary>
-        public DateTime nextRoundIn { get; set; } = DateTime.Today;
+        public DateTime nextRoundAt { get; set; } = DateTime.Today;
 
         public Phase CurrentPhase()
         {
@@ -61,12 +61,12 @@ namespace Shared
         /// </summary>
         public int SecondsInRound()
         {
-            return Math.Max(0, Convert.ToInt32((nextRoundIn - DateTime.Now).TotalSeconds));
+            return Math.Max(0, Convert.ToInt32((nextRoundAt - DateTime.Now).TotalSeconds));
         }
 
         public bool RoundFinished()
         {
-            return nextRoundIn < DateTime.Now;
+            return nextRoundAt < DateTime.Now;
         }
 
         public void StartTimer(GameState gameState)

@@ -93,7 +93,7 @@ namespace Shared
         /// </summary>
         public void setNextRoundTimer(float inSeconds)
         {
-            gamePhaseManager.nextRoundIn = DateTime.Now.AddSeconds(inSeconds);
+            gamePhaseManager.nextRoundAt = DateTime.Now.AddSeconds(inSeconds);
             OnAllAliveRealPlayers(ps => ps.InformTimerChanged(inSeconds));
         }
 
@@ -413,24 +413,24 @@ namespace Shared
         {
             // Sorted by Life from highest to lowest, not shuffled, so neighbours in life are
             // paired. For example, lives 20, 18, 15, 9 pair as (20, 18) and (15, 9).
-            List<PlayerState> shuffledPlayerList = alivePlayerStates().OrderBy(a => -a.Life).ToList();
-            if (shuffledPlayerList.Count % 2 == 1)
+            List<PlayerState> playersByLife = alivePlayerStates().OrderBy(a => -a.Life).ToList();
+            if (playersByLife.Count % 2 == 1)
             {
                 // First() throws if no player is dead. An odd alive count relies on at least one
                 // elimination.
-                shuffledPlayerList.Add(deadPlayerStates().First());
+                playersByLife.Add(deadPlayerStates().First());
             }
-            for (int i = 0; i < shuffledPlayerList.Count / 2; i++)
+            for (int i = 0; i < playersByLife.Count / 2; i++)
             {
-                PlayerState ps1 = shuffledPlayerList[i * 2];
-                PlayerState ps2 = shuffledPlayerList[i * 2 + 1];
+                PlayerState ps1 = playersByLife[i * 2];
+                PlayerState ps2 = playersByLife[i * 2 + 1];
                 ps1.setOpponent(ps2);
                 ps2.setOpponent(ps1);
             }
             // Clients receive the full order, including any dead filler.
             OnAllAliveRealPlayers(
                 ps => ps.InvokeMatchupOrderChangedClientRpc(
-                    shuffledPlayerList
+                    playersByLife
                         .Select(p => new NetworkBehaviourReference(p))
                         .ToArray()));
         }
@@ -480,16 +480,16 @@ namespace Shared
         /// <summary>
         /// Costs 5 gold for 5 exp.
         /// </summary>
-        public void BuyExp(PlayerState instancePlayerState)
+        public void BuyExp(PlayerState playerState)
         {
-            if (instancePlayerState.Gold >= 5)
+            if (playerState.Gold >= 5)
             {
-                instancePlayerState.AddGold(-5);
-                instancePlayerState.AddExp(5);
+                playerState.AddGold(-5);
+                playerState.AddExp(5);
             }
             else
             {
-                instancePlayerState.ErrorMessage("Not enough gold to buy exp");
+                playerState.ErrorMessage("Not enough gold to buy exp");
             }
         }
 

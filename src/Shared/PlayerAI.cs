@@ -54,7 +54,7 @@ namespace Shared
             
             // First() throws if the market is empty or its units have no factions. On a tie in
             // count, the faction seen first in the market wins.
-            Faction closestFaction = _playerState.BuyableUnits()
+            Faction mostCommonFaction = _playerState.BuyableUnits()
                 .SelectMany(u => UnitDatabase.Instance.GetByType(u.Type).factions).GroupBy(i => i,
                     grp => grp,
                     (key, grp) => new { Key = key, Count = grp.Count() })
@@ -63,7 +63,7 @@ namespace Shared
 
             foreach (UnitDef unit in _playerState.BuyableUnits())
             {
-                if (UnitDatabase.Instance.GetByType(unit.Type).factions.Contains(closestFaction))
+                if (UnitDatabase.Instance.GetByType(unit.Type).factions.Contains(mostCommonFaction))
                 {
                     unitsToBuy.Add(unit);
                 }
@@ -119,7 +119,7 @@ namespace Shared
                 if (!ud.HasValue) continue;
                 // Counts lanes visited, not units placed. It increments for every lane, blocked or
                 // not.
-                int numBlocked = 0;
+                int attackerLaneIx = 0;
                 foreach (IEnumerable<UnitDef?> lane in
                          _playerState.OpponentState.AttackerLaneState())
                 {
@@ -128,7 +128,7 @@ namespace Shared
                     if ((lane.Any(u => u.HasValue)) && (rand.Next(2) == 1))
                     {
                         Tuple<int, int> firstOpenSlot =
-                            blockerLane.FirstOpenSlotInLane(3 - numBlocked, slotsPerLane-1);
+                            blockerLane.FirstOpenSlotInLane(3 - attackerLaneIx, slotsPerLane-1);
                         if (firstOpenSlot != null)
                         {
                             _playerState.TrySendUnitToLane(ud.Value, BattlefieldState.Type.Block,
@@ -142,7 +142,7 @@ namespace Shared
                         }
                     }
 
-                    numBlocked++;
+                    attackerLaneIx++;
                 }
             }
         }

@@ -539,9 +539,9 @@ namespace Shared
             OpponentChanged?.Invoke(opponentName, avatarIx);
         }
 
-        public void TrySendUnitToLane(model.UnitDef unit, model.BattlefieldState.Type battlefieldState, int laneIx, int ix)
+        public void TrySendUnitToLane(model.UnitDef unit, model.BattlefieldState.Type battlefieldType, int laneIx, int slotIx)
         {
-            SendUnitToLaneServerRpc(unit, battlefieldState, laneIx, ix);
+            SendUnitToLaneServerRpc(unit, battlefieldType, laneIx, slotIx);
         }
 
         public void TrySendUnitToLane(model.UnitDef unit, model.BattlefieldState.Type targetBattlefield, Tuple<int,int> slot)
@@ -735,9 +735,9 @@ namespace Shared
             }
         }
 
-        public void takeDamage(int i)
+        public void takeDamage(int damage)
         {
-            _life.Value = Math.Max(Life - i, 0);
+            _life.Value = Math.Max(Life - damage, 0);
         }
 
         public string rewardLogText()
@@ -1155,10 +1155,10 @@ namespace Shared
         }
 
         [ServerRpc]
-        public void UpdatePlayerStatsServerRpc(string playerName, int avatar)
+        public void UpdatePlayerStatsServerRpc(string playerName, int avatarIx)
         {
             Name = playerName;
-            AvatarIx = avatar;
+            AvatarIx = avatarIx;
         }
 
         private void LanesUpdatedAttackers(model.NetworkedBattlefield bf)

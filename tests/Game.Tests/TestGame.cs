@@ -101,7 +101,7 @@ namespace Game.Tests
         /// <summary>Deadlines are wall-clock times: push the current one away so only Advance moves on.</summary>
         public static void Hold()
         {
-            GameState.Instance.gamePhaseManager.nextRoundIn = DateTime.Now.AddHours(1);
+            GameState.Instance.gamePhaseManager.nextRoundAt = DateTime.Now.AddHours(1);
         }
 
         /// <summary>The lock-in: skip to the next phase and run frames until the phase ticker changed it.</summary>
@@ -153,7 +153,7 @@ namespace Game.Tests
         /// <summary>The unit types left in each tier of a pool (reflection: the pool keeps them private).</summary>
         public static List<List<UnitType>> PoolContents(UnitPool pool)
         {
-            var tiers = (List<List<UnitType>>)typeof(UnitPool).GetField("unitsPerLevel", Hidden).GetValue(pool);
+            var tiers = (List<List<UnitType>>)typeof(UnitPool).GetField("unitsPerTier", Hidden).GetValue(pool);
             return tiers.Select(t => t.ToList()).ToList();
         }
 
