@@ -12,7 +12,7 @@ public class AvatarSelect : MonoBehaviour
     {
         var ix = 0;
         // One option is spawned per sprite, and its index matches the array position.
-        foreach (Sprite emptyAvatar in avatarImageOptions.avatars)
+        foreach (Sprite avatar in avatarImageOptions.avatars)
         {
             // True keeps the prefab's world position when parenting to this object.
             GameObject obj = GameObject.Instantiate(AvatarSelectionOptionPrefab, transform, true);
@@ -22,8 +22,7 @@ public class AvatarSelect : MonoBehaviour
             AvatarSelectionOption option = obj.GetComponent<AvatarSelectionOption>();
             option.avatarIx = ix;
 
-            Image imageToCopy = option.avatarImage;
-            imageToCopy.sprite = avatarImageOptions.avatars[ix];
+            option.avatarImage.sprite = avatarImageOptions.avatars[ix];
 
             ix++;
         }

@@ -18,8 +18,7 @@ public class ConnectionStateDisplay : MonoBehaviour
     {
         // Polled every frame instead of using connection callbacks. The text is either "connected"
         // or empty.
-        var singleton = NetworkManager.Singleton;
-        if(singleton.IsConnectedClient){
+        if(NetworkManager.Singleton.IsConnectedClient){
             _text.text = "connected";
         }else{
             _text.text = "";

@@ -12,7 +12,7 @@ public abstract class DatabaseByType<T1, T2> : ScriptableObject where T2 : class
     /// type shares this cache. Misses are not cached, so an unknown type scans all items on each
     /// call.
     /// </summary>
-    private static readonly Dictionary<T1, T2> CacheById = new Dictionary<T1, T2>();
+    private static readonly Dictionary<T1, T2> CacheByType = new Dictionary<T1, T2>();
 
     protected abstract bool HasType(T2 item, T1 type);
 
@@ -29,7 +29,7 @@ public abstract class DatabaseByType<T1, T2> : ScriptableObject where T2 : class
     
     public T2 TryGetByType(T1 type)
     {
-        if (CacheById.TryGetValue(type, out var cachedItem))
+        if (CacheByType.TryGetValue(type, out var cachedItem))
         {
             return cachedItem;
         }
@@ -39,7 +39,7 @@ public abstract class DatabaseByType<T1, T2> : ScriptableObject where T2 : class
             // With duplicate types, the first match wins and stays cached.
             if (HasType(item, type))
             {
-                CacheById[type] = item;
+                CacheByType[type] = item;
                 return item;
             }
         }

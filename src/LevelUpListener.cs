@@ -14,7 +14,7 @@ public class LevelUpListener : MonoBehaviour
     {
         LocalGameManager.Instance.OnPlayerState(ps=>
         {
-            ps.UnitLevelUp += RegisterUnitListener;
+            ps.UnitLevelUp += OnUnitLevelUp;
         });
     }
 
@@ -22,13 +22,13 @@ public class LevelUpListener : MonoBehaviour
     {
         // The player state outlives the scene, so its event lets go of this listener.
         if (LocalGameManager.Instance.PlayerState != null)
-            LocalGameManager.Instance.PlayerState.UnitLevelUp -= RegisterUnitListener;
+            LocalGameManager.Instance.PlayerState.UnitLevelUp -= OnUnitLevelUp;
     }
 
     /// <summary>
     /// A level-up can fire before the unit's view exists, so the effect is retried.
     /// </summary>
-    private void RegisterUnitListener(UnitDef unit)
+    private void OnUnitLevelUp(UnitDef unit)
     {
         StartCoroutine(CO_PlayLevelUp(unit));
     }

@@ -528,15 +528,15 @@ public class MatchmakingWindow : MonoBehaviour
     /// </summary>
     private static async Task<string> FetchJoinCode(Allocation allocation, int retryInterval = 3000, int retryLimit = 10)
     {
-        string createJoinCode = null;
+        string joinCode = null;
         int retryCount = 0;
-        while (createJoinCode == null)
+        while (joinCode == null)
         {
             await Task.Delay(2000); // workaround until https://docs.unity.com/relay/release-notes.html#January_24_2022 is applied
             try
             {
-                createJoinCode = await Relay.Instance.GetJoinCodeAsync(allocation.AllocationId);
-                Debug.Log(createJoinCode);
+                joinCode = await Relay.Instance.GetJoinCodeAsync(allocation.AllocationId);
+                Debug.Log(joinCode);
                 break;
             }
             catch (Exception e)
@@ -552,7 +552,7 @@ public class MatchmakingWindow : MonoBehaviour
             }
         }
 
-        return createJoinCode;
+        return joinCode;
     }
 
     /// <summary>

@@ -28,7 +28,7 @@ public class PlayerStatDisplay : MonoBehaviour
         nameText.text = playerState.Name;
         levelText.text = playerState.Level.ToString();
         updateHealth(playerState.Life);
-        _playerState.LifeChanged += (int sender, int args) =>
+        _playerState.LifeChanged += (int previousLife, int newLife) =>
         {
             updateHealth(playerState.Life);
         };
@@ -60,7 +60,7 @@ public class PlayerStatDisplay : MonoBehaviour
     void updateHealth(int amount)
     {
         healthText.text = amount.ToString();
-        // Health maps to the bar against a fixed 40, for example 30 gives 0.75.
-        healthBar.fillAmount = 1.0f * amount / 40f;
+        // Health maps to the bar against the starting life of 40, for example 30 gives 0.75.
+        healthBar.fillAmount = 1.0f * amount / PlayerState.PlayerStartingLife;
     }
 }

@@ -27,10 +27,10 @@ public class PlayersStateManager : MonoBehaviour
 
             // Each panel's sibling index is set to match the new matchup order; every player in
             // the list needs a rendered panel first, or the lookup throws.
-            ps.MatchupOrderChanged += (s, l) =>
+            ps.MatchupOrderChanged += (s, players) =>
             {
                 var i = 0;
-                foreach (var player in l)
+                foreach (var player in players)
                 {
                     statContainers[player].transform.SetSiblingIndex(i);
                     i++;

@@ -49,8 +49,8 @@ public class UnitController : HighlightableObject, IPointerEnterHandler, IPointe
     private static readonly int Running = Animator.StringToHash("running");
     private static readonly int DeathParam = Animator.StringToHash("dead");
     private static readonly int WithWeapon = Animator.StringToHash("withWeapon");
-    private static readonly int Hit1 = Animator.StringToHash("Hit");
-    private static readonly int Fall1 = Animator.StringToHash("falling");
+    private static readonly int HitTrigger = Animator.StringToHash("Hit");
+    private static readonly int Falling = Animator.StringToHash("falling");
     private static readonly int Cast = Animator.StringToHash("cast");
     private static readonly int Cheering = Animator.StringToHash("cheering");
     private static readonly int Speed = Animator.StringToHash("speed");
@@ -63,17 +63,17 @@ public class UnitController : HighlightableObject, IPointerEnterHandler, IPointe
 
     public void Hit()
     {
-        animator.SetTrigger(Hit1);
+        animator.SetTrigger(HitTrigger);
     }
 
     public void Fall()
     {
-        animator.SetBool(Fall1, true);
+        animator.SetBool(Falling, true);
     }
 
     public void StopFall()
     {
-        animator.SetBool(Fall1, false);
+        animator.SetBool(Falling, false);
     }
 
     public void Shoot()

@@ -150,8 +150,7 @@ public class UnitPreviewPanel : MonoBehaviour
     /// </summary>
     public async void SetUnitText(UnitInfo unit, int unitLevel) {
         if (_keywordStringTable == null) {
-            var table = await LocalizationSettings.StringDatabase.GetTableAsync("Keywords").Task;
-            _keywordStringTable = table;
+            _keywordStringTable = await LocalizationSettings.StringDatabase.GetTableAsync("Keywords").Task;
         }
         
         string str = "";

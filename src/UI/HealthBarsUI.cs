@@ -12,8 +12,8 @@ namespace UI
     {
         public static HealthBarsUI Instance { get; private set; }
         [SerializeField] private UnitHealthBar healthBarPrefab;
-        private Queue<UnitHealthBar> m_TextPool = new Queue<UnitHealthBar>();
-        private List<UnitHealthBar> m_ActiveTexts = new List<UnitHealthBar>();
+        private Queue<UnitHealthBar> m_BarPool = new Queue<UnitHealthBar>();
+        private List<UnitHealthBar> m_ActiveBars = new List<UnitHealthBar>();
         
         private Canvas m_Canvas;
         private Camera m_MainCamera;
@@ -37,39 +37,39 @@ namespace UI
             {
                 var instance = Instantiate(healthBarPrefab, m_Canvas.transform);
                 instance.gameObject.SetActive(false);
-                m_TextPool.Enqueue(instance);
+                m_BarPool.Enqueue(instance);
             }
         }
 
         void Update()
         {
-            // A false result from PlaceText means the unit no longer exists. That bar is reset,
+            // A false result from PlaceBar means the unit no longer exists. That bar is reset,
             // hidden, re-queued and dropped from the active list in the same pass.
-            m_ActiveTexts.RemoveAll(at =>
+            m_ActiveBars.RemoveAll(bar =>
             {
-                if (!at.PlaceText(m_MainCamera))
+                if (!bar.PlaceBar(m_MainCamera))
                 {
-                    ReturnToQueue(at);
+                    ReturnToQueue(bar);
                     return true;
                 }
                 return false;
             });
         }
     
-        void ReturnToQueue(UnitHealthBar at)
+        void ReturnToQueue(UnitHealthBar bar)
         {
-            at.Reset();
-            at.gameObject.SetActive(false);
-            m_TextPool.Enqueue(at);
+            bar.Reset();
+            bar.gameObject.SetActive(false);
+            m_BarPool.Enqueue(bar);
         }
 
-        UnitHealthBar PopText()
+        UnitHealthBar PopBar()
         {
             // An empty pool grows by 5 bars at a time.
-            if (!m_TextPool.Any())
+            if (!m_BarPool.Any())
                 GrowQueue(5);
 
-            return m_TextPool.Dequeue();
+            return m_BarPool.Dequeue();
         }
 
         /// <summary>
@@ -82,9 +82,9 @@ namespace UI
 
         private UnitHealthBar AddBar(UnitController unitController)
         {
-            UnitHealthBar hb = PopText();
+            UnitHealthBar hb = PopBar();
             hb.Initialize(unitController);
-            m_ActiveTexts.Add(hb);
+            m_ActiveBars.Add(hb);
             
             hb.gameObject.SetActive(true);
             return hb;

@@ -17,8 +17,8 @@ namespace UI
         }
 
         private void OnDoubleClick() {
-            var unitType = GetComponent<UnitData>().unit;
-            LocalGameManager.Instance.PlayerState.TryMovingUnitFromLaneToHand(unitType);
+            var unit = GetComponent<UnitData>().unit;
+            LocalGameManager.Instance.PlayerState.TryMovingUnitFromLaneToHand(unit);
             Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
         }
     }

@@ -76,9 +76,7 @@ namespace UI
                 var len = Resolutions.Length;
                 // Without a saved index, or with one past the end of Screen.resolutions (another
                 // display), the last entry is used.
-                var resolution = Resolutions[Math.Min(PlayerPrefs.GetInt(resolutionKey, len-1), len-1)];
-
-                return resolution;
+                return Resolutions[Math.Min(PlayerPrefs.GetInt(resolutionKey, len-1), len-1)];
             }
         }
 

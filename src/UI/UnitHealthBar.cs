@@ -20,7 +20,7 @@ namespace UI
         UnitController _unitController;
         private Camera _cam;
 
-        public bool PlaceText(Camera cam)
+        public bool PlaceBar(Camera cam)
         {
             // A destroyed unit compares as null, and returning false lets the pool reclaim this
             // bar.
