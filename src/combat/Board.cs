@@ -338,10 +338,8 @@ namespace combat
         /// </summary>
         internal CombatUnit FirstEnemyInReach(GridPosition pos, int reach, bool invader)
         {
-            return _board.SelectMany(lane => lane,
-                (lane, other) => new { lane, other })
-                .Where(a => a.other != null && a.other.IsInvader != invader)
-                .Select(a => a.other)
+            return _board.SelectMany(lane => lane)
+                .Where(other => other != null && other.IsInvader != invader)
                 .FirstOrDefault(other => CanReach(pos, other.GridPosition, reach));
         }
 
